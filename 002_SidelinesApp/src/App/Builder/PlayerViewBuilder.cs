@@ -1,0 +1,10 @@
+namespace Sidelines.App.Builder
+{
+    public partial class PlayerViewBuilder : Page.Base.ElroFenContentPage
+    {
+        public PlayerViewBuilder() : base(true, false)
+        {
+
+        }
+    }
+}

@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Sidelines.App.Domain;
+using Sidelines.App.Extensions;
+using Sidelines.App.Page.Base;
+using Sidelines.App.Page.Match;
+using Xamarin.Forms;
+
+namespace Sidelines.App.Builder
+{
+    public partial class PlayerViewBuilder : ElroFenContentPage
+    {
+        async void ShowPerformanceListPopup()
+        {
+            async Task<StackLayout> performanceList()
+            {
+                var stack = ivw.StackVertical
+                    .Add(
+                        ivw.BigHeaderGridWithMoreInfo(
+                            "Historic performance",
+                            ivw.App.Page.SquadTabRoster.BuildPlayerPerformanceInfo),
+
+                        ivw.SubBigHeaderLabel(player.FullName),
+
+                        ivw.SexyNumberGrid(myAvg.NiceNumber(1), ivw.Label("Average"))
+                            .AirAboveMedium());
+
+                var replays = new List<MatchReplay>();
+                if (showActionMenuForMyPlayer)
+                    replays = await ivw.Toolkit.GetReplaysCopyAsync();
+
+                var grid = ivw
+                    .Grid(GridLength.Auto, GridLength.Auto, GridLength.Star)
+                    .SomeRowSpacing()
+                    .AirAboveHuge();
+                grid
+                    .AddRow()
+                    .Add(
+                        ivw
+                            .OrangeLabel(ivw.Toolkit.IsWideScreen ? "Performance" : "Perform.")
+                            .UpperSmall()
+                            .AirRightBig(),
+                        ivw
+                            .OrangeLabel("Date & time")
+                            .UpperSmall()
+                            .AirRightBig(),
+                        ivw
+                            .OrangeLabel("Opponent")
+                            .TailTruncate()
+                            .UpperSmall()
+                    );
+
+                var barWidth = ivw.Toolkit.WidthAsPercent(22);
+
+                for (var i = 0; i < myRatings.Count.AtMost(15); i++)
+                {
+                    var iCopy = i;
+                    var replay = replays.FirstOrDefault(r => r.MatchId != Guid.Empty && r.MatchId == matchIds[iCopy]);
+                    var replayLink = replay?.MatchResultVm == null
+                        ? ivw
+                            .ElroFenLink("clipboard", null, true)
+                            .FaRegular()
+                            .Invisible()
+                        : ivw
+                            .ElroFenLink("clipboard", async () =>
+                            {
+                                // Close popup that we are currently showing, before opening the replay. Otherwise we get some weird looking behavior,
+                                // as we keep the player overlaid on the report for some reason.
+                                await ivw.Toolkit.CloseAllPopupsAsync();
+                                // Now view the report
+                                await ivw.App.Page.MatchTabHistory.ViewMatchReportAsync(replay.MatchResultVm);
+                            }, true)
+                            .FaRegular();
+
+                    var rating = myRatings[i];
+                    var innerBarWidth = ((rating * 1.0 / 10.0)).AtLeast(0.2);
+                    var myBarWidth = barWidth * innerBarWidth;
+                    var barColor = MatchTabReport.GetMatchPerformanceColor(rating);
+                    grid
+                        .AddRow()
+                        .Add(
+                            ivw
+                                .Bar(myBarWidth, rating.ToString(), barColor, barWidth)
+                                .AirRightBig(),
+                            ivw.Label(ivw.Toolkit.ServerUtcTicksToLocalTime(matchTimeUtcTicksList[i]).ShortDateTime()).VertiCenter().AirRightBig(),
+                            ivw
+                                .StackHorizontal
+                                .Add(replayLink.AirRight(), ivw.Label(myOpponentNames[i]).TailTruncate())
+                                .VertiCenter()
+                        );
+                }
+
+                stack.Add(grid);
+                return stack.ToPopup();
+            }
+
+            await ivw.Popup(await performanceList());
+        }
+    }
+}

@@ -1,0 +1,27 @@
+using Sidelines.App.Extensions;
+using Sidelines.App.Page.Base;
+using Sidelines.App.Service;
+using Xamarin.Forms;
+
+namespace Sidelines.App.Page.Info
+{
+    public class InfoTabChanges : ElroFenContentPage
+    {
+        public InfoTabChanges()
+            : base(addScrollView: true, usePadding: true)
+        {
+            Title = "Changes";
+            BackPage = App.Page.HomeTabOverview;
+            TabContainer = App.Page.InfoTabContainer;
+
+            Container.Add(
+                BigHeaderLabel("Changelog").TextHorizCenter(),
+                new ChangelogService().CreateStackWithRecentChanges(
+                    true,
+                    true,
+                    maxEntries: 4,
+                    moreOption: true,
+                    moreOptionToChangesTab: false));
+        }
+    }
+}

@@ -1,0 +1,7 @@
+using Sidelines.App.Helpers;
+
+namespace Sidelines.App.Service {
+    public class Host {
+        public App Instance { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace Sidelines.ViewModels.Hub
+{
+    public class GetReferralCodeInfoVm
+    {
+        public string ServerHost { get; set; }
+        public Guid ReferrerPublicManagerGuid { get; set; }
+    }
+}

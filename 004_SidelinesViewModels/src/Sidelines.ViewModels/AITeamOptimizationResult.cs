@@ -1,0 +1,7 @@
+namespace Sidelines.ViewModels
+{
+    public class AITeamOptimizationResult : BasicResponseVm
+    {
+        public int LineUpEnergy { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+
+namespace Sidelines.ViewModels
+{
+    public class ClaimFreeTokenOrCampVm : BasicResponseVm
+    {
+        [JsonProperty("a")]
+        public int NumTokensClaimed { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+using Newtonsoft.Json;
+
+namespace Sidelines.ViewModels
+{
+    public class EditPubVm : BasicResponseVm, IDescriptionChange
+    {
+        [JsonProperty("a")]
+        public string DescriptionUnacceptableReason { get; set; }
+        
+    }
+
+}

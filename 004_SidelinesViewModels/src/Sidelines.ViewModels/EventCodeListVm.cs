@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+using Newtonsoft.Json;
+
+namespace Sidelines.ViewModels
+{
+    public class EventCodeListVm : BasicResponseVm
+    {
+        [JsonProperty("a")]
+        public List<short> EventCodes { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+
+namespace Sidelines.ViewModels
+{
+    public class SalaryChangedResponseVm : BasicResponseVm
+    {
+	    [JsonProperty("a")]
+	    public int NewSalary { get; set; }
+    }
+}

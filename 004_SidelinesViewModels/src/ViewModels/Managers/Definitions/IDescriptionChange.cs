@@ -1,0 +1,7 @@
+namespace Sidelines.ViewModels
+{
+    public interface IDescriptionChange
+    {
+        string DescriptionUnacceptableReason { get; set; }
+    }
+}

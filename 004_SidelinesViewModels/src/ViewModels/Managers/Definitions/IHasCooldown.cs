@@ -1,0 +1,7 @@
+namespace Sidelines.ViewModels
+{
+    public interface IHasCooldown
+    {
+        long CooldownExpiryTimeUtcTicks { get; set; }
+    }
+}

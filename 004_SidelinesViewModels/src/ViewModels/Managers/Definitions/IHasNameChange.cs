@@ -1,0 +1,7 @@
+namespace Sidelines.ViewModels
+{
+    public interface IHasNameChange
+    {
+        string NameUnacceptableReason { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+using Newtonsoft.Json;
+
+namespace Sidelines.ViewModels
+{
+	public class ManagerPublicMeritInfoVm
+	{
+		[JsonProperty("a")]
+		public HashSet<int> CompletedMeritIds { get; set; }
+	}
+}

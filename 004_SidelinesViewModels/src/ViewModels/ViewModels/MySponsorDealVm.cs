@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+
+namespace Sidelines.ViewModels
+{
+	public class MySponsorDealVm : BasicResponseVm
+	{
+		[JsonProperty("a")]
+		public SponsorDealVm SponsorDeal { get; set; }
+	}
+}
