@@ -11,7 +11,6 @@ using Sidelines.App;
 using Sidelines.App.Domain;
 using Sidelines.App.Extensions;
 using Sidelines.App.Service;
-using Sidelines.App.Toolkit;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

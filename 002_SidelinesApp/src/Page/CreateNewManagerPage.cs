@@ -1,3 +1,15 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Sidelines.App.Domain;
+using Sidelines.App.Domain.Controls;
+using Sidelines.App.Extensions;
+using Sidelines.App.Page.Base;
+using Sidelines.ViewModels.Hub;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+
 namespace Sidelines.App.Page;
 
 public class CreateNewManagerPage : ElroFenContentPage

@@ -11,9 +11,6 @@ using Xamarin.Forms;
 using Microsoft.AppCenter.Analytics;
 using Sidelines.App.Extensions;
 using Sidelines.App.Page.Base;
-using Sidelines.App.Page.Components;
-using Sidelines.App.Page.MatchTab;
-using Sidelines.App.Page.Popups;
 using Sidelines.Shared;
 
 namespace Sidelines.App.Page

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Sidelines.App.Domain.Nav;
 using static Sidelines.App.Domain.Styling;
 using Sidelines.App.DisplayManager.Pub;
 using Sidelines.App.Extensions;

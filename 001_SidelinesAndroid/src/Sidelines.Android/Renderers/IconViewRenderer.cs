@@ -2,7 +2,6 @@ using Android.Content;
 using Android.Graphics;
 using Sidelines.Android.Renderers;
 using Sidelines.App.Domain;
-using Sidelines.App.Extensions.AppCompat;
 using Sidelines.App.Service;
 using System;
 using System.ComponentModel;

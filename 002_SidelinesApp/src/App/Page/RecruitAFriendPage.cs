@@ -3,13 +3,11 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Sidelines.App.Domain;
 using Sidelines.App.Domain.Controls;
-using Sidelines.App.Domain.Styling;
+using static Sidelines.App.Domain.Styling;
 using Sidelines.App.Extensions;
 using Sidelines.App.Page.Base;
-using Sidelines.Shared.Client.Objects;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using static Sidelines.App.Domain.Dimensions;
 using static Sidelines.App.Domain.Controls.ElroFenLink;
 
 namespace Sidelines.App.Page {

@@ -1,15 +1,11 @@
 #nullable enable
 using Acr.UserDialogs;
-using Sidelines.App.Controller;
 using Sidelines.App.Domain;
 using Sidelines.App.Domain.Controls;
 using static Sidelines.App.Domain.Styling;
 using Sidelines.App.Extensions;
 using Sidelines.App.Page.Base;
-using Sidelines.App.Scaffold;
-using Sidelines.App.Transform;
 using Sidelines.Shared;
-using Sidelines.Shared.Model;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,14 +1,7 @@
 using Acr.UserDialogs;
-using Sidelines.App.ApiClients;
-using Sidelines.App.Builder.DataEntry;
-using Sidelines.App.Builder.GroupContents;
-using Sidelines.App.Domain.Cell;
 using Sidelines.App.Domain.Controls;
-using Sidelines.App.Domain.Interface;
-using Sidelines.App.Domain.ModalPage;
 using Sidelines.App.Extensions;
 using Sidelines.App.Page.Base;
-using Sidelines.App.Page.Modal;
 using Sidelines.App.Service;
 using Sidelines.ViewModels;
 using System;
@@ -17,7 +10,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using static Sidelines.App.XF.Resources.Enums;
 
 namespace Sidelines.App.Builder
 {

@@ -6,7 +6,7 @@ using Xamarin.Forms;
 
 namespace Sidelines.App.Extensions
 {
-    using Sidelines.App.Service.AndroidHooks;
+    using static Sidelines.App.Service.AndroidHooks;
 
     public static class XamarinElementExtensions
     {

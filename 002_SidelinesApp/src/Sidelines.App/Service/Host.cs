@@ -1,4 +1,3 @@
-using Sidelines.App.Helpers;
 
 namespace Sidelines.App.Service {
     public class Host {

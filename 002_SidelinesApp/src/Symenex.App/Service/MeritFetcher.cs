@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Microsoft.AppCenter.Crashes;
 using Xamarin.Forms;
 using Sidelines.App.Domain;
-using Sidelines.App.Domain.Io.Api;
 using static Sidelines.App.Domain.Styling;
 using Sidelines.App.Extensions;
 using Sidelines.App.Page;

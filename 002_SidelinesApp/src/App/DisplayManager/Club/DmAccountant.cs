@@ -6,15 +6,11 @@ using LazyCache;
 using Newtonsoft.Json;
 using Plugin.InAppBilling;
 using Rg.Plugins.Popup.Extensions;
-using Sidelines.App.Constants;
 using Sidelines.App.DisplayManager.Base;
 using Sidelines.App.Extensions;
-using Sidelines.App.Pages.InApp;
-using Sidelines.App.Util;
 using Sidelines.ViewModels;
 using Xamarin.Forms;
 using DateTimeExtensions = Sidelines.App.Extensions.DateTimeExtensions;
-using EnumExtensions = Sidelines.ViewModels.EnumExtensions;
 using ListExtensions = Sidelines.App.Extensions.ListExtensions;
 
 namespace Sidelines.App.DisplayManager.Club

@@ -8,21 +8,8 @@ using Sidelines.App.Domain.Controls;
 using Sidelines.App.Domain.Tournament;
 using Sidelines.App.DisplayManager.Home;
 using Sidelines.App.Extensions;
-using Sidelines.App.Page.Action;
 using Sidelines.App.Page.Base;
-using Sidelines.App.Page.Info.Info;
-using Sidelines.App.Page.Info.Info1;
-using Sidelines.App.Page.Info.Info2;
-using Sidelines.App.Page.Info.Rules1;
-using Sidelines.App.Page.Info.Rules2;
-using Sidelines.App.Page.Info.Rules3;
-using Sidelines.App.Page.Other.TournamentGroup;
-using Sidelines.App.Page.Other.Training;
-using Sidelines.App.Page.Shared.Club;
-using Sidelines.App.Page.Shared.Player;
 using Sidelines.App.Service;
-using Sidelines.App.Service.Html;
-using Sidelines.App.Service.User;
 using Sidelines.Shared;
 using Sidelines.ViewModels;
 using Xamarin.Forms;
@@ -30,7 +17,6 @@ using static Sidelines.App.Domain.Styling;
 using static Sidelines.App.Extensions.FluentExt;
 using Color = Xamarin.Forms.Color;
 using Frame = Xamarin.Forms.Frame;
-using Orientation = Xamarin.Forms.Orientation;
 
 namespace Sidelines.App.Page.Home
 {

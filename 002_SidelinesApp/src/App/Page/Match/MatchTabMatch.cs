@@ -1,25 +1,14 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using Sidelines.App.Base;
 using Sidelines.App.Domain.Controls;
-using Sidelines.App.Domain.Extensions;
 using Sidelines.App.DisplayManager.Match;
 using Sidelines.App.Page.Base;
-using Sidelines.App.Page.PlayerPage;
-using Sidelines.App.Page.TeamPage;
-using Sidelines.App.Settings;
-using Sidelines.App.Style;
 using Rg.Plugins.Popup.Extensions;
-using Sidelines.App.Page.Cup;
-using Sidelines.App.Services;
-using Sidelines.Shared.Dto.Enums;
 using Sidelines.ViewModels;
-using Sidelines.ViewModels.ClientState;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml.Diagnostics;
 using Nito.AsyncEx;
-using Sidelines.App.Dao.Cup;
 
 namespace Sidelines.App.Page.Match {
     public partial class MatchTabMatch : ElroFenContentPage {

@@ -9,7 +9,6 @@ using Sidelines.App.Extensions;
 using Sidelines.App.Page.Base;
 using Sidelines.App.Page.Squad;
 using Sidelines.App.Service;
-using Sidelines.App.Service.PeriodicRefresh;
 using Sidelines.Shared;
 using Sidelines.ViewModels;
 using Xamarin.Essentials;

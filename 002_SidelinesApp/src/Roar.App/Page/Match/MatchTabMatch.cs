@@ -7,32 +7,16 @@ using MvvmHelpers;
 using Nito.AsyncEx;
 using Rg.Plugins.Popup.Services;
 using Sharpnado.Shadows;
-using Sidelines.App.Controller;
-using Sidelines.App.Controls;
-using Sidelines.App.DAL.Client;
 using Sidelines.App.Domain;
 using Sidelines.App.Domain.Controls;
-using Sidelines.App.Domain.Effects;
 using Sidelines.App.Extensions;
 using Sidelines.App.Page.Base;
-using Sidelines.App.Page.CoachOps.Practice;
-using Sidelines.App.Page.FindCommunity.Community;
-using Sidelines.App.Page.Login;
-using Sidelines.App.Page.Manager;
-using Sidelines.App.Page.Manager.Edit;
-using Sidelines.App.Page.Match.Popups;
-using Sidelines.App.Page.Stadium;
-using Sidelines.App.Page.WeeklyBot;
-using Sidelines.App.Services;
 using Sidelines.Shared;
 using Sidelines.ViewModels;
 using Sidelines.ViewModels.InitData;
-using Sidelines.ViewModels.Requests;
-using Sidelines.ViewModels.Results;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using static Sidelines.App.Domain.Styling;
-using MenuItem = Sidelines.App.Controls.MenuItem;
 
 namespace Sidelines.App.Page.Match
 {

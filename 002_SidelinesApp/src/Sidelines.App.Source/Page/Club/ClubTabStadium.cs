@@ -2,7 +2,6 @@ using Acr.UserDialogs;
 using Sidelines.App.Domain.Controls;
 using Sidelines.App.DisplayManager.Club.Stadium;
 using Sidelines.App.Extensions;
-using Sidelines.App.Extensions.EventHandler;
 using Sidelines.App.Page.Base;
 using Sidelines.Shared;
 using Sidelines.ViewModels;

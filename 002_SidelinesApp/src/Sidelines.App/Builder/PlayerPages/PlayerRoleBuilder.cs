@@ -1,12 +1,9 @@
 using System;
 using System.Threading.Tasks;
 using Sidelines.App.Domain;
-using Sidelines.App.Domain.Services;
 using Sidelines.App.Domain.Controls;
-using Sidelines.App.Domain.Popups;
 using Sidelines.App.Extensions;
 using Sidelines.App.Page.Base;
-using Sidelines.App.Page.Tabs;
 using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
 

@@ -8,7 +8,7 @@ using Sidelines.App.DisplayManagerUiCreator.Club;
 using Sidelines.Shared;
 using Sidelines.ViewModels;
 using Xamarin.Forms;
-using Toolkit = Sidelines.App.Toolkit.CrossCutting.Toolkit;
+using Toolkit = Sidelines.App.Service.Toolkit;
 
 namespace Sidelines.App.DisplayManager.Club
 {

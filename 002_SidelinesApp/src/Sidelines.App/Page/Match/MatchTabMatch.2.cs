@@ -2,11 +2,8 @@ using Acr.UserDialogs;
 using Microsoft.Extensions.Logging;
 using Nito.AsyncEx;
 using Sidelines.App.Domain.Controls;
-using Sidelines.App.Domain.Models;
 using Sidelines.App.Extensions;
 using Sidelines.App.Page.Base;
-using Sidelines.Dal;
-using Sidelines.Dal.Api;
 using Sidelines.ViewModels;
 using System;
 using System.Collections.Generic;
@@ -14,7 +11,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using EColor = Sidelines.App.Domain.Models.EColor;
 
 namespace Sidelines.App.Page.Match
 {

@@ -8,24 +8,13 @@ using MvvmHelpers.Interfaces;
 using Plugin.InAppBilling;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Pages;
-using Sidelines.App.Businesslayer;
-using Sidelines.App.Component;
-using Sidelines.App.CustomRenderer;
-using Sidelines.App.CustomRenderer.Tournament;
 using Sidelines.App.Extensions;
 using Sidelines.App.Page.Base;
-using Sidelines.App.Popup;
-using Sidelines.App.Profile;
 using Sidelines.App.Service;
-using Sidelines.ApplicationUtils;
 using Sidelines.Shared;
-using Sidelines.Shared.Shared.Models;
 using Sidelines.ViewModels;
-using Sidelines.ViewModels.Extensions;
-using Sidelines.ViewModels.Validation;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using static Sidelines.App.Constants.Constants;
 using Button = Xamarin.Forms.Button;
 using Color = Xamarin.Forms.Color;
 using ContentPage = Xamarin.Forms.ContentPage;
@@ -34,8 +23,6 @@ using Picker = Xamarin.Forms.Picker;
 using Point = System.Drawing.Point;
 using Point2D = Xamarin.Forms.Point;
 using Rectangle = System.Drawing.Rectangle;
-using Toast = Sidelines.App.Component.Toast;
-using Line = Sidelines.App.CustomRenderer.Line;
 
 namespace Sidelines.App.Page.Match
 {

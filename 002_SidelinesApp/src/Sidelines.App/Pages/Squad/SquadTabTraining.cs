@@ -7,7 +7,7 @@ using Sidelines.App.Domain.Controls;
 using Sidelines.App.Extensions;
 using Sidelines.App.Page.Base;
 using Sidelines.Shared;
-using Sidelines.Shared.Texts;
+using static Sidelines.Shared.Texts;
 using Sidelines.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;

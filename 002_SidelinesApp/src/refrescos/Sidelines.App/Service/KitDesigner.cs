@@ -2,7 +2,6 @@ using Microsoft.Extensions.Logging;
 using Sidelines.App.Domain;
 using Sidelines.App.Domain.Controls;
 using Sidelines.App.Extensions;
-using Sidelines.App.Modules;
 using Sidelines.App.Page;
 using Sidelines.App.Page.Base;
 using Sidelines.Shared;

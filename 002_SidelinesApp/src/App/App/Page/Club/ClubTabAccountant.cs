@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Sidelines.App.DisplayManager.Club;
 using Sidelines.App.Domain.Controls;
-using Sidelines.App.Domain.Drawing;
 using static Sidelines.App.Domain.Styling;
 using Sidelines.App.Extensions;
 using Sidelines.App.Page.Base;
@@ -12,7 +11,6 @@ using Sidelines.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Shapes;
-using DisplayManagerBase = Sidelines.App.DisplayManager.Base.DisplayManagerBase;
 
 namespace Sidelines.App.Page.Club
 {

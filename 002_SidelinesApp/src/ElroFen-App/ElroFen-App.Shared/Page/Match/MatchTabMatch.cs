@@ -1,16 +1,10 @@
 using Sidelines.App.Domain;
 using Sidelines.App.Domain.Controls;
-using Sidelines.App.Domain.Style;
 using Sidelines.App.DisplayManager.Match;
 using Sidelines.App.Extensions;
 using Sidelines.App.Page.Base;
-using Sidelines.App.Util;
 using Sidelines.ViewModels;
 using Sidelines.ViewModels.InitData;
-using Sidelines.ViewModels.Info;
-using Sidelines.ViewModels.Lists;
-using Sidelines.ViewModels.Match;
-using Sidelines.ViewModels.Serialized.Editing.Subs;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -1,7 +1,7 @@
 using Sidelines.App.DisplayManager.Roster;
 using Sidelines.App.Domain;
 using Sidelines.App.Domain.Controls;
-using Sidelines.App.Domain.PlayerMatchRatingHistory;
+using static Sidelines.App.Domain.PlayerMatchRatingHistory;
 using Sidelines.App.Extensions;
 using Sidelines.App.Page.Base;
 using Sidelines.App.Page.Match;

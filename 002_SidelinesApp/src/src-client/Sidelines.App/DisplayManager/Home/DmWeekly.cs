@@ -10,7 +10,7 @@ using Sidelines.App.Service;
 using Sidelines.ViewModels;
 using Nito.AsyncEx;
 using Sidelines.Shared;
-using Sidelines.Shared.SharedConsts;
+using static Sidelines.Shared.SharedConsts;
 using Xamarin.Forms;
 
 namespace Sidelines.App.DisplayManager.Home

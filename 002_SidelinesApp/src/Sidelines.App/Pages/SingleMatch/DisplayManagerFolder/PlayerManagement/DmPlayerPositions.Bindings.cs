@@ -1,4 +1,3 @@
-using Sidelines.App.Dependencies;
 using Sidelines.App.DisplayManager.Base;
 using System.Runtime.CompilerServices;
 using Xamarin.Forms;

@@ -2,13 +2,10 @@ using Xamarin.Forms;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Sidelines.App.Builder.ControlsBoth;
 using Sidelines.App.Extensions;
 using Sidelines.App.Page.Base;
 using Sidelines.App.Domain.Controls;
 using Sidelines.ViewModels;
-using Sidelines.Shared.ApiRequest;
-using Sidelines.Shared.Resources;
 using ElroFen.Ext.Shared.Extensions;
 
 using static Sidelines.App.Domain.Styling;

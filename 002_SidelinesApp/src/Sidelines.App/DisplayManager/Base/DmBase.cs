@@ -1,0 +1,6 @@
+namespace Sidelines.App.DisplayManager.Base
+{
+    public abstract class DmBase : MvvmHelpers.ObservableObject
+    {
+    }
+}

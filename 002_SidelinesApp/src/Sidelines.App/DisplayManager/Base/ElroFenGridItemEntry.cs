@@ -1,0 +1,7 @@
+namespace Sidelines.App.DisplayManager.Base
+{
+    public abstract class ElroFenGridItemEntry : DmBase
+    {
+        public virtual bool HasData { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Sidelines.App.DisplayManager.Club.Stadium
+{
+    public class DmStadiumQuality : Sidelines.App.DisplayManager.Base.DmBase
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Sidelines.App.DisplayManager.Global
+{
+    public class DmClubInfo : Sidelines.App.DisplayManager.Base.DmBase
+    {
+    }
+}

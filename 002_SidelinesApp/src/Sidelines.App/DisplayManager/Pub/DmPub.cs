@@ -1,0 +1,6 @@
+namespace Sidelines.App.DisplayManager.Pub
+{
+    public class DmPub : Sidelines.App.DisplayManager.Base.DmBase
+    {
+    }
+}

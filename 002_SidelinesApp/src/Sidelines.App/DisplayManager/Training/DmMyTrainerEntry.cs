@@ -1,0 +1,6 @@
+namespace Sidelines.App.DisplayManager.Training
+{
+    public class DmMyTrainerEntry : Sidelines.App.DisplayManager.Base.ElroFenGridItemEntry
+    {
+    }
+}

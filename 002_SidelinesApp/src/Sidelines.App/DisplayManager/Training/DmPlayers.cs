@@ -1,0 +1,6 @@
+namespace Sidelines.App.DisplayManager.Training
+{
+    public class DmPlayers : Sidelines.App.DisplayManager.Base.DmBase
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Sidelines.App.Domain.Enums
+{
+    public enum PlayerShirt
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Sidelines.App.Domain
+{
+    public interface INotificationManager
+    {
+    }
+}

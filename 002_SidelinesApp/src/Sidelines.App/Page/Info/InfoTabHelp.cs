@@ -1,0 +1,6 @@
+namespace Sidelines.App.Page.Info
+{
+    public class InfoTabHelp : Sidelines.App.Page.Base.ElroFenContentPage
+    {
+    }
+}

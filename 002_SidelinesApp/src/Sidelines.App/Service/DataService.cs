@@ -1,0 +1,6 @@
+namespace Sidelines.App.Service
+{
+    public class DataService : ServiceBase
+    {
+    }
+}

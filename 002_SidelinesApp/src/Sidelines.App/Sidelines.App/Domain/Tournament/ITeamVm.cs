@@ -1,0 +1,6 @@
+namespace Sidelines.App.Domain.Tournament
+{
+    public interface ITeamVm
+    {
+    }
+}
