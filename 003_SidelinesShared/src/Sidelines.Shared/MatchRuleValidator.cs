@@ -16,8 +16,8 @@ namespace Sidelines.Shared
                 7 => PlaystyleWhenBehindByGoals(parameters[0], parameters[1], parameters[2], parameters[3], parameters[4]),
                 8 => PlaystyleWhenDraw(parameters[0], parameters[1], parameters[2], parameters[3]),
                 9 => FormationInMinute(parameters[0], parameters[1]),
-                10 => FormationWhenAheadByGoals(parameters[0], parameters[1], parameters[2]),
-                11 => FormationWhenBehindByGoals(parameters[0], parameters[1], parameters[2]),
+                10 => FormationWhenAheadByGoals(parameters[1], parameters[0], parameters[2]),
+                11 => FormationWhenBehindByGoals(parameters[1], parameters[0], parameters[2]),
                 12 => FormationWhenDraw(parameters[0], parameters[1]),
                 _ => false
             };
