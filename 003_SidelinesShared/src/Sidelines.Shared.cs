@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace Sidelines.Shared {
 	public static class SharedConsts {
-		public static string BeerOrChristmasAle(bool upperCase, bool shortVersion = false) {
+		public static string BeerOrChristmasAle(bool upperCase = false, bool shortVersion = false) {
 			if (!FormulaService.IsChristmas()) return upperCase ? "Beer" : "beer";
 			if (shortVersion)
 				return upperCase ? "Xmas ale" : "xmas ale";
@@ -257,6 +257,7 @@ namespace Sidelines.Shared {
 
 		//CHAT WRITE DATA0
 		public static class ChatLinkType {
+			public const byte Chat = 0;                       //plain text entry, no link
 			public const byte Buy = 1;                        //31 #139e29
 			public const byte Recruit = 2;                    //67 #c25121
 			public const byte MeritDeprecated = 3;            //114
@@ -272,6 +273,11 @@ namespace Sidelines.Shared {
 			
 			//in dev
 			public const byte InstantPromotionUsed = 15;			//350
+
+			//entries the app does not show
+			public const byte DeletedMessage = 5;
+			public const byte DivisionJoined = 12;
+			public const byte ImportantMessage = 16;
 		}
 
 		//DAILY CHALLENGE

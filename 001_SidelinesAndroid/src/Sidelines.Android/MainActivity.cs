@@ -69,6 +69,7 @@ namespace Sidelines.Android
 
                 // Initialize Xamarin forms
                 Forms.Init(this, savedInstanceState);
+                DependencyService.Register<AndroidNotificationManager>();
 
                 // Android hooks
                 AndroidHooks.IsAppVisible = IsAppVisible;
@@ -153,7 +154,7 @@ namespace Sidelines.Android
             if (AppInstance?.Toolkit != null)
             {
                 attachments.Add(AppInstance.Toolkit.GetTelemetryAsAttachment());
-                var logInfo = AppInstance.Toolkit.GetLogInfoDict();
+                var logInfo = AppInstance.Toolkit.GetLogInfoDict(null, null, 0);
                 foreach (var kvp in logInfo)
                 {
                     logProperties.Add(kvp.Key, kvp.Value);

@@ -118,7 +118,7 @@ namespace Sidelines.App.Builder
             await Popup(stackComparedTo);
         }
 
-        async void ShowComparison()
+        async void ShowComparison(MeritVm merit)
         {
             var stackComparedTo = await App.MeritFetcher.BuildMeritBarebonesAsync(merit, false, true);
             await Popup(stackComparedTo.ToPopup());

@@ -173,7 +173,7 @@ public class CreateNewManagerPage : ElroFenContentPage
         await SpinnerStopAsync();
         await SpinnerStartAsync("Creating account...");
         var result = await App.Api.CreateManager(managerName, Email, Pref.ServerHost, ReferrerPublicManagerGuid);
-        if (result.ResultCode == ResultCodes.ManagerNameMustBeUnique || result.ResultCode == ResultCodes.ManagerNameNotAcceptable)
+        if (result.ResultCode == Sidelines.Shared.ResultCode.NameUnavailable || result.ResultCode == Sidelines.Shared.ResultCode.NameUnacceptable)
         {
             await SpinnerStopAsync();
             if (result.NameUnacceptableReason.IsNotEmpty())
@@ -183,7 +183,7 @@ public class CreateNewManagerPage : ElroFenContentPage
 
             return;
         }
-        if(result.ResultCode == ResultCodes.ReferrerManagerNotFound)
+        if(result.ResultCode == Sidelines.Shared.ResultCode.ReferrerDataUnavailable)
         {
             await SpinnerStopAsync();
             await PopupError("Data on your recruiter is unavailable." + Environment.NewLine + Environment.NewLine + "Please try again later, or without a referral code");
@@ -198,7 +198,7 @@ public class CreateNewManagerPage : ElroFenContentPage
             await PopupError("This action is on cooldown");
             return;
         }
-        if (result.ResultCode != ResultCodes.Success)
+        if (result.ResultCode != Sidelines.Shared.ResultCode.Success)
         {
             await SpinnerStopAsync();
             await HandleError(result);
@@ -295,7 +295,7 @@ public class CreateNewManagerPage : ElroFenContentPage
             Toolkit.DontClosePopupsBefore = DateTime.Now.AddSeconds(2.0);
             await PopupSuccess("Referral set up! Joining their server...");
             await Task.Delay(1500);
-            await Toolkit.CloseAllPopupsAsync(force: true);
+            await Toolkit.CloseAllPopupsAsync(forceClose: true);
 
             SelectedServerHost = result.ServerHost;
             ReferrerPublicManagerGuid = result.ReferrerPublicManagerGuid;

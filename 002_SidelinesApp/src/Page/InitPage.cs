@@ -101,7 +101,7 @@ namespace Sidelines.App.Page
 						App.PeriodicRefreshService.Stop();
 					}
 
-					await App.Page.UnknownManagerPage.NavigateTo(addToHistory: true, clearPageHistory: true);
+					await App.Page.UnknownManagerPage.NavigateTo();
 					return;
 				}
 
@@ -124,12 +124,12 @@ namespace Sidelines.App.Page
 				{
 					Notify(
 						$"Status code: {errorResultCodeAfterStartPackage}. If problem please send this code to support@game.example",
-						errorDurationSeconds: 5);
+						5);
 
 					await Task.Delay(5000);
 				}
 
-				if (Data.ClubInfo.ResultCode == ResultCode.INVALID_MANAGER)
+				if (Data.ClubInfo.ResultCode == ResultCode.ManagerIdInvalid)
 				{
 					LogInitStep("ClubInfo RC: invalid mgr");
 
@@ -146,7 +146,7 @@ namespace Sidelines.App.Page
 
 					// Case: The manager was never created.
 					LogInitStep("Boot with no mgr id, assume new mgr");
-					await App.Page.UnknownManagerPage.NavigateTo(addToHistory: true, clearPageHistory: true);
+					await App.Page.UnknownManagerPage.NavigateTo();
 					return;
 				}
 
@@ -161,7 +161,7 @@ namespace Sidelines.App.Page
 					"Init: App.DmClubInfo to get ClubInfo from startpackage evt");
 
 				#region Unlikely but possible responses from server.
-				if (ClubInfo?.ResultCode != ResultCode.SUCCESS)
+				if (ClubInfo?.ResultCode != ResultCode.Success)
 				{
 					LogInitStep($"Boot RC {ClubInfo?.ResultCode}");
 					await HandleError(ClubInfo, errorResultCodeAfterStartPackage);
@@ -191,7 +191,7 @@ namespace Sidelines.App.Page
 
 				if (Data.ClubInfo.ShouldChooseStartingPlayers)
 				{
-					await App.Page.TeamIntroductionPage.NavigateTo(addToHistory: true, clearPageHistory: true);
+					await App.Page.TeamIntroductionPage.NavigateTo();
 					return;
 				}
 
@@ -263,16 +263,16 @@ namespace Sidelines.App.Page
 					await Task.Delay(3000);
 
 					// Close all and keep pub chat open
-					await Toolkit.CloseAllPopupsAsync(keepPubChatOpen: true);
+					await Toolkit.CloseAllPopupsAsync();
 
-					await Toolkit.ShowMatchAsync(Toolkit.LastMatch);
+					await Toolkit.ShowMatchAsync(Toolkit.LastMatch, false, false);
 
 					return;
 				}
 
 				_initCompleteAt = DateTime.Now;
 
-				await App.Page.HomeTabOverview.NavigateTo(addToHistory: false);
+				await App.Page.HomeTabOverview.NavigateTo();
 			});
 		}
 
@@ -286,7 +286,7 @@ namespace Sidelines.App.Page
 					"Welcome to D1!" + Environment.NewLine +
 					"Feature unlocked: Season missions" + Environment.NewLine +
 					"Check out league season rewards for more info!",
-					flaggedAsImportant: true);
+					flagAsNew: true);
 			}
 		}
 
@@ -313,7 +313,7 @@ namespace Sidelines.App.Page
 					&& ClubInfo.Pub.IsNotEmpty() 
 					&& Data?.IsMaintenance == false 
 					&& (App.MainPage == App.Page.HomeTabContainer || Toolkit.IsInPub),
-				after: Data.UpdatePubChat);
+				runFunc: Data.UpdatePubChat);
 
 			// Only run query based on ClubInfo status, not today.
 			App.PeriodicRefreshService.AddJob("PubInfoRefresh", 60,
@@ -321,37 +321,37 @@ namespace Sidelines.App.Page
 					&& Pref?.HidePubWidget == false
 					&& ClubInfo.Pub.IsNotEmpty() 
 					&& Data?.IsMaintenance == false,
-				after: Data.UpdatePubInfo);
+				runFunc: Data.UpdatePubInfo);
 
 			App.PeriodicRefreshService.AddJob("PeriodicPlayerListRefresh", 62,
 				async () => await CanWorkAsync()
 					&& Data?.IsMaintenance == false,
-				after: Data.UpdatePlayerList);
+				runFunc: Data.UpdatePlayerList);
 
 			App.PeriodicRefreshService.AddJob("GetNewRecentTransfersData", 10,
 				async () => await CanWorkAsync()
 					&& Pref?.HideRecentTransfersWidget == false
 					&& Data?.IsMaintenance == false,
-				after: Data.UpdateRecentTransfers);
+				runFunc: Data.UpdateRecentTransfers);
 
 			App.PeriodicRefreshService.AddJob("UpdateNewRecentTransfersFeed", 5,
 				async () => await CanWorkAsync()
 					&& await IsOnPageSafeAsync(App.Page.HomeTabOverview),
-				after: App.Page.HomeTabOverview.UpdateRecentTransfersFeed);
+				runAction: App.Page.HomeTabOverview.UpdateRecentTransfersFeed);
 
 			App.PeriodicRefreshService.AddJob("TournamentInfoRefresh", 30,
 				async () => await CanWorkAsync()
-					&& Data?.IsMaintenance == false, after: Data.UpdateTournament);
+					&& Data?.IsMaintenance == false, runFunc: Data.UpdateTournament);
 
 			App.PeriodicRefreshService.AddJob("PeriodicSpotlightRefresh", 64,
 				async () => await CanWorkAsync()
 					&& Data?.IsMaintenance == false,
-				after: Data.UpdateSpotlight);
+				runFunc: Data.UpdateSpotlight);
 
 			App.PeriodicRefreshService.AddJob("WeeklyChallengeInfoRefresh", 60,
 				async () => await CanWorkAsync()
 					&& Data?.IsMaintenance == false,
-				after: () =>
+				runAction: () =>
 				{
 					Data.UpdateWeeklyChallengeInfo();
 				});
@@ -359,7 +359,7 @@ namespace Sidelines.App.Page
 			App.PeriodicRefreshService.AddJob("MyDivisionRefresh", 66,
 				async () => await CanWorkAsync()
 					&& Data?.IsMaintenance == false, 
-				after: Data.UpdateMyDivision);
+				runFunc: Data.UpdateMyDivision);
 
 			#endregion
 
@@ -378,12 +378,12 @@ namespace Sidelines.App.Page
 			#region Wake every 1 second
 
 			App.PeriodicRefreshService.AddJob("RunScheduler", 1,
-				async () => await CanWorkAsync(false) && Data?.IsMaintenance == false,
-				after: App.Scheduler.ProcessScheduledTasks);
+				async () => await CanWorkAsync() && Data?.IsMaintenance == false,
+				runAction: App.Scheduler.ProcessScheduledTasks);
 
 			App.PeriodicRefreshService.AddJob("CheckForEventCodes", 8,
 				async () => await CanWorkAsync() && Data?.IsMaintenance == false,
-				after: App.Api.GetAndHandleNewEventCodes);
+				runAction: App.Api.GetAndHandleNewEventCodes);
 
 			#endregion
 
@@ -394,7 +394,7 @@ namespace Sidelines.App.Page
 							&& Toolkit.GetTimeOnCurrentTabInSec() >= 60
 							&& App.Page.HomeTabOverview?.HasBeenLoadedAndNavigatedTo == true
 							&& AndroidHooks.IsAppVisible(), 
-				after: () =>
+				runAction: () =>
 				{
 					try
 					{

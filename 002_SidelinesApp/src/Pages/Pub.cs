@@ -8,6 +8,7 @@ using Sidelines.App.Page.Base;
 using Sidelines.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using static Xamarin.Forms.GridLength;
 using LayoutOptions = Xamarin.Forms.LayoutOptions;
 
 namespace Sidelines.App.Page
@@ -51,7 +52,7 @@ namespace Sidelines.App.Page
         /// <summary>
         /// The constructor method.
         /// </summary>
-        public Pub() : base(setPaddingBottom: false, setPaddingTop: true)
+        public Pub() : base(false, true)
         {
             BackPage = App.Page.HomeTabOverview;
 
@@ -78,14 +79,14 @@ namespace Sidelines.App.Page
                 isMuted: IsMuted
             );
 
-            this._dmPopIns = new DmPopIns(buildPopInsAsync: BuildPopInsStackAsync);
+            this._dmPopIns = new DmPopIns(createViewFunc: BuildPopInsStackAsync);
 
             this._newPubOrchestrator = new NewPubOrchestrator(
-                targetStack: stackButtons,
-                insertNameInChatBox: InsertNameInChatBox,
-                toggleMute: ToggleMute,
-                isMuted: IsMuted,
-                scrollToEnd: ScrollToEnd
+                container: stackButtons,
+                insertNameIntoTextBoxFunc: InsertNameInChatBox,
+                toggleMuteAction: ToggleMute,
+                isMutedFunc: IsMuted,
+                scrollChatToEndAction: ScrollToEnd
             );
 
             Xamarin.Forms.Label title = BigHeaderLabel("")
@@ -182,7 +183,7 @@ namespace Sidelines.App.Page
         {
             Pref.ThePubEnableAutoScroll = !Pref.ThePubEnableAutoScroll;
 
-            this.Notify("Scroll to end on update " + (Pref.ThePubEnableAutoScroll ? "ON" : "OFF"), removeTopPage: 1, invertColors: Pref.ThePubEnableAutoScroll, alsoOnPageUnderneath: !Pref.ThePubEnableAutoScroll);
+            this.Notify("Scroll to end on update " + (Pref.ThePubEnableAutoScroll ? "ON" : "OFF"), 1, useGreenBorders: Pref.ThePubEnableAutoScroll);
 
             UpdateAutoScrollIconColor();
 
@@ -292,7 +293,7 @@ namespace Sidelines.App.Page
                         ElroFenLink("times-circle", () =>
                         {
                             this._dmPopIns.DeleteChatEntryId(entryIdVar.Data);
-                        }, doCooldown: true, containsIcon: false, cooldownMs: 500)
+                        }, clickDisableDurationMs: 500)
                             .NoClickCooldown()
                             .RedLink()
                             .FaSolid().Opacity(0.8)
@@ -331,7 +332,7 @@ namespace Sidelines.App.Page
 
                 // Show the match on the page
                 await Toolkit.ShowMatchAsync(matchResult,
-                    handleOwnManagerMatch: true, showMatchResultPopUpAtEnd: false, holdMatchPage: true);
+                    true, false, true);
             }
             else if (matchResult.ResultCode == 570)
             {
@@ -541,7 +542,7 @@ namespace Sidelines.App.Page
                 + Environment.NewLine,
                 "Optional invitation message",
                 "Invite",
-                "Cancel", null, maxCharacters: 45);
+                "Cancel", null, maxLength: 45);
 
             if (invitationMessage == null)
                 return;
@@ -690,7 +691,7 @@ namespace Sidelines.App.Page
 
                     App.PeriodicRefreshService.RunNow("PubInfoRefresh");
 
-                    await Toolkit.CloseAllPopupsAsync(updateCurrentPage: false);
+                    await Toolkit.CloseAllPopupsAsync();
 
                     await App.Page.HomeTabOverview.NavigateTo();
                 }

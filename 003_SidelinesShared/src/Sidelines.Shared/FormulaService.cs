@@ -94,7 +94,7 @@ namespace Sidelines.Shared
         public static long GetPricePaidRaiseReset(int wage, int numLeagueGamesLeftBeforeRaiseResetFree) =>
             Convert.ToInt64(1d * wage * numLeagueGamesLeftBeforeRaiseResetFree);
 
-        public static (double wageMpRaisedTo, double performanceMpSecondTime) GetRaisedWageMpAndPerfMp(short raiseLvl)
+        public static (double wageMpRaisedTo, double perfMp) GetRaisedWageMpAndPerfMp(short raiseLvl)
         {
             var wageMpRaisedTo = 1d;
             var performanceMpThisTime = 1d;

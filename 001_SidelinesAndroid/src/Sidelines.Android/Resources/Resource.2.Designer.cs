@@ -4,6 +4,12 @@ namespace Sidelines.Android
 {
 	public partial class Resource
 	{
+		public partial class Drawable
+		{
+			public const int notif_large = 2131230720;
+			public const int notif_small = 2131230721;
+		}
+
 		public partial class Styleable
 		{
 			private Styleable()

@@ -87,7 +87,7 @@ namespace Sidelines.App.Builder
                 .Add(divisionId <= 0
                     ? WhiteHeaderLabel(teamName).HorizCenter().MarginTop(-20)
                     : LabelFromSpans(Span(teamName, true).FontSize(17), Span($"\u00A0\u00A0D{divisionId}").Color(ColorLighterGray),
-                        divisionPos >= 1 ? Span($"\u00A0#{divisionPos}", fontSize: -2).Color(ColorLighterGray) : null
+                        divisionPos >= 1 ? Span($"\u00A0#{divisionPos}", fontSizeAdjustment: -2).Color(ColorLighterGray) : null
                     ).MarginTop(-20).HorizCenter());
             if (publicInfo?.ManagerTags?.HasItems() == true)
             {
@@ -219,7 +219,7 @@ namespace Sidelines.App.Builder
                 var merit = merits[i];
                 if (merit.IncludeInMainList && merit.IsClaimed && !merit.IsDisabled)
                 {
-                    var meritStack = await App.MeritFetcher.BuildMeritBarebonesAsync(merit, false, false, customClaimedMeritIds: customClaimedMeritIds);
+                    var meritStack = await App.MeritFetcher.BuildMeritBarebonesAsync(merit, false, false, customMeritsToUse: customClaimedMeritIds);
                     stack.Add(BoxHeader(merit.Title));
                     stack.Add(meritStack.ToSmoothFrame(padding: 2));
                     if (i < merits.Count - 1)
@@ -261,7 +261,7 @@ namespace Sidelines.App.Builder
 
             if (metalRankId != null)
             {
-                stack.Add(MetalRankImage(metalRankId.Value).MarginRight());
+                stack.Add(MetalRankImage(metalRankId.Value).AirRightSmall());
             }
 
             // labels
@@ -290,8 +290,8 @@ namespace Sidelines.App.Builder
             }
             spans.AddMany(
                 Span($"{Environment.NewLine}{teamName}").Color(teamColor ?? ColorVeryLightGray),
-                divisionId < 1 ? null : Span($"\u00A0\u00A0D{divisionId}", fontSize: -2).Color(ColorLighterGray),
-                divisionPos < 1 ? null : Span($"\u00A0#{divisionPos}", fontSize: -2).Color(ColorLighterGray));
+                divisionId < 1 ? null : Span($"\u00A0\u00A0D{divisionId}", fontSizeAdjustment: -2).Color(ColorLighterGray),
+                divisionPos < 1 ? null : Span($"\u00A0#{divisionPos}", fontSizeAdjustment: -2).Color(ColorLighterGray));
             var labelStack = stack.Add(LabelFromSpans(spans).AirRight());
 
             if (actionElement != null)
@@ -336,7 +336,7 @@ namespace Sidelines.App.Builder
                 {
                     grid.AddRow().Add(ElroFenLink(
                         merit.Description ?? "",
-                        async () => await Popup((await App.MeritFetcher.BuildMeritBarebonesAsync(merit, false, true, overdueAnnouncement: null, customClaimedMeritIds: null)).ToPopup())).HorizCenter().TailTruncate().AirLeftSmall().AirRightSmall());
+                        async () => await Popup((await App.MeritFetcher.BuildMeritBarebonesAsync(merit, false, true)).ToPopup())).HorizCenter().TailTruncate().AirLeftSmall().AirRightSmall());
                 }
             }
 

@@ -114,32 +114,14 @@ namespace Sidelines.App.Builder
             });
 
             var popupContent = Selector("Select player to compare to", otherPlayersOfSameRole, null,
-                nameToCompareTask =>
-                {
-                    switch (nameToCompareTask == optionIdEndComparison)
-                    {
-                        case false:
-                            {
-                                var otherPlayer = playerListCopy.FirstOrDefault(p => p.Guid == nameToCompareTask);
-
-                                if (otherPlayer != null)
-                                {
-                                    BuildCompareToPopup(otherPlayer, player.Skills, nameToCompareTo: player.FullName, allowNavigating: allowNavigating, statOffsets: statOffsets,
-                                        allowCompare: allowCompare, allowLinking: allowLinking);
-                                }
-
-                                break;
-                            }
-                        case true:
-                            {
-                                BuildCompareToPopup(player, skillsToCompareTo, allowNavigating: allowNavigating, statOffsets: statOffsets, isMyPlayer: isMyPlayer,
-                                    showActionMenuForMyPlayer: showActionMenuForMyPlayer, renameAction: renameAction, raiseAction: raiseAction,
-                                    listUnListAction: listUnListAction, sackAction: sackAction, allowCompare: allowCompare, allowLinking: allowLinking,
-                                    hideInjuryAndBanInfo: hideInjuryAndBanInfo, playersToSwipeTo: playersToSwipeTo, playerGuidsAndWagesToSwipeTo: playerGuidsAndWagesToSwipeTo);
-                                break;
-                            }
-                    }
-                }
+                nameToCompareTask => OnComparedPlayerSelected(nameToCompareTask, optionIdEndComparison, playerListCopy,
+                    otherPlayer => otherPlayer != null
+                        ? BuildAsync(otherPlayer, skillsToCompareTo: player.Skills, nameToCompareTo: player.FullName, allowNavigating: allowNavigating, statOffsets: statOffsets,
+                            allowCompare: allowCompare, allowLinking: allowLinking)
+                        : BuildAsync(player, skillsToCompareTo: skillsToCompareTo, allowNavigating: allowNavigating, statOffsets: statOffsets, isMyPlayer: isMyPlayer,
+                            showActionMenuForMyPlayer: showActionMenuForMyPlayer, renameAction: renameAction, raiseAction: raiseAction,
+                            listUnListAction: listUnListAction, sackAction: sackAction, allowCompare: allowCompare, allowLinking: allowLinking,
+                            hideInjuryAndBanInfo: hideInjuryAndBanInfo, playersToSwipeTo: playersToSwipeTo, playerGuidsAndWagesToSwipeTo: playerGuidsAndWagesToSwipeTo))
             );
 
             await this.Popup(popupContent.ToPopup());

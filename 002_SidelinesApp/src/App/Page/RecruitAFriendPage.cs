@@ -121,10 +121,10 @@ namespace Sidelines.App.Page {
             Toolkit.ShouldKeepSpinning = true;
             await SpinnerStartAsync("Storing referral code...");
             var resp = await App.Api.SetMyReferralCode(code);
-            if (resp.ResultCode == ApiRetVal.InvalidReferralCode) {
+            if (resp.ResultCode == Sidelines.Shared.ResultCode.ReferralCodeInvalid) {
                 await Popup("Code format invalid", $"Enter {MyReferralCodeMinLength} - {MyReferralCodeMaxLength} digits and/or letters (A to Z)"); return;
             } 
-            if (resp.ResultCode == ApiRetVal.ReferralCodeTaken) {
+            if (resp.ResultCode == Sidelines.Shared.ResultCode.ReferralCodeInUse) {
                 await Popup("Code in use", "Sorry - someone else is using this code. Please choose a different code."); return;
             }
             if (!await ContinueWithAsync(resp, true))  return;

@@ -12,7 +12,7 @@ namespace Sidelines.App.Page
 {
 	public class SettingsPage : Base.ElroFenContentPage
 	{
-		public SettingsPage() : base(shouldShowNotifier: true, shouldShowHeader: true)
+		public SettingsPage() : base(true, true)
 		{
 			this.BackPage = this.App.Page.HomeTabOverview;
 
@@ -35,12 +35,12 @@ namespace Sidelines.App.Page
 						this.CreateEnableRosterExtraRolesCheckbox().AirAboveSmall(),
 						this.CreateEnableRosterStarsCheckbox().AirAboveSmall(),
 						this.CreateHighlightLineupInDataViewCheckbox().AirAboveSmall(),
-						this.CreateEnablePlayerPerfColumnCheckbox().AirAboveSmall()).ToSmoothFrame(HasShadow: false))
+						this.CreateEnablePlayerPerfColumnCheckbox().AirAboveSmall()).ToSmoothFrame(hasShadow: false))
 
 					.Add(this.BoxHeader("Manager Stars & Badges").AirAboveBig())
 					.Add(this.StackVertical.Add(this.CreatePinkBadgeCheckbox(),
 						this.CreateSupporterBadgeCheckbox().AirAboveSmall(),
-						this.CreatePremiumBadgeCheckbox().AirAboveSmall()).ToSmoothFrame(HasShadow: false))
+						this.CreatePremiumBadgeCheckbox().AirAboveSmall()).ToSmoothFrame(hasShadow: false))
 
 					.Add(this.BoxHeader("Notifications (Beta)").AirAboveBig())
 					.Add(this.StackVertical.Add(
@@ -50,23 +50,23 @@ namespace Sidelines.App.Page
 						this.CreateNotifyAboutScoutingMissionCompleteCheckbox().AirAboveSmall(),
 						this.CreateNotifyAboutStadiumUpgradeCompleteCheckbox().AirAboveSmall(),
 						this.CreateNotifyAboutSponsorshipDealExpiresSoonCheckbox().AirAboveSmall()
-					).ToSmoothFrame(HasShadow: false))
+					).ToSmoothFrame(hasShadow: false))
 
 					.Add(this.BoxHeader("Misc feature toggles").AirAboveBig())
 					.Add(this.StackVertical.Add(this.CreateEnableTacticsGoToPageButtonCheckbox(),
 						this.CreateDisableInternetConnectionDownNotificationCheckbox().AirAboveSmall(),
 						this.CreatePremiumAutoDailyOnOffCheckbox().AirAboveSmall(),
 						this.CreateHidePubWidgetCheckbox().AirAboveSmall(),
-						this.CreateHideRecentTransfersWidgetCheckbox().AirAboveSmall()).ToSmoothFrame(HasShadow: false))
+						this.CreateHideRecentTransfersWidgetCheckbox().AirAboveSmall()).ToSmoothFrame(hasShadow: false))
 
 					.Add(this.BoxHeader("Interaction").AirAboveHuge())
 					.Add(this.StackVertical.Add(this.CreateDisableVibrationsCheckbox(),
 						this.CreateConfirmCampCheckbox().AirAboveSmall(),
-						this.CreateConfirmTrainingCheckbox().AirAboveSmall()).ToSmoothFrame(HasShadow: false))
+						this.CreateConfirmTrainingCheckbox().AirAboveSmall()).ToSmoothFrame(hasShadow: false))
 
 					.Add(this.BoxHeader("Privacy").AirAboveBig())
 					.Add(this.StackVertical.Add(this.CreateKeepMyMeritsPrivateCheckbox(),
-						this.CreateDontPubPostAboutMyMatchesCheckbox().AirAboveSmall()).ToSmoothFrame(HasShadow: false));
+						this.CreateDontPubPostAboutMyMatchesCheckbox().AirAboveSmall()).ToSmoothFrame(hasShadow: false));
 
 				AddServerSelector(layout);
 				layout.Add(HugeAir.VertiEndExp());

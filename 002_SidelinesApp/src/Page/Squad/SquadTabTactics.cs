@@ -34,7 +34,7 @@ namespace Sidelines.App.Page.Squad
         private readonly ElroFenNeoButton _btnGoToMatch;
         private Xamarin.Forms.Entry _ruleConfigFirstEntry;
 
-        public SquadTabTactics() : base(hasHeaderSlot: true, hasAdContainer: true)
+        public SquadTabTactics() : base(true, true)
         {
             Title = "TACTICS";
             TabContainer = App.Page.SquadTabContainer;
@@ -217,7 +217,7 @@ namespace Sidelines.App.Page.Squad
                 container.Margin = new Thickness(0, sidesMargin, 0, bottomMargin);
                 container.HorizontalOptions = LayoutOptions.Center;
 
-                container.Add(CircleWithText(role, 15, backgroundColor: ColorOrange, textColor: Color.Black));
+                container.Add(CircleWithText(role, 15, circleColor: ColorOrange, textColor: Color.Black));
 
                 container.Add(Label(name.TrimSafe(), null, false, default, true).NoWrap().HorizCenter().AirLeftSmall().AirRightSmall().NoWrap());
 
@@ -370,7 +370,7 @@ namespace Sidelines.App.Page.Squad
         private StackLayout GetPlaystyleSelector(byte positionId, string positionName, List<SelectListOption> selectOptions) => Selector("Select " + positionName.ToLowerSafe() + " playstyle",
             selectOptions,
             playStyleId => OnPlaystyleSelected(positionId, (byte)playStyleId),
-            infoLines: new List<string>
+            informationTexts: new List<string>
             {
                 "A focus on offense instructs the team to take bigger risks and attempt to create more goal chances.",
                 string.Empty,
@@ -493,8 +493,8 @@ namespace Sidelines.App.Page.Squad
                 {
                     var lowerPriorityLink = ElroFenLink("arrow-down", async () => await LowerRulePriorityAsync(idx))
                         .FaSolid()
-                        .MarginTop(sixteenthsOfEm: 2)
-                        .MarginRight(sixteenthsOfEm: 6);
+                        .MarginTop(2)
+                        .MarginRight(6);
 
                     ruleListGrid.Add(lowerPriorityLink.HorizEnd())
                         .AddToPrevCell(CreateHitbox(lowerPriorityLink, widthRequest: 25, heightRequest: 20).HorizEnd());
@@ -504,7 +504,7 @@ namespace Sidelines.App.Page.Squad
                     ruleListGrid.Add(Placeholder);
                 }
 
-                var toggleLink = ElroFenLink("pause", async () => await ToggleRulePaused(idx)).FaSolid().MarginTop(sixteenthsOfEm: 2).AirRightSmall();
+                var toggleLink = ElroFenLink("pause", async () => await ToggleRulePaused(idx)).FaSolid().MarginTop(2).AirRightSmall();
                 toggleLink.Color(rule.IsDisabled ? ColorRed : ColorVeryLightGray);
                 toggleLink.FlashColor(rule.IsDisabled ? ColorVeryLightGray : ColorRed);
                 ruleListGrid.Add(toggleLink.HorizEnd())
@@ -568,7 +568,7 @@ namespace Sidelines.App.Page.Squad
         private async Task OnRuleIdToAddChosenAsync(int iRuleId)
         {
             // prev popup (rule selector) should be closed before opening a new one.
-            await Toolkit.CloseLastPopupAsync(playChime: false);
+            await Toolkit.CloseLastPopupAsync();
 
             var ruleId = byte.TryParse(iRuleId.ToString(), out byte intKey) ? intKey : (byte)0;
 
@@ -796,7 +796,7 @@ namespace Sidelines.App.Page.Squad
 
                             UpdateAndShowRuleDescripton();
 
-                        }, false, false, 0).MarginBottom(sixteenthsOfEm: 3).AirLeftMedium();
+                        }, false, false, 0).MarginBottom(3).AirLeftMedium();
 
                         orMoreToggleIcon = ElroFenLink("exchange-alt", () =>
                         {
@@ -810,7 +810,7 @@ namespace Sidelines.App.Page.Squad
 
                             UpdateAndShowRuleDescripton();
 
-                        }, false, false, 0).FaSolid().MarginBottom(sixteenthsOfEm: 2).Smaller().Smaller();
+                        }, false, false, 0).FaSolid().MarginBottom(2).Smaller().Smaller();
 
 
                         if (currentParameterValues.Length > newRule.IdxOrMoreGoals)
@@ -1156,7 +1156,7 @@ namespace Sidelines.App.Page.Squad
                 {
                     await SpinnerStopAsync();
                 }
-            }).MarginLeft(sixteenthsOfEm: -4);
+            }).MarginLeft(-4);
 
             return Grid(GridLength.Auto, GridLength.Star).AddRow().AddToAllCells(BoxHeader("Injury substitutions", MoreInfoLink(CreateSubHighestRatingInsteadOfLowestShirtPopup, null))
                 .AirBelowSmall()).AddRow().Add(checkbox).Add(Label("Choose subs by rating instead of shirt").VertiCenter());

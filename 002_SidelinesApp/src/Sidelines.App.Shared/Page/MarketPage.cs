@@ -380,7 +380,7 @@ namespace Sidelines.App.Page
                 switch (this._currentSortMode)
                 {
                     case MarketPage.SortMode.Rating:
-                        playersOrdered = ((IEnumerable<PlayerForSaleVm>)this._lastSearchResult.PlayersForSale).OrderByDescending<PlayerForSaleVm, int>((Func<PlayerForSaleVm, int>)(p => DmCustomRating.CustomRatingOrDefault((PlayerVm)p)));
+                        playersOrdered = ((IEnumerable<PlayerForSaleVm>)this._lastSearchResult.PlayersForSale).OrderByDescending<PlayerForSaleVm, int>((Func<PlayerForSaleVm, int>)(p => DmCustomRating.CustomRatingOrDefault(p)));
                         break;
                     case MarketPage.SortMode.Vitality:
                         playersOrdered = ((IEnumerable<PlayerForSaleVm>)this._lastSearchResult.PlayersForSale).OrderByDescending<PlayerForSaleVm, byte>((Func<PlayerForSaleVm, byte>)(p => p.Vitality));
@@ -435,7 +435,7 @@ namespace Sidelines.App.Page
             else
             {
                 StackLayout popup = await this.PlayerViewBuilder.BuildAsync((PlayerVm)playerVm, false, false, true, 0, null, null, null, null, null, null, true, true, null, true, null, playersToSwipeTo.Select<PlayerForSaleVm, (Guid, int)>((Func<PlayerForSaleVm, (Guid, int)>)(x => (x.PlayerGuid, x.Wage))).ToList<(Guid, int)>(), true, -1.0, new int?(wageInListing));
-                await this.Popup((View)popup);
+                await this.Popup(popup);
             }
         }
 

@@ -16,7 +16,7 @@ using Xamarin.Forms;
 
 namespace Sidelines.App.Builder
 {
-    public class PlayerViewBuilder : ElroFenContentPage
+    public partial class PlayerViewBuilder : ElroFenContentPage
     {
         #region CustomRating
         private async void OpenCustomRatingFormulaPopup(byte positionId, bool allowNavigation, ViewModels.PlayerVm? customPlayer = null)
@@ -24,69 +24,102 @@ namespace Sidelines.App.Builder
             if (customPlayer == null)
             {
                 await SpinnerStartAsync("Loading...");
-                var response = await App.Api.GetShallowMyPlayerList();
+                var response = await App.Api.GetPlayerList();
                 await SpinnerStopAsync();
 
                 if (!await ContinueWithAsync(response))
                     return;
 
-                var result = await new PlayerSkillFormulaController(App.Partition.PlayerState.CollateMyPlayers(response.ClubPlayerList))
-                    .PrepareSkillFormulaEditorAsync((PositionFmt)positionId);
-                if (result?.Success != true)
-                    return;
+                DmCustomRating.LoadDataForPosition(positionId, response.Players);
             }
             else
             {
-                var result = await new PlayerSkillFormulaController(customPlayer)
-                    .PrepareSkillFormulaEditorAsync((PositionFmt)positionId);
-                if (result?.Success != true)
-                    return;
+                DmCustomRating.LoadDataForPosition(positionId, new List<ViewModels.PlayerVm>(), customPlayer);
             }
 
-            var pager = new SkillFormulaPagerWrapper(this);
+            Pref.HasOpenedCustomizeRatingDialog = true;
+
+            var pager = new SkillFormulaPagerWrapper(this, allowNavigation, customPlayer);
             await pager.RenderAsync();
 
-            var pnlTitle = new GradientStackLayout(this)
-            { Padding = 5 }
-            .AddVert(labelAirBelow: 4, 
-                new LabelFmt(this, "Build " + ((PositionFmt)positionId).GetPositionName()).SemiBold().UpperSmall().ColorLightGray().AsView(),
+            var pnlTitle = StackVertical
+            .Add(
+                LightGrayLabel("Build " + SharedConsts.Position.PositionName(positionId)).UpperSmall().AirBelowTiny(),
                 pager.PagerBar);
-            
 
-            Grid pnlTitleContainer = null!;
-            var pnlContainer = BuildGridRowsAuto(Colour.Background,
-                this.NewRow(string.Empty),
-                this.NewRow(string.Empty, AbsoluteGridLength.Auto),
-                this.NewRow(string.Empty))
-                .Add(0, pnlTitleContainer = BuildGridColumnsAuto(pnlTitle)
-                    .MakeDraggableGesture(new ContentViewFmt(this), onPanning: (part, _, coord) =>
-                    {
-                        if (part == GestureStatus.Completed)
-                        {
-                            var delayed = Task.Factory.StartNew(() =>
-                            {
-                                Thread.Sleep(ToolkitConsts.PopupShortRetryMs);
-                                MainThread.BeginInvokeOnMainThread(() => pnlTitleContainer.PositionRelativeY(Convert.ToInt32(coord.TotalY * -1)));
-                            });
-                        }
-                        else
-                        {
-                            Task.Factory.StartNew(() =>
-                                MainThread.BeginInvokeOnMainThread(() => pnlTitleContainer.PositionRelativeY(Convert.ToInt32(coord.TotalY * -1))))
-                            .ConfigureAwait(false);
-                        }
-                    }))
-                .Add(1, BuildCaption(ToolkitConsts.Pop.CustomRatingFormula.Caption).Center())
-                .Add(2, BuildScrollableStackContainer(pager.Frame));
+            var pnlContainer = BuildPopupContainer()
+                .Add(pnlTitle,
+                    Label().MapText(nameof(DmCustomRating.ImportanceLabelText), DmCustomRating).AirAboveSmall().AirBelowSmall(),
+                    pager.Frame);
 
-            var popup = new PopupPage().WithShadow()
-                .WithContent(pnlContainer
-                    .WithGestureBackgroundTap(async () =>
+            await Popup(pnlContainer);
+        }
+
+        // The custom rating editor of the loaded position: links to the other positions, and the importance of each skill
+        private class SkillFormulaPagerWrapper
+        {
+            private readonly PlayerViewBuilder _page;
+            private readonly bool _allowNavigation;
+            private readonly ViewModels.PlayerVm? _customPlayer;
+
+            public SkillFormulaPagerWrapper(PlayerViewBuilder page, bool allowNavigation, ViewModels.PlayerVm? customPlayer)
+            {
+                _page = page;
+                _allowNavigation = allowNavigation;
+                _customPlayer = customPlayer;
+            }
+
+            public View PagerBar { get; private set; } = null!;
+
+            public View Frame { get; private set; } = null!;
+
+            public Task RenderAsync()
+            {
+                var p = _page;
+                var dm = p.DmCustomRating;
+
+                PagerBar = p.StackHorizontal.HorizCenter().Add(
+                    PositionLink("GK", 1, nameof(dm.PosGkColor)),
+                    PositionLink("DEF", 2, nameof(dm.PosDefColor)),
+                    PositionLink("MID", 3, nameof(dm.PosMidColor)),
+                    PositionLink("ATT", 4, nameof(dm.PosAttColor)),
+                    p.CreatePauseCustomRatingLink());
+
+                var skills = p.Grid(GridLength.Auto, GridLength.Star, GridLength.Auto);
+
+                for (byte skillId = 1; skillId <= 7; skillId++)
+                {
+                    var id = skillId;
+                    skills.AddRow()
+                        .Add(p.Label(p.GetSkillName(id)).VertiCenter().AirRight())
+                        .Add(p.Slider(args => p.OnSliderChanged(id, args), 0, 100, dm.GetWeightPctInSelectedPosition(id), p.OnSliderSettled))
+                        .Add(p.Label().MapText(dm.GetPropNameForSkillWeightText(id), dm).VertiCenter().AirLeft());
+                }
+
+                Frame = p.StackVertical.Add(
+                    p.StackHorizontal.HorizCenter().Add(
+                        p.CreamLabel().MapText(nameof(dm.PlayerName), dm).AirRight(),
+                        p.Label().MapText(nameof(dm.PlayerCustomRatingText), dm)),
+                    skills.AirAboveSmall(),
+                    p.StackHorizontal.Add(p.Checkbox(p.Pref.CustomRatingWeightByMastery, p.AllowRaisesDeltaChanged),
+                        p.Label("Regard role mastery").VertiCenter(), p.MoreInfoLink(p.AboutRegardRoleMastery).VertiCenter()),
+                    p.StackHorizontal.Add(p.Checkbox(p.Pref.CustomRatingNormalize, p.AllowRaisesLevelChanged),
+                        p.Label("Shrink Custom Rating").VertiCenter(), p.MoreInfoLink(p.AboutDivide).VertiCenter()),
+                    p.MoreInfoLink(() => p.CreateAboutCustomRatingPopup(_allowNavigation)).HorizCenter());
+
+                return Task.CompletedTask;
+            }
+
+            private ElroFenLink PositionLink(string text, byte positionId, string colorPropName)
+            {
+                return _page.ElroFenLink(text, async () =>
                     {
-                        await PopPopupAsync();
-                    }))
-                .DisableBackgroundHide(false);
-            await Popup(popup);
+                        await _page.Toolkit.CloseLastPopupAsync(true);
+                        _page.OpenCustomRatingFormulaPopup(positionId, _allowNavigation, _customPlayer);
+                    })
+                    .MapColor(colorPropName, _page.DmCustomRating)
+                    .AirRight();
+            }
         }
 
         private ElroFenLink CreatePauseCustomRatingLink()
@@ -219,7 +252,7 @@ namespace Sidelines.App.Builder
                     Span((wageToShow * .25).ToInt().ShortNum()).Cream(),
                     Span(" per match")
                 ),
-                InfoLabel("Base wage is determined by Rating", color: ColorGreen).AirAboveMedium()
+                InfoLabel("Base wage is determined by Rating", iconColor: ColorGreen).AirAboveMedium()
             );
 
             return pnlContainer;
@@ -348,6 +381,7 @@ namespace Sidelines.App.Builder
             }).HorizCenter();
         }        
 
+#if false // LinkPlayer stands in App/Builder/PlayerViewBuilder.2.cs
         private async Task LinkPlayer(Guid playerGuid, string? playerName, bool allowNavigatingToPub)
         {
             await PopupConfirmationAsync("Link player?", "Display a link to view this player in your pub?",
@@ -370,6 +404,7 @@ namespace Sidelines.App.Builder
                     }
                 });
         }
+#endif
         #endregion
 
         #region PlayerSkillDescriptions

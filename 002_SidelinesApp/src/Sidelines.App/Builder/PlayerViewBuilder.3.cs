@@ -12,8 +12,11 @@ namespace Sidelines.App.Builder
 {
     public partial class PlayerViewBuilder : ElroFenContentPage
     {
-        async void ShowPerformanceListPopup()
+        async void ShowPerformanceListPopup(ViewModels.PlayerVm player, double myAvg, List<byte> myRatings, List<Guid> matchIds,
+            List<long> matchTimeUtcTicksList, List<string> myOpponentNames, bool showActionMenuForMyPlayer)
         {
+            var ivw = this;
+
             async Task<StackLayout> performanceList()
             {
                 var stack = ivw.StackVertical
@@ -41,11 +44,13 @@ namespace Sidelines.App.Builder
                         ivw
                             .OrangeLabel(ivw.Toolkit.IsWideScreen ? "Performance" : "Perform.")
                             .UpperSmall()
-                            .AirRightBig(),
+                            .AirRightBig())
+                    .Add(
                         ivw
                             .OrangeLabel("Date & time")
                             .UpperSmall()
-                            .AirRightBig(),
+                            .AirRightBig())
+                    .Add(
                         ivw
                             .OrangeLabel("Opponent")
                             .TailTruncate()
@@ -83,8 +88,10 @@ namespace Sidelines.App.Builder
                         .Add(
                             ivw
                                 .Bar(myBarWidth, rating.ToString(), barColor, barWidth)
-                                .AirRightBig(),
-                            ivw.Label(ivw.Toolkit.ServerUtcTicksToLocalTime(matchTimeUtcTicksList[i]).ShortDateTime()).VertiCenter().AirRightBig(),
+                                .AirRightBig())
+                        .Add(
+                            ivw.Label(ivw.Toolkit.ServerUtcTicksToLocalTime(matchTimeUtcTicksList[i]).ShortDateTime()).VertiCenter().AirRightBig())
+                        .Add(
                             ivw
                                 .StackHorizontal
                                 .Add(replayLink.AirRight(), ivw.Label(myOpponentNames[i]).TailTruncate())

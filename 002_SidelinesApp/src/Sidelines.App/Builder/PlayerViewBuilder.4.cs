@@ -10,6 +10,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using static Xamarin.Forms.GridLength;
 
 namespace Sidelines.App.Builder
 {

@@ -4,13 +4,16 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using Plugin.InAppBilling;
+using Rg.Plugins.Popup.Events;
 using Rg.Plugins.Popup.Extensions;
+using Rg.Plugins.Popup.Services;
 using Sharpnado.Shadows;
 using Sidelines.App.Domain;
 using Sidelines.App.Domain.Controls;
 using Sidelines.App.Extensions;
 using Sidelines.App.Page.Base;
 using Sidelines.App.Page.Match;
+using Sidelines.App.Service;
 using Sidelines.Shared;
 using Sidelines.ViewModels;
 using Xamarin.Essentials;
@@ -24,8 +27,8 @@ namespace Sidelines.App.Builder
     {
         public async Task<StackLayout> BuildAsync(
             PlayerVm player,
-            bool isMyPlayer,
-            bool showActionMenuForMyPlayer,
+            bool isMyPlayer = false,
+            bool showActionMenuForMyPlayer = false,
             bool includeGamesGoalsTransferStats = true,
             int roleMastery = 0,
             Action<Guid> renameAction = null,
@@ -92,7 +95,7 @@ namespace Sidelines.App.Builder
                 // to use margin, but that would also bring any action link to the side which is not what we want
                 positionSpans.Add(Span("  ").FontSize(16));
                 
-                positionSpans.Add(Span("plus-circle").FaSolid().FontSize(16).LinkColor().MakeClickable(BuildRolesPopupAsync));
+                positionSpans.Add(Span("plus-circle").FaSolid().FontSize(16).LinkColor().MakeClickable(async () => await ShowRoleMastery(isMyPlayer, player, showActionMenuForMyPlayer)));
 
                 var positionNameLbl = LabelFromSpans(positionSpans.ToArray());
                 
@@ -216,13 +219,7 @@ namespace Sidelines.App.Builder
                                         "Nick",
                                         async () =>
                                         {
-                                            await Popup(PlayerNamePopup.Get(
-                                                SharedConsts.LabelCharLimitForPlayerNames,
-                                                tcs => NickAsync(player, tcs, renameAction),
-                                                "Nickname",
-                                                player.GivenName,
-                                                "Give your player a nickname that will be used instead of the generated name",
-                                                true));
+                                            renameAction(player.Guid);
                                         },
                                         allowNav: true)
                                     .UpperSmall());
@@ -235,16 +232,7 @@ namespace Sidelines.App.Builder
                                         "Raise",
                                         async () =>
                                         {
-                                            if (player.IsForSale())
-                                            {
-                                                await UpdatePlayerAsync(
-                                                    new PlayerStatusRequest(this, player.Guid)
-                                                        {ListUnList = PlayerStatusRequest.ListUnListAction.UnList});
-                                            }
-
                                             raiseAction(player.Guid);
-
-                                            await Nav.SwitchToMyClub();
                                         },
                                         allowNav: true)
                                     .UpperSmall());
@@ -259,10 +247,6 @@ namespace Sidelines.App.Builder
                                         "Keep",
                                         async () =>
                                         {
-                                            await UpdatePlayerAsync(
-                                                new PlayerStatusRequest(this, player.Guid)
-                                                    {ListUnList = PlayerStatusRequest.ListUnListAction.UnList});
-
                                             listUnListAction(player);
                                         },
                                         allowNav: true).UpperSmall());
@@ -284,7 +268,7 @@ namespace Sidelines.App.Builder
 
                                     var description = LabelFromSpans(
                                         Span("Complete "),
-                                        Span($"[ {meritName} ]").MakeClickable(VisitProfilePage).Color(LinkColor),
+                                        Span($"[ {meritName} ]").MakeClickable(async () => await ShowMeritsTab()).Color(LinkColor),
                                         Span(" to unlock this feature!"));
 
                                     howToUnlockSellingPopup.Add(description.TextHorizCenter());
@@ -299,7 +283,7 @@ namespace Sidelines.App.Builder
                                 {
                                     howToUnlockSellingPopup.Add(BigAir);
                                     
-                                    howToUnlockSellingPopup.Add(ElroFenLink("Visit the Merits page", VisitProfilePage, allowNav: true).HorizCenter());
+                                    howToUnlockSellingPopup.Add(ElroFenLink("Visit the Merits page", async () => await ShowMeritsTab(), allowNav: true).HorizCenter());
                                 }
 
                                 playerActionMenu.Add(
@@ -307,7 +291,7 @@ namespace Sidelines.App.Builder
                                         "Sell",
                                         async () =>
                                         {
-                                            await Popup(PopupMessageNoTitle.Get(howToUnlockSellingPopup, Styling.PopupPageWidthNormal));
+                                            await Popup(howToUnlockSellingPopup);
                                         }, allowNav: true).UpperSmall());
                             }
                             else if (player.Rating < ClubInfo.MinRatingToListOnMarket)
@@ -320,7 +304,7 @@ namespace Sidelines.App.Builder
                                         "Sell",
                                         async () =>
                                         {
-                                            await this.DisplayAlertEx(
+                                            await Popup(
                                                 "Cannot be listed on the market",
                                                 cantSellReason);
                                         },
@@ -336,7 +320,7 @@ namespace Sidelines.App.Builder
                                         "Sell",
                                         async () =>
                                         {
-                                            await this.DisplayAlertEx(
+                                            await Popup(
                                                 "Cannot be resold yet",
                                                 cantSellReason);
                                         },
@@ -349,21 +333,7 @@ namespace Sidelines.App.Builder
                                         "Sell",
                                         async () =>
                                         {
-                                            var sellPopupBuilder = new SellPlayerView(player);
-
-                                            await Popup(sellPopupBuilder.Popup(async soldPlayer =>
-                                            {
-                                                await UpdatePlayerAsync(
-                                                    new PlayerStatusRequest(this, soldPlayer.Guid)
-                                                    {
-                                                        ListUnList = PlayerStatusRequest.ListUnListAction.List
-                                                    });
-
-                                                listUnListAction(soldPlayer);
-                                            }, () =>
-                                            {
-                                                // Nothing additional to do here
-                                            }));
+                                            listUnListAction(player);
                                         },
                                         allowNav: true).UpperSmall());
                             }
@@ -381,7 +351,7 @@ namespace Sidelines.App.Builder
                                         "Sack",
                                         async () =>
                                         {
-                                            await this.DisplayAlertEx(
+                                            await Popup(
                                                 "Cannot be sacked yet",
                                                 cantSackReason);
                                         },
@@ -394,48 +364,7 @@ namespace Sidelines.App.Builder
                                         "Sack",
                                         async () =>
                                         {
-                                            var missingPlayerSelectionsReason = 
-                                                 GetPlayerSelectionsNotApplicationReason();
-
-                                            if (missingPlayerSelectionsReason != null)
-                                            {
-                                                await this.DisplayAlertEx("Sackings Not Applicable", missingPlayerSelectionsReason);
-
-                                                return;
-                                            }
-
-                                            await Popup(PopupMessageWithTitle.Get(
-                                                new List<(string Prompt, Action Action)>
-                                                {
-                                                    (Prompt: "Yes, get them out of here!", Action: async () =>
-                                                    {
-                                                        var sackingsLimitMessage = await
-                                                            Toolkit.GetSackingsLimitMessageAsync();
-
-                                                        Toolkit.Toast(
-                                                            $"Sacking complete - {player.FirstName} is sacked " +
-                                                            $"and the press is informed of the amount of club wealth " +
-                                                            $"used. Note that profile pictures will be updated " +
-                                                            $"on next launch.{sackingsLimitMessage}",
-                                                            separateWithPriorToast: true);
-
-                                                        await UpdatePlayerAsync(new PlayerStatusRequest(this,
-                                                            player.Guid) {Sack = true});
-
-                                                        sackAction(player.Guid);
-
-                                                        await Nav.SwitchToMyClub();
-                                                    })
-                                                },
-                                                title: $"Sacking {player.FirstName} is final",
-                                                message:
-                                                "If the player is older than 27, it could " +
-                                                "have him retire or come out of " +
-                                                "retirement. If the player is starting " +
-                                                "or on the bench in the next game, " +
-                                                "he'll be removed from the " +
-                                                "team selection page.",
-                                                allowDismiss: true), this);
+                                            sackAction(player.Guid);
                                         },
                                         allowNav: true).UpperSmall());
                             }
@@ -465,10 +394,7 @@ namespace Sidelines.App.Builder
                                 "Buy",
                                 async () =>
                                 {
-                                    var buyPlayerPopupBuilder =
-                                        new BuyPlayerPopupBuilder(player);
-
-                                    await Popup(buyPlayerPopupBuilder.Popup());
+                                    await BuildSignPlayerAsync(player);
                                 },
                                 allowNav: true).UpperSmall());
                     }
@@ -481,14 +407,8 @@ namespace Sidelines.App.Builder
                             "Compare",
                             async () =>
                             {
-                                await Popup(PopupWithEmojis.Get(async () =>
-                                {
-                                    await Nav.ToPlayerCompare(
-                                        playerGuid: player.Guid,
-                                        includeRaiseTraining: roleMastery == 0,
-                                        statOffsets: statOffsets,
-                                        navBadgeKey: NavBadgeKey);
-                                }, "Sneaking a peek at a colleague?"));
+                                await BuildCompareToPopup(player, null, isMyPlayer, showActionMenuForMyPlayer, renameAction, raiseAction,
+                                    listUnListAction, sackAction, statOffsets: statOffsets);
                             },
                             allowNav: true).UpperSmall());
                 }
@@ -500,16 +420,7 @@ namespace Sidelines.App.Builder
                         playerActionMenu.Add(
                         ElroFenLink("share-alt", async () =>
                             {
-                                await Popup(PlayerLinkPopup.Get(this,
-                                    ClubInfo.Pub.PubUrlForPlayer(player.Guid),
-                                    ClubInfo.ClubName,
-                                    isForMyClub: true,
-                                    isTacticsLink: false,
-                                    isPlayerLink: true,
-                                    playerName: player.FullName,
-                                    sharePlayerGuid: player.Guid == MyPlayerGuid
-                                        ? Guid.Empty
-                                        : player.Guid));
+                                await LinkPlayerAsync(player, allowNavigating);
                             },
                             allowNav: true).FaSolid().FontSize(13).MarginTop(0.8d));
                     }
@@ -529,13 +440,7 @@ namespace Sidelines.App.Builder
                         text: showCustomRatingOnInterval
                             ? "Rating (!)"
                             : "Rating",
-                        action: async () =>
-                        {
-                            await Popup(PopupWithEmojis.Get(async () =>
-                            {
-                                await Nav.ToPage(new CustomizeRatingPage(this), NavBadgeKey);
-                            }, "Let's gooo"));
-                        },
+                        onClickAction: () => OpenCustomRatingFormulaPopupForPlayer(player, allowNavigating),
                         allowNav: true);
                     
                     var vm = Grid(GridLength.Star, GridLength.Star, GridLength.Star, GridLength.Star)
@@ -545,16 +450,7 @@ namespace Sidelines.App.Builder
                                     {
                                         if (!isMyPlayer)
                                         {
-                                            await Popup(
-                                                PopupWithEmojis.Get(
-                                                    () => Nav.ToAmbitionPage(roleAndAmount: nameToCompareTo == null
-                                                        ? $"{player.Positions.FirstOrDefault()?.Name} {wageStack.LblWageAmount}"
-                                                        : null,
-                                                        flashAmbition: nameToCompareTo != null ||
-                                                                       roleMastery == 0,
-                                                        flashColors: true,
-                                                        navBadgeKey: NavBadgeKey),
-                                                    "Let's go"));
+                                            await Popup(wageStack.ToPopup());
                                         }
                                     },
                                     allowNav: true)
@@ -635,7 +531,7 @@ namespace Sidelines.App.Builder
                         }
 
                         skillsGridForComparison.Add(
-                            CreateSkillLabelForGrid(skill,
+                            GetSkillLabelWithAppropriateColor(player, skillsToCompareTo, minSkillValueToBeConsideredHigh, skill,
                                 player.FullName,
                                 false,
                                 true,
@@ -743,7 +639,7 @@ namespace Sidelines.App.Builder
                             gkSkillLink.Add(UpArrow()
                                 .MarginBottom(0.5)
                                 .FontSize(13)
-                                .MakeClickable(() => BuildContinueRaiseSkillPopupForSkill(player))
+                                .MakeClickable(() => PopupSkillTrainingInProgress(player))
                                 .AirLeftSmall());
                         }
                         else if (isDfRaiseSkill)
@@ -752,7 +648,7 @@ namespace Sidelines.App.Builder
                             dfSkillLink.Insert(0, UpArrow()
                                 .MarginBottom(0.5)
                                 .FontSize(13)
-                                .MakeClickable(() => BuildContinueRaiseSkillPopupForSkill(player))
+                                .MakeClickable(() => PopupSkillTrainingInProgress(player))
                                 .AirRightSmall());
                         }
 
@@ -849,13 +745,8 @@ namespace Sidelines.App.Builder
                                                         "chart-line",
                                                         async () =>
                                                         {
-                                                            await Nav.ToDynamic(() => new MatchPerfOverview(
-                                                                playerGuid: player.Guid,
-                                                                matchIds: matchIds,
-                                                                myRatings: myRatings,
-                                                                opponentNames: myOpponentNames,
-                                                                matchTimeUtcTicksList: matchTimeUtcTicksList,
-                                                                navBadgeKey: NavBadgeKey));
+                                                            ShowPerformanceListPopup(player, myAvg, myRatings, matchIds, matchTimeUtcTicksList,
+                                                                myOpponentNames, showActionMenuForMyPlayer);
                                                         },
                                                         allowNav: true)
                                                     .FaSolid()
@@ -880,7 +771,7 @@ namespace Sidelines.App.Builder
                 {
                     // Because when changing between them we need to send a lambda action to update the header,
                     // we need to construct the link in a roundabout away
-                    var boxHeader = BoxHeader(string.Empty);
+                    var boxHeader = BoxHeader(string.Empty, out var boxHeaderTitleLbl);
 
                     var container = StackVertical;
 
@@ -890,7 +781,7 @@ namespace Sidelines.App.Builder
                     {
                         if (includeTransferStats)
                         {
-                            container.Update(new List<View>
+                            container.Clear().Add(new View[]
                             {
                                 CreateGamesGrid(player, mastery: roleMastery, header: boxHeaderFrame),
                                 CreateGoalsGrid(player),
@@ -899,7 +790,7 @@ namespace Sidelines.App.Builder
                         }
                         else
                         {
-                            container.Update(new List<View>
+                            container.Clear().Add(new View[]
                             {
                                 CreateGamesGrid(player, mastery: roleMastery, header: boxHeaderFrame,
                                     careerColorOverride: colorForCareerStats)
@@ -914,14 +805,13 @@ namespace Sidelines.App.Builder
                         if (initialClick)
                         {
                             ProcessGamesStats ??=
-                                new ProcessMyPlayerStats<ProcessedMyPlayerGamesStats>(DmRound,
-                                        NavBadgeKey)
+                                new ProcessMyPlayerStats<ProcessedMyPlayerGamesStats>()
                                     .GetProcessedPlayerStats(player.Guid);
                         }
 
                         var boxHeaderAndMore = GetBoxHeader(player, roleMastery, ProcessGamesStats);
 
-                        boxHeader.BoxHeaderTitleLbl.Text = boxHeaderAndMore.Header;
+                        boxHeaderTitleLbl.Text = boxHeaderAndMore.Header;
 
                         UpdateContainerForPlayerWithColor(boxHeaderFrame: boxHeader,
                             includeTransferStats: ColorForCareerStatsDiffersFromOtherStats ==
@@ -951,10 +841,7 @@ namespace Sidelines.App.Builder
                             buttons: ProcessedPlayerGamesStats.StatsTypes,
                             action: statsType =>
                             {
-                                // Suppress the link being announced again
-                                this.DelayNextAnnouncement();
-
-                                ProcessGamesStats.StatsType = Toolkit.SortPlayerStats(statsType);
+                                ProcessGamesStats.StatsType = statsType;
 
                                 // The choice is not the header, so used false in the call below
                                 UpdateWithFlip(initialClick: false, lnkToggleToNextStats);
@@ -1011,6 +898,8 @@ namespace Sidelines.App.Builder
                         
                         var playerToTheRight = playersToSwipeTo[playerToTheRightIdx];
 
+                        var tcsCalledByLink = new TaskCompletionSource<bool>();
+
                         OnPopupClosing(OnPopupClosingAction);
                         
                         void OnPopupClosingAction()
@@ -1034,7 +923,7 @@ namespace Sidelines.App.Builder
                                 await Popup(
                                     BuildAsync(
                                         playerToTheLeft,
-                                        playerToTheLeft.Guid == MyPlayerGuid,
+                                        isMyPlayer,
                                         true,
                                         includeGamesGoalsTransferStats,
                                         roleMastery,
@@ -1061,7 +950,7 @@ namespace Sidelines.App.Builder
 
                             void SwipeLeftAnimation()
                             {
-                                swipeLeftLink.TranslateTo(50, 0).FadeTo(0);
+                                swipeLeftLink.TranslateTo(50, 0); swipeLeftLink.FadeTo(0);
                             }
 
                             swipeLeftLink.MakeClickable(SwipeLeftAnimation);
@@ -1094,7 +983,7 @@ namespace Sidelines.App.Builder
                                 await Popup(
                                     BuildAsync(
                                         playerToTheRight,
-                                        playerToTheRight.Guid == MyPlayerGuid,
+                                        isMyPlayer,
                                         true,
                                         includeGamesGoalsTransferStats,
                                         roleMastery,
@@ -1121,7 +1010,7 @@ namespace Sidelines.App.Builder
 
                             void SwipeRightAnimation()
                             {
-                                swipeRightLink.TranslateTo(-50, 0).FadeTo(0);
+                                swipeRightLink.TranslateTo(-50, 0); swipeRightLink.FadeTo(0);
                             }
 
                             swipeRightLink.MakeClickable(SwipeRightAnimation);
@@ -1129,13 +1018,13 @@ namespace Sidelines.App.Builder
                             swipeRightLink.TranslationX = -50;
                             swipeRightLink.Opacity = 0;
                             
-                            swipeRightLink.Show().TranslateTo(0, 0, 300, Easing.CubicIn).FadeTo(1, 300);
+                            swipeRightLink.Show().TranslateTo(0, 0, 300, Easing.CubicIn); swipeRightLink.FadeTo(1, 300);
                             
                             Task.Run(async () =>
                             {
                                 if (Pref.HasOpenedPlayerView)
                                 {
-                                    lnkViewNext.HorizEnd().AnimationRepeat(4, 0, Easing.CubicOut);
+                                    lnkViewNext.HorizEnd().AnimationRepeat(4, 0, easing: Easing.CubicOut);
                                     await Task.Delay(500);
                                 }
 
@@ -1173,6 +1062,109 @@ namespace Sidelines.App.Builder
                                                "Please let the developer know if the problem persists!")
                     .ToPopup());
             }
+        }
+
+        // The games stats picked for the player view (current club or career)
+        private ProcessedMyPlayerGamesStats ProcessGamesStats { get; set; }
+
+        // Set when the picked stats differ from the other stats type, which are then not shown beside them
+        private bool ColorForCareerStatsDiffersFromOtherStats { get; set; }
+
+        private (string Header, Color? CareerColor, bool DiffersFromOtherStats) GetBoxHeader(PlayerVm player, int roleMastery,
+            ProcessedPlayerGamesStats stats)
+        {
+            var isCareer = stats.StatsType == ProcessedPlayerGamesStats.StatsTypes[1];
+
+            return (isCareer ? "Career stats" : "Current club stats", isCareer ? ColorCream : (Color?)null,
+                player.NumGamesCareer != player.NumGamesCurrentClub);
+        }
+
+        private View CreateGamesGrid(PlayerVm player, int mastery, Frame header, Color? careerColorOverride = null)
+        {
+            var isCareer = ProcessGamesStats?.StatsType == ProcessedPlayerGamesStats.StatsTypes[1];
+            var colors = new List<Color?> { careerColorOverride, careerColorOverride };
+
+            return mastery > 0
+                ? SexyNumberGrid((isCareer ? player.NumGamesCareer : player.NumGamesCurrentClub).NiceNumber(), $"{mastery}%",
+                    Label("Games"), Label("Role mastery"), colors)
+                : SexyNumberGrid((isCareer ? player.NumGamesCareer : player.NumGamesCurrentClub).NiceNumber(), Label("Games"), colors);
+        }
+
+        private View CreateGoalsGrid(PlayerVm player)
+        {
+            var isCareer = ProcessGamesStats?.StatsType == ProcessedPlayerGamesStats.StatsTypes[1];
+
+            if (player.PositionId == 1)
+            {
+                var stopped = isCareer ? player.NumShotsStoppedCareer : player.NumShotsStoppedClub;
+                var conceded = isCareer ? player.NumShotsConcededCareer : player.NumShotsConcededClub;
+
+                return SexyNumberGrid((isCareer ? player.NumCleanSheetsCareer : player.NumCleanSheetsClub).NiceNumber(),
+                    (stopped < 1 ? 0 : stopped * 100 / (stopped + conceded)).NiceNumber(),
+                    Label("Clean" + Environment.NewLine + "sheets"), Label("Shot %" + Environment.NewLine + "stopped"));
+            }
+
+            return SexyNumberGrid((isCareer ? player.NumGoalsCareer : player.NumGoalsCurrentClub).NiceNumber(),
+                (isCareer ? player.NumAssistsCareer : player.NumAssistsCurrentClub).NiceNumber(), Label("Goals"), Label("Assists"));
+        }
+
+        private View CreateTransferStatsGrid(PlayerVm player)
+        {
+            if (!JsonTools.TryFromJson(player.TransferHistoryJson, out TransferHistoryVm history) || history.Entries.NoItems())
+            {
+                return VeryLightGrayLabel("No transfer history available").HorizCenter();
+            }
+
+            var grid = Grid(GridLength.Auto, GridLength.Star).AirAboveSmall();
+
+            foreach (var entry in history.Entries.OrderByDescending(x => x.DateTimeUtcTicks).Take(5))
+            {
+                grid.AddRow()
+                    .Add(Label(Toolkit.ServerUtcTicksToLocalTime(entry.DateTimeUtcTicks).ShortDate()).AirRight())
+                    .Add(Label(entry.IsYouthSign ? "Recruit" : entry.IsFirstClub ? "Initial player"
+                        : $"Sold to {entry.PurchasingTeamName} for {entry.PurchaseSum.ShortNum()}").TailTruncate());
+            }
+
+            return grid;
+        }
+
+        // Action sheet that hands the picked button to the action (not Cancel)
+        private async void DisplayActionSheet(string title, string cancel, string destruction, string[] buttons, Action<string> action)
+        {
+            var choice = await DisplayActionSheet(title, cancel, destruction, buttons);
+
+            if (buttons.Contains(choice))
+            {
+                action(choice);
+            }
+        }
+
+        // Shows the player view of a swiped-to player in place of the current one
+        private async Task Popup(Task<StackLayout> buildView, int delayMs, bool removeAllPopupsFirst)
+        {
+            var view = await buildView;
+
+            await Task.Delay(delayMs);
+
+            if (removeAllPopupsFirst)
+            {
+                await Toolkit.CloseAllPopupsAsync(true);
+            }
+
+            await Popup(view);
+        }
+
+        // Runs the action once, when the popup showing the player view is closed
+        // (or the action a swipe put in its place, see IPopupBackgroundProvider)
+        private void OnPopupClosing(Action onClosing)
+        {
+            void OnPopped(object sender, PopupNavigationEventArgs args)
+            {
+                PopupNavigation.Instance.Popped -= OnPopped;
+                (IPopupBackgroundProvider.CloseOverride ?? onClosing)();
+            }
+
+            PopupNavigation.Instance.Popped += OnPopped;
         }
     }
 }

@@ -1038,6 +1038,12 @@ namespace Sidelines.App.Extensions
             return layout;
         }
 
+        public static T Margin<T>(this T view, double left, double top, double right, double bottom) where T : View
+        {
+            view.Margin = new Thickness(left, top, right, bottom);
+            return view;
+        }
+
         public static T BgColor<T>(this T element, Color color) where T : VisualElement
         {
             element.BackgroundColor = color;
@@ -1076,7 +1082,7 @@ namespace Sidelines.App.Extensions
         }
 
         public static Frame ToSmoothFrame(this Layout<View> contents, Color? borderColor = null,
-            bool addTopAndBottomBorders = false, int cornerRadius = 2)
+            bool addTopAndBottomBorders = false, int cornerRadius = 2, bool hasShadow = true, double padding = 0, double sizeRequestWidth = -1)
         {
             var stackLayout = new StackLayout
             {
@@ -1105,8 +1111,10 @@ namespace Sidelines.App.Extensions
             {
                 BorderColor = borderColor ?? Domain.Styling.ColorDarkestGray,
                 CornerRadius = cornerRadius,
-                Padding = new Thickness(0),
+                Padding = new Thickness(padding),
                 Margin = new Thickness(0, 0, 0, 2),
+                HasShadow = hasShadow,
+                WidthRequest = sizeRequestWidth,
                 BackgroundColor = Xamarin.Forms.Color.FromHex("#930c0c0c"),
                 Content = stackLayout
             };
@@ -1146,6 +1154,11 @@ namespace Sidelines.App.Extensions
             return view;
         }
         
+        public static GridLength AsGridStar(this double value)
+        {
+            return new GridLength(value, GridUnitType.Star);
+        }
+
         public static ElroFenGrid RowSpacing(this ElroFenGrid grid, double rowSpacing)
         {
             grid.RowSpacing = rowSpacing;

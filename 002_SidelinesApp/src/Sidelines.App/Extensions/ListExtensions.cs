@@ -73,6 +73,13 @@ namespace Sidelines.App.Extensions
         {
             return collection.Contains(item);
         }
+
+        public static bool In<T>(
+            this T item,
+            params T[] collection)
+        {
+            return item.IsOneOf(collection);
+        }
         public static void AddRange<T>(
             this IList<T> list,
             IEnumerable<T> additionalEntries)

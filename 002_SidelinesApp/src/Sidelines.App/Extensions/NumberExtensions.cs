@@ -33,6 +33,14 @@ namespace Sidelines.App.Extensions
             return (i > maxValue ? maxValue : i);
         }
 
+        public static bool IsBetween(
+            this int i,
+            int minValue,
+            int maxValue)
+        {
+            return i >= minValue && i <= maxValue;
+        }
+
         public static short AtLeast(
             this short s,
             short minVal)
@@ -114,8 +122,8 @@ namespace Sidelines.App.Extensions
         public static string PadLeftIf(
             this double d,
             bool condition,
-            int padLength,
-            char padChar)
+            int padLength = 2,
+            char padChar = '0')
         {
             return condition
                 ? d.ToString().PadLeft(padLength, padChar)
@@ -183,16 +191,16 @@ namespace Sidelines.App.Extensions
 
         public static string ShortNum(
             this int value,
-            int? maxNumDecimals = null)
+            int? decimals = null)
         {
-            return ShortNum(Convert.ToInt64(value), maxNumDecimals);
+            return ShortNum(Convert.ToInt64(value), decimals);
         }
 
         public static string ShortNum(
             this short value,
-            int? maxNumDecimals = null)
+            int? decimals = null)
         {
-            return ShortNum(Convert.ToInt64(value), maxNumDecimals);
+            return ShortNum(Convert.ToInt64(value), decimals);
         }
 
         public static string ShortNum(

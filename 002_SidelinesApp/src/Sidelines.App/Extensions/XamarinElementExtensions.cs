@@ -79,13 +79,13 @@ namespace Sidelines.App.Extensions
             this ElroFenGrid grid,
             View view,
             string viewId = null,
-            int colSpan = 1,
+            int toColSpan = 1,
             int rowSpan = 1)
         {
             var currColIdx = grid.CurrColIdx;
             var currRowIdx = grid.CurrRowIdx;
 
-            grid.Add(currRowIdx, currColIdx - 1, view, colSpan, rowSpan, viewId);
+            grid.Add(currRowIdx, currColIdx - 1, view, toColSpan, rowSpan, viewId);
 
             return grid;
         }
@@ -101,12 +101,14 @@ namespace Sidelines.App.Extensions
         public static ElroFenGrid Add(
             this ElroFenGrid grid,
             View view,
-            string viewId = null)
+            string viewId = null,
+            int colSpan = 1,
+            int rowSpan = 1)
         {
             var currColIdx = grid.CurrColIdx;
             var currRowIdx = grid.CurrRowIdx;
-            grid.Add(currRowIdx, currColIdx, view, viewId: viewId);
-            grid.CurrColIdx++;
+            grid.Add(currRowIdx, currColIdx, view, colSpan, rowSpan, viewId);
+            grid.CurrColIdx += colSpan;
             return grid;
         }
 

@@ -16,7 +16,7 @@ namespace Sidelines.App.Page
         private readonly StackLayout _stackFeatureNotUnlocked;
 
         public CreatePubPage()
-            : base(isBusyBehaviorNone: true, isSafeArea: true)
+            : base(true, true)
         {
             BackPage = App.Page.HomeTabOverview;
 
@@ -38,7 +38,7 @@ namespace Sidelines.App.Page
 
         private async Task UpdateView()
         {
-            var notUnlockedGrid = ClubInfo.HasUnlockedCreatePubs
+            View notUnlockedGrid = ClubInfo.HasUnlockedCreatePubs
                 ? Placeholder
                 : await FeatureNotUnlockedAsync(x => x.WillUnlockPubCreation);
 

@@ -90,10 +90,10 @@ namespace Sidelines.App.Page
 
                 var players = Data.PlayerList.Players.OrEmpty().OrderBy(p => p.PositionId).ThenBy(p => p.Guid).ToList();
                 var numPlayersToSelectInTotal = players.Count / 2;
-                var numGoalkeepersToSelect = players.Count(p => p.PositionId == Position.IdGoalkeeper) / 2;
-                var numDefendersToSelect = players.Count(p => p.PositionId == Position.IdDefender) / 2;
-                var numMidfieldersToSelect = players.Count(p => p.PositionId == Position.IdMidfielder) / 2;
-                var numAttackersToSelect = players.Count(p => p.PositionId == Position.IdForward) / 2;
+                var numGoalkeepersToSelect = players.Count(p => p.PositionId == Position.Goalkeeper) / 2;
+                var numDefendersToSelect = players.Count(p => p.PositionId == Position.Defender) / 2;
+                var numMidfieldersToSelect = players.Count(p => p.PositionId == Position.Midfielder) / 2;
+                var numAttackersToSelect = players.Count(p => p.PositionId == Position.Attacker) / 2;
 
                 lnkPrev.MakeClickable(() =>
                 {
@@ -179,20 +179,20 @@ namespace Sidelines.App.Page
                     stackMegaGrid.Clear().Add(grid.ToSmoothFrame().AirAboveBig());
                     lnkPrev.ShowWhen(playerIdx > 1);
                     lnkNext.ShowWhen(playerIdx < players.Count - 2 && _playersToKeep.Count > processedPlayers);
-                    var numThisPositionIdToSelectInTotal = playerLeft.PositionId == Position.IdGoalkeeper ? numGoalkeepersToSelect : (playerLeft.PositionId == Position.IdDefender ? numDefendersToSelect : (playerLeft.PositionId == Position.IdMidfielder ? numMidfieldersToSelect : numAttackersToSelect));
+                    var numThisPositionIdToSelectInTotal = playerLeft.PositionId == Position.Goalkeeper ? numGoalkeepersToSelect : (playerLeft.PositionId == Position.Defender ? numDefendersToSelect : (playerLeft.PositionId == Position.Midfielder ? numMidfieldersToSelect : numAttackersToSelect));
                     var playerNumber = 1 + playerIdx / 2;
 
-                    if (playerLeft.PositionId > Position.IdGoalkeeper)
+                    if (playerLeft.PositionId > Position.Goalkeeper)
                     {
                         playerNumber -= numGoalkeepersToSelect;
                     }
 
-                    if (playerLeft.PositionId > Position.IdDefender)
+                    if (playerLeft.PositionId > Position.Defender)
                     {
                         playerNumber -= numDefendersToSelect;
                     }
 
-                    if (playerLeft.PositionId > Position.IdMidfielder)
+                    if (playerLeft.PositionId > Position.Midfielder)
                     {
                         playerNumber -= numMidfieldersToSelect;
                     }

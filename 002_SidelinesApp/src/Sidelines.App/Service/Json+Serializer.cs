@@ -4,7 +4,7 @@ using System;
 namespace Sidelines.App.Service {
    public static class JsonTools {
 
-      public static bool TryToJson<T>(T obj, out string json) {
+      public static bool TryToJson<T>(this T obj, out string json) {
          json = null;
          if (obj == null) { return false; }
          try {
@@ -15,7 +15,7 @@ namespace Sidelines.App.Service {
          }
       }
 
-      public static bool TryFromJson<T>(string json, out T obj) {
+      public static bool TryFromJson<T>(this string json, out T obj) {
          obj = default(T);
          if (json == null) { return false; }
          try {

@@ -24,7 +24,7 @@ public class MessageService : ServiceBase
         return Pref.LocalMessages ?? new List<MessageVm>();
     }
 
-    public Task AddMessageAsync(string text, bool flagAsNew, long? customReceivedTimeUtcTicks = null)
+    public Task AddMessageAsync(string text, bool flagAsNew = false, long? customReceivedTimeUtcTicks = null)
     {
         var entry = new MessageVm
         {

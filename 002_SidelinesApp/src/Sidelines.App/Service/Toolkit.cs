@@ -65,6 +65,7 @@ namespace Sidelines.App.Service
 		public double Width1Percent { get; set; }
 		public double Height1Percent { get; set; }
 		public TimeSpan TimeAheadOfServer { get; set; } = TimeSpan.Zero;
+		public string DefaultServerHost => Pref.DefaultServerHost;
 		private string StartedForLaunchId { get; }
 		private readonly string _shortInstanceName = DateTime.Now.ToString("mmss");
 		private readonly Dictionary<int, string> _resultCodeNames = typeof(ResultCode).GetFields().ToDictionary(x => (int)x.GetValue(null), x => x.Name);
@@ -238,9 +239,9 @@ namespace Sidelines.App.Service
 			return Application.Current.MainPage.DisplayAlert(title, text, yesText, noText);
 		}
 
-		public Task<string> InputBox(string title, string description, string placeHolderText = null, string okText = "Ok", string cancelText = "Cancel", string initialValue = null, int maxLength = -1, bool isNumeric = false)
+		public Task<string> InputBox(string title, string description, string placeHolderText = null, string okText = "Ok", string cancelText = "Cancel", string initialValue = null, int maxLength = -1, bool isNumeric = false, string cancelButton = null, string text = null, bool numbersOnly = false)
 		{
-			var inputBox = Application.Current.MainPage.DisplayPromptAsync(title, description ?? string.Empty, okText, cancelText, placeHolderText, maxLength, (isNumeric ? Keyboard.Numeric : Keyboard.Default), initialValue);
+			var inputBox = Application.Current.MainPage.DisplayPromptAsync(title, description ?? string.Empty, okText, cancelButton ?? cancelText, placeHolderText, maxLength, (isNumeric || numbersOnly ? Keyboard.Numeric : Keyboard.Default), text ?? initialValue);
 			return inputBox;
 		}
 
@@ -543,9 +544,9 @@ namespace Sidelines.App.Service
 			return await WaitFor(() => criteria, description, delayBetweenTriesMs, maxWaitTimeSec, allowPublicLogging);
 		}
 
-		public async Task<bool> WaitFor(Func<bool> criteria, string description, int delayBetweenTriesMs = 100, int maxWaitTimeSec = 20, bool allowPublicLogging = true)
+		public async Task<bool> WaitFor(Func<bool> condition, string description, int delayBetweenTriesMs = 100, int maxWaitTimeSec = 20, bool allowPublicLogging = true)
 		{
-			if (criteria())
+			if (condition())
 			{
 				return true;
 			}
@@ -557,7 +558,7 @@ namespace Sidelines.App.Service
 
 			var stopwatch = Stopwatch.StartNew();
 			var waitUntilUtc = DateTime.UtcNow.AddSeconds(maxWaitTimeSec);
-			while (DateTime.UtcNow < waitUntilUtc && Pref.LatestLaunchId == StartedForLaunchId && !criteria())
+			while (DateTime.UtcNow < waitUntilUtc && Pref.LatestLaunchId == StartedForLaunchId && !condition())
 			{
 				await Task.Delay(delayBetweenTriesMs);
 			}
@@ -568,7 +569,7 @@ namespace Sidelines.App.Service
 				return false;
 			}
 
-			var isCriteriaMet = criteria();
+			var isCriteriaMet = condition();
 
 			await TryAsync(async () =>
 			{
@@ -861,8 +862,9 @@ namespace Sidelines.App.Service
 			});
 		}
 
-		public async Task<bool> CloseLastPopupAsync(bool forceClose = false)
+		public async Task<bool> CloseLastPopupAsync(bool forceClose = false, bool closeAll = false)
 		{
+			if (closeAll) return await CloseAllPopupsAsync(forceClose);
 			if (await HasPopupsAsync())
 			{
 				if (forceClose || DateTime.Now > DontClosePopupsBefore)

@@ -26,7 +26,7 @@ namespace Sidelines.App.Service
         private Dictionary<int, MeritDefinition> _meritIdMeritDefinitionDict;
         private Dictionary<int, MeritSeries> _meritSeriesIdToMeritSeriesDict;
 
-        public MeritFetcher() : base(waitForHomePageLoad: true, checkVersionNumber: false)
+        public MeritFetcher() : base(true, false)
         {
             Data.OnClubInfoChanged += (sender, args) =>
             {
@@ -79,10 +79,10 @@ namespace Sidelines.App.Service
                         }
                         var newRewardCash = FormulaService.GetDivisionBoostedMeritCashReward(
                             disableDivisionRewardBoost: series.DisableDivisionRewardBoost,
-                            repeatable: series.IsRepeatable,
-                            meritDefinitionCount: series.MeritDefinitions.Count,
-                            num: merit.RewardCash,
-                            divisionId: _clubInfo.DivisionId);
+                            isMeritRepeatable: series.IsRepeatable,
+                            numMeritsInSeries: series.MeritDefinitions.Count,
+                            baseMeritRewardCash: merit.RewardCash,
+                            claimingManagerDivisionId: _clubInfo.DivisionId);
                         merit.RewardCash = newRewardCash;
                         _meritIdSeriesDict.Add(merit.Id, series);
                         _meritIdMeritDefinitionDict.Add(merit.Id, merit);
@@ -135,7 +135,7 @@ namespace Sidelines.App.Service
             return (numRanksAvailable, numRanksClaimed);
         }
 
-        public async Task<List<MeritVm>> GetMeritsAsync(bool listCompleted, bool includeClaimed, HashSet<int> customMeritsToUse = null)
+        public async Task<List<MeritVm>> GetMeritsAsync(bool listCompleted = false, bool includeClaimed = false, HashSet<int> customMeritsToUse = null)
         {
             await App.Toolkit.WaitFor(
                 condition: () => _isMeritDataLoaded,
@@ -478,7 +478,7 @@ namespace Sidelines.App.Service
                 : merit.Title.DefaultTo(string.Empty)) ?? string.Empty;
         }
 
-        public async Task<StackLayout> BuildMeritBarebonesAsync(MeritVm merit, bool isInnerMerit, bool includeHeader, StackLayout wrapper = null, HashSet<int> customMeritsToUse = null)
+        public async Task<StackLayout> BuildMeritBarebonesAsync(MeritVm merit, bool isInnerMerit = false, bool includeHeader = false, StackLayout wrapper = null, HashSet<int> customMeritsToUse = null)
         {
             var bareBonesWrapper = StackVertical;
             var loaded = await App.Toolkit.WaitFor(
@@ -527,7 +527,7 @@ namespace Sidelines.App.Service
                     {
                         hstack.Add(EmptyCheckmark());
                     }
-                    var link = ElroFenLink(GetTitleWithAmount(req), async () => { await Popup((await BuildMeritBarebonesAsync(req, true, true, null, customMeritsToUse)).ToPopup()); }, true, underlined: false, letterSpacingMillis: 1000);
+                    var link = ElroFenLink(GetTitleWithAmount(req), async () => { await Popup((await BuildMeritBarebonesAsync(req, true, true, null, customMeritsToUse)).ToPopup()); }, true, false, 1000);
                     hstack.Add(link);
 
                     requiredStack.Add(hstack);
@@ -567,7 +567,7 @@ namespace Sidelines.App.Service
                     btn = Button("Claim reward", async () =>
                     {
                         if (isInnerMerit)
-                            await Toolkit.CloseAllPopupsAsync(animate: false);
+                            await Toolkit.CloseAllPopupsAsync();
                         if (App.Page?.MeritsTabInProgress != null)
                             await App.Page.MeritsTabInProgress.ClaimMeritReward(merit, btn, wrapper);
                     }, 1500).AirAboveMedium();
@@ -582,9 +582,9 @@ namespace Sidelines.App.Service
                 }
                 else if (merit.TargetAmount > 1 && !merit.IsLowerProgressBetter)
                 {
-                    var progress = ElroFenProgress(null, ColorLightGray, thickness: 1).Progress(merit.Progress * 100d / merit.TargetAmount);
+                    var progress = ElroFenProgress(null, ColorLightGray, height: 1).Progress(merit.Progress * 100d / merit.TargetAmount);
                     progress.InputTransparent = true;
-                    var pad = Box(heightRequest: 15).MakeClickable(InfoPressed);
+                    var pad = Box(width: -1, height: 15).MakeClickable(InfoPressed);
 
                     var grid = Grid(GridLength.Star)
                         .AddRow()

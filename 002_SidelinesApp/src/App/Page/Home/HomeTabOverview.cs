@@ -178,7 +178,7 @@ namespace Sidelines.App.Page.Home
                                                 "If Google Play shows the 'Play' button instead of 'Update', try hit Back and then find the Sidelines app in Google Play again.");
                                         }),
                                         "info-circle",
-                                        spacing: 2
+                                        iconMarginRight: 2
                                     )
                                 )
                         ).Add(
@@ -957,7 +957,7 @@ namespace Sidelines.App.Page.Home
                 Frame frame;
                 if (!tournament.HasStarted)
                 {
-                    frame = BoxHeader(tournament.Name.DefaultTo("Tournament"), MoreInfoLink(BuildTournamentInfoStack), showDivider: false);
+                    frame = BoxHeader(tournament.Name.DefaultTo("Tournament"), MoreInfoLink(BuildTournamentInfoStack));
                 }
                 else
                 {
@@ -965,7 +965,7 @@ namespace Sidelines.App.Page.Home
                     {
                         TournamentPage page = new TournamentPage();
                         await page.NavigateTo();
-                    }).FaSolid().Bigger(), showDivider: false);
+                    }).FaSolid().Bigger());
                 }
 
                 return (stack, frame);

@@ -66,7 +66,7 @@ namespace Sidelines.App.Page.Club
                 VeryLightGrayLabel("edit", false).FaSolid().HorizCenter().AirRight().VertiCenter().FontSize(12).MarginTop(1.5),
                 LinkMenu(new List<string> { "Manager", "Team", "Stadium", "Kit" },
                     new List<Action> { OnChangeManagerNameClicked, OnChangeTeamNameClicked, OnChangeStadiumNameClicked, OnOpenKitDesignerClicked },
-                    isAiClubButton: false))
+                    false))
             .HorizCenter()
             .VertiCenter()
             .AirBelowHuge();
@@ -77,7 +77,7 @@ namespace Sidelines.App.Page.Club
             return StackVertical
 
             .Add(BoxHeader("Wage budget",
-                infoLinkButton: MoreInfoLink(BuildWageBudgetInfoBox).MarginRight(1)))
+                moreLink: MoreInfoLink(BuildWageBudgetInfoBox).MarginRight(1)))
 
             .Add(StackVertical
                 .Add(Label("Number of team wages to reserve").HorizCenter())
@@ -95,7 +95,7 @@ namespace Sidelines.App.Page.Club
             return StackVertical
 
             .Add(BoxHeader("Recruitment bonus",
-                infoLinkButton: ElroFenLink("user-plus", async () => await App.Page.RecruitAFriendPage.NavigateTo()).FaSolid()
+                moreLink: ElroFenLink("user-plus", async () => await App.Page.RecruitAFriendPage.NavigateTo()).FaSolid()
                     .MarginRight(-1)))
 
             .Add(LabelFromSpans(Span("Gain\u00A0\u00A0"),
@@ -115,7 +115,7 @@ namespace Sidelines.App.Page.Club
             return StackVertical
 
             .Add(BoxHeader("Club stats",
-                infoLinkButton:
+                moreLink:
                     ElroFenLink("chart-line", async () =>
                     {
                         var statsGrid = await BuildMoreStatsGridAsync();
@@ -245,7 +245,7 @@ namespace Sidelines.App.Page.Club
                 _lnkDeleteAllMessages ??= ElroFenLink("times-circle", async () => await DeleteAllMessagesAsync()).RedLink().FaSolid().Opacity(0.8).Hide().HorizEnd();
                 _lnkDeleteAllMessages.ShowWhen(numMessages > 1);
 
-                var messageHeader = BoxHeader("Messages", infoLinkButton: _lnkDeleteAllMessages);
+                var messageHeader = BoxHeader("Messages", moreLink: _lnkDeleteAllMessages);
 
                 var stack = StackVertical
                             .Add(messageHeader)

@@ -27,9 +27,9 @@ namespace Sidelines.App.Page.Match
 
             Container.Add(Grid(GridLength.Auto, GridLength.Star, GridLength.Auto).MarginBottom(25).AddRow()
                     .Add(Label("cog")
-                        .FaSolid().FontSize(20).AirLeft(3).AirRightSmall().Invisible(), null)
+                        .FaSolid().FontSize(20).MarginLeft(3).AirRightSmall().Invisible(), null)
                     .Add(_lblStadiumName = BigHeaderLabel(string.Empty, 0).HorizCenter().TextHorizCenter(), null)
-                    .Add(_lnkMatchPrefs = ElroFenLink("cog", async () => await OnCogClicked()).FaSolid().FontSize(20).AirLeft(3).AirRightSmall(), null),
+                    .Add(_lnkMatchPrefs = ElroFenLink("cog", async () => await OnCogClicked()).FaSolid().FontSize(20).MarginLeft(3).AirRightSmall(), null),
                 _lblNumSpectators = SubBigHeaderLabel("").Smaller(), 
                 _lblMatchDate = VeryLightGrayLabel("").HorizCenter().AirBelowTiny(),
                 StackHorizontal.HorizCenter().Add(

@@ -24,7 +24,7 @@ namespace Sidelines.App.Page
         string StartedForLaunchId { get; }
 
         public MaintenancePage()
-            : base(withLeftLogo: true, withScroll: true)
+            : base(true, true)
         {
             StartedForLaunchId = Pref.LatestLaunchId;
 
@@ -40,7 +40,7 @@ namespace Sidelines.App.Page
                 Placeholder.VertiEndExp(),
 
                 _stackErrorInfo = StackVertical.Add(
-                    _lblDescription.ToSmoothFrame(bgColor: null)
+                    _lblDescription.ToSmoothFrame()
                         .AirAbove()
                         .AirBelowBig()
                 ),
@@ -182,7 +182,7 @@ namespace Sidelines.App.Page
                         await App.PeriodicRefreshService.RunNow("PeriodicPlayerListRefresh");
                         await App.PeriodicRefreshService.RunNow("MyDivisionRefresh");
                         await DelayUntilUtc(minDelay);
-                        await App.Page.HomeTabOverview.NavigateTo(forceReload: true, forceToStart: true);
+                        await App.Page.HomeTabOverview.NavigateTo();
                     }
                     else
                     {

@@ -199,7 +199,7 @@ namespace Sidelines.App.Page.Match
             await Task.Run(async () =>
             {
                 lineUp = playerListCopy.Where(p => p is {CurrentRosterNumber: >= 1 and <= 11}).ToList();
-                lineUpAvgEnergy = lineUp.HasItems() ? Convert.ToInt32(lineUp.Average(p => p.Skills[SkillIndex.WeeklyEnergyPointsRemaining])) : 0;
+                lineUpAvgEnergy = lineUp.HasItems() ? Convert.ToInt32(lineUp.Average(p => p.Skills[SkillId.Energy])) : 0;
                 grid = await App.Page.SquadTabTactics.BuildPlayerPositionsAsync(formation, null, true, true);
             });
 
@@ -226,7 +226,7 @@ namespace Sidelines.App.Page.Match
         private async Task AnimateLineUpScoresAsync()
         {
             if (!await Toolkit.WaitFor(() => App.Page.SquadTabRoster is { DmPlayers.HasReceivedLineUpData: true },
-                    "Tab queue needs roster.dmplayers", 100, 20, log: true))
+                    "Tab queue needs roster.dmplayers", 100, 20, allowPublicLogging: true))
             {
                 return;
             }
@@ -241,16 +241,16 @@ namespace Sidelines.App.Page.Match
                 var defScoreOfficial =
                     defInLineUp?.Any() != true
                         ? 0
-                        : Convert.ToInt32(defInLineUp.Sum(p => DmCustomRating.CustomRatingOrDefault(p) * p.Skills[SkillIndex.WeeklyEnergyPointsRemaining] * .01 * FormulaService.GetRaisedWageMpAndPerfMp(p.RaiseLvl).perfMp * (p.DefPct * 0.01)));
+                        : Convert.ToInt32(defInLineUp.Sum(p => DmCustomRating.CustomRatingOrDefault(p) * p.Skills[SkillId.Energy] * .01 * FormulaService.GetRaisedWageMpAndPerfMp(p.RaiseLvl).perfMp * (p.DefPct * 0.01)));
 
                 var midScoreOfficial =
                     midInLineUp?.Any() != true
                         ? 0
-                        : Convert.ToInt32(midInLineUp.Sum(p => DmCustomRating.CustomRatingOrDefault(p) * p.Skills[SkillIndex.WeeklyEnergyPointsRemaining] * .01 * FormulaService.GetRaisedWageMpAndPerfMp(p.RaiseLvl).perfMp * (p.MidPct * 0.01)));
+                        : Convert.ToInt32(midInLineUp.Sum(p => DmCustomRating.CustomRatingOrDefault(p) * p.Skills[SkillId.Energy] * .01 * FormulaService.GetRaisedWageMpAndPerfMp(p.RaiseLvl).perfMp * (p.MidPct * 0.01)));
 
                 var attScoreOfficial = attInLineUp?.Any() != true
                     ? 0
-                    : Convert.ToInt32(attInLineUp.Sum(p => DmCustomRating.CustomRatingOrDefault(p) * p.Skills[SkillIndex.WeeklyEnergyPointsRemaining] * .01 * FormulaService.GetRaisedWageMpAndPerfMp(p.RaiseLvl).perfMp * (p.AttPct * 0.01)));
+                    : Convert.ToInt32(attInLineUp.Sum(p => DmCustomRating.CustomRatingOrDefault(p) * p.Skills[SkillId.Energy] * .01 * FormulaService.GetRaisedWageMpAndPerfMp(p.RaiseLvl).perfMp * (p.AttPct * 0.01)));
 
                 var defScoreOld = Convert.ToInt32(_lblDefScore.Text);
                 var midScoreOld = Convert.ToInt32(_lblMidScore.Text);
@@ -329,7 +329,7 @@ namespace Sidelines.App.Page.Match
 
             Toolkit.IsLookingForMatch = false;
             await Toolkit.WaitFor(() => !Toolkit.IsWaitingForMatchQueueCall,
-                "Queue: !Toolkit.IsWaitingForMatchQueueCall", 100, 5, log: false);
+                "Queue: !Toolkit.IsWaitingForMatchQueueCall", 100, 5, allowPublicLogging: false);
             Toolkit.IsWaitingForMatchQueueCall = true;
 
             try
@@ -408,7 +408,7 @@ namespace Sidelines.App.Page.Match
                 Toolkit.IsLookingForMatch = matchResult.IsQueued;
             }
 
-            if (matchResult.ResultCode == (int)MatchResultVm.ResultCodes.NoError)
+            if (matchResult.ResultCode == ResultCode.Success)
             {
                 if (matchResult.MatchWasPlayed)
                 {
@@ -455,39 +455,39 @@ namespace Sidelines.App.Page.Match
             SetQueueState(matchResult.IsQueued);
             Toolkit.IsLookingForMatch = matchResult.IsQueued;
 
-            if (matchResult.ResultCode == (int)MatchResultVm.ResultCodes.NoError)
+            if (matchResult.ResultCode == ResultCode.Success)
             {
                 return;
             }
-            else if (matchResult.ResultCode == (int)MatchResultVm.ResultCodes.FriendlyMatchPending)
+            else if (matchResult.ResultCode == ResultCode.QueueDisabledWhileHasFriendlyInvite)
             {
                 await Popup("Friendly match pending", "You have a friendly match invite pending. To queue for a match, first cancel or play your friendly.");
             }
-            else if (matchResult.ResultCode == (int)MatchResultVm.ResultCodes.SeasonHasEnded)
+            else if (matchResult.ResultCode == ResultCode.IsBetweenSeasons)
             {
                 await Popup("Between seasons", "The current season has ended.");
             }
-            else if (matchResult.ResultCode == (int)MatchResultVm.ResultCodes.TacticsFormationInvalid)
+            else if (matchResult.ResultCode == ResultCode.QueueFormationInvalid)
             {
                 await PopupTacticsIncompleteWithNavigate("Formation invalid", "Visit the Tactics page to select a new formation");
             }
-            else if (matchResult.ResultCode == (int)MatchResultVm.ResultCodes.TacticsCaptainMissing)
+            else if (matchResult.ResultCode == ResultCode.QueueRosterMissingCaptain)
             {
                 await PopupTacticsIncompleteWithNavigate("Captain missing", "Visit the Tactics page to assign your team's captain");
             }
-            else if (matchResult.ResultCode == (int)MatchResultVm.ResultCodes.TacticsPenaltyTakerMissing)
+            else if (matchResult.ResultCode == ResultCode.QueueRosterMissingPenaltyTaker)
             {
                 await PopupTacticsIncompleteWithNavigate("Penalty taker missing", "Visit the Tactics page to assign your team's penalty taker");
             }
-            else if (matchResult.ResultCode == (int)MatchResultVm.ResultCodes.TacticsCornerTakerMissing)
+            else if (matchResult.ResultCode == ResultCode.QueueRosterMissingCornerTaker)
             {
                 await PopupTacticsIncompleteWithNavigate("Corner taker missing", "Visit the Tactics page to assign your team's corner taker");
             }
-            else if (matchResult.ResultCode == (int)MatchResultVm.ResultCodes.DuplicatePlayerId1User)
+            else if (matchResult.ResultCode == ResultCode.QueueRosterHasDuplicatePlayerIds)
             {
                 await Popup("Squad error", $"Rare error: You have a clone in your team. Please sack him.{Environment.NewLine}{Environment.NewLine}Additional info: " + matchResult.NotReadyForMatchReason);
             }
-            else if (matchResult.ResultCode == (int)MatchResultVm.ResultCodes.QueueRosterIncomplete)
+            else if (matchResult.ResultCode == ResultCode.QueueRosterIncomplete)
             {
                 await Popup("Roster incomplete", "Your match line-up is incomplete. Shirt numbers 1 to 14 must be assigned to non-injured, non-banned players");
             }
@@ -495,27 +495,27 @@ namespace Sidelines.App.Page.Match
             {
                 await Popup("Could not queue", "Reason:" +Environment.NewLine+ matchResult.NotReadyForMatchReason);
             }
-            else if (matchResult.ResultCode == (int)MatchResultVm.ResultCodes.MatchServerBusy)
+            else if (matchResult.ResultCode == ResultCode.ServerBusyMatchingPaused)
             {
                 await Popup("Match server busy", "The match server is super busy right now, please try again in a short minute 👍");
             }
-            else if (matchResult.ResultCode == (int)MatchResultVm.ResultCodes.QueueDisabledInSettings)
+            else if (matchResult.ResultCode == ResultCode.QueueMatchingUnavailable)
             {
                 await Popup("Matching unavailable", "Matching is currently unavailable");
             }
-            else if (matchResult.ResultCode == (int)MatchResultVm.ResultCodes.QueueDivisionEntryHasErrors)
+            else if (matchResult.ResultCode == ResultCode.QueueDivisionEntryHasErrors)
             {
                 await Popup("Team error", "Please contact support and provide error code QueueDivisionEntryHasErrors");
             }
-            else if (matchResult.ResultCode == (int)MatchResultVm.ResultCodes.NoOpponentsFoundTryAgainLater)
+            else if (matchResult.ResultCode == ResultCode.QueueRecentlyMatchedAndMustWait)
             {
                 await Popup("Recently matched", "The matching system recently tried to arrange a game for you." + Environment.NewLine + Environment.NewLine + "If you're not seeing that game, matching probably failed." + Environment.NewLine + Environment.NewLine + "Please try again in a few minutes!");
             }
-            else if (matchResult.ResultCode == (int)MatchResultVm.ResultCodes.MatchInProgress)
+            else if (matchResult.ResultCode == ResultCode.Tournament3RequestMatchPaused)
             {
                 await Popup("Ongoing tournament", "Matching is temporarily paused as a round of tournament matches is currently playing. " + Environment.NewLine  + Environment.NewLine + "Matching should be available again in a minute.");
             }
-            else if (matchResult.ResultCode == (int)MatchResultVm.ResultCodes.StartOfMaintenance)
+            else if (matchResult.ResultCode == ResultCode.RequestMatchPausedBecauseMaintenanceSoon)
             {
                 await Popup("Incoming maintenance", "Matching is temporarily paused as a short maintenance window is coming up. " + Environment.NewLine + Environment.NewLine + "Matching will be available again after the maintenance.");
             }
@@ -538,7 +538,7 @@ namespace Sidelines.App.Page.Match
 
                 var response = await Api.RequestMatch();
 
-                if (response.ResultCode == (int)MatchResultVm.ResultCodes.NoError &&
+                if (response.ResultCode == ResultCode.Success &&
                     response.MatchWasPlayed)
                 {
                     Pref.LastMatchEvtIdxSeen = 0;

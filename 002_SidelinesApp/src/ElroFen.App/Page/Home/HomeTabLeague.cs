@@ -18,7 +18,7 @@ namespace Sidelines.App.Page.Home
         private readonly DmLeagueEntries _dm;
         private DateTime _lastTimeTeamClicked;
 
-        public HomeTabLeague() : base(requireSignIn: true, needsOnNavigatedToInvocation: true)
+        public HomeTabLeague() : base(true, true)
         {
             TabContainer = App.Page.HomeTabContainer;
             Title = "LEAGUE";
@@ -71,7 +71,7 @@ namespace Sidelines.App.Page.Home
             {
                 rankCounter++; 
                 var lnkManagerName = ElroFenLink(string.Empty)
-                    .MapVmJson(nameof(ElroFenLink.VmJson), entry)
+                    .MapVmJson(nameof(ElroFenLabel.VmJson), entry)
                     .MapText(nameof(DmLeagueEntry.ManagerName), entry)
                     .MapColor(nameof(DmLeagueEntry.ManagerNameColor), entry);
                 lnkManagerName.MakeClickable(async () => { await OnTeamClickedAsync(lnkManagerName.GetVm<DivisionTeamVm>()); });
@@ -217,7 +217,7 @@ namespace Sidelines.App.Page.Home
                         .AirLeft()
                 )
                 .AddToPrevCell(BigHeaderLabel("", new Thickness(0))
-                        .MapText(nameof(DivisionVm.DivisionName), _dm))
+                        .MapText(nameof(DmLeagueEntries.DivisionName), _dm))
                 .AddToPrevCell(
                     StackHorizontal
                         .HorizEnd()
@@ -308,7 +308,7 @@ namespace Sidelines.App.Page.Home
                 && economyRatingRequirementMet
                 && promotionIsNotBlocked;
 
-            var btnPromote = includePromoteNowButton && _dm.DivDef.CanPromoteFrom
+            View btnPromote = includePromoteNowButton && _dm.DivDef.CanPromoteFrom
                 ? Button("Promote now", PromoteNow, 1500).EnableWhen(canShowInstaPromotionButton).AirAboveHuge()
                 : Placeholder;
 
@@ -446,7 +446,7 @@ namespace Sidelines.App.Page.Home
             }
 
             popupContainerStack.Add(
-                BoxHeader("END OF SEASON REWARDS", includeBackground: true, includeShadow: true),
+                BoxHeader("END OF SEASON REWARDS"),
                 Air
             );
 
@@ -549,7 +549,7 @@ namespace Sidelines.App.Page.Home
 
             popupContainerStack.Add(grdCashReward);
             popupContainerStack.Add(HugeAir);
-            popupContainerStack.Add(base.BoxHeader("PASSIVE PERKS", includeBackground: true, includeShadow: true));
+            popupContainerStack.Add(base.BoxHeader("PASSIVE PERKS"));
             var stkPerks = StackVertical
                 .MarginLeft(6)
                 .MarginRight(6)
@@ -622,7 +622,7 @@ namespace Sidelines.App.Page.Home
                         _ => (Data.MyTeam?.Score ?? 0) * 100d / targetScore
                     };
             
-            var boxHeader = BoxHeader("Season mission", includeBackground: true, includeShadow: true);
+            var boxHeader = BoxHeader("Season mission");
             var lblHeader = InfoLabel($"Reach {targetScore} Score", null, "clipboard-list", ColorCream, 1, 1, 1);
             var prgProgress = ElroFenProgress((System.Drawing.Color)ColorOrange, null, 5).Progress(progressBarValue);
             

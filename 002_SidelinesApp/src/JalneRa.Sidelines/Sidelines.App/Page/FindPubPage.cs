@@ -21,7 +21,7 @@ namespace Sidelines.App.Page
             BackPage = App.Page.HomeTabOverview;
             Container.Add(
                 BigHeaderLabel("Find a pub"),
-                Label(Pub.Info),
+                Label(Shared.Texts.Pub.Info),
                 HugeAir,
                 _txtNameFilter = Entry("Specific pub name (optional)", null, ReturnType.Search).AirBelowSmall(),
                 Button("List pubs", async () => await FindPubs()),

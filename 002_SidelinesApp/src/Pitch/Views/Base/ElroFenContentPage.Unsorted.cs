@@ -842,6 +842,7 @@ public partial class ElroFenContentPage {
         }, minSpinTimeMs);
     }
 
+    [System.Runtime.CompilerServices.OverloadResolutionPriority(1)] // a parameterless 'async delegate' fits all three overloads: it gets the awaited one
     protected async Task SpinDo<T>(Func<Task<T>> task, string spinText, Func<T, Task> continueWith = null, int minSpinTimeMs = 0) where T : BasicResponseVm {
         Toolkit.ShouldKeepSpinning = true;
         await SpinnerStartAsync(spinText);
@@ -859,7 +860,7 @@ public partial class ElroFenContentPage {
 }
 
 public partial class ElroFenContentPage {
-    protected ElroFenGrid Grid(List<GridLength> columnWidths) {
+    protected ElroFenGrid Grid(IReadOnlyList<GridLength> columnWidths) {
         return Grid(columnWidths.ToArray());
     }
 
@@ -1083,7 +1084,7 @@ public partial class ElroFenContentPage {
             .MarginTop(2);
     }
 
-    protected Label CashText(long amount, Color? amountColor = null) {
+    protected Label CashText(long amount = 0, Color? amountColor = null) {
         return Label(amount.ShortNum())
             .VertiCenter()
             .Color(amountColor ?? Styling.ColorGreen);
@@ -1176,13 +1177,18 @@ public partial class ElroFenContentPage {
                 TokenIconStack(amount, amountColor));
     }
 
-    protected Span Span(string text = "", bool bold = false, double fontSizeAdjustment = 0) {
+    protected Span Span(string text = "", bool bold = false, double fontSizeAdjustment = 0, Color? color = null, double letterSpacing = 0) {
         return new Span {
             Text = text,
             FontFamily = bold ? "fontbold" : "fontstandard",
             FontSize = 15 + fontSizeAdjustment,
-            TextColor = Styling.ColorWhite
+            TextColor = color ?? Styling.ColorWhite,
+            CharacterSpacing = letterSpacing
         };
+    }
+
+    protected Span MakeClickable(Span span, Action onClickAction) {
+        return span.MakeClickable(onClickAction);
     }
 
     protected Span PaddingSpan(string text, int minLength) {
@@ -1335,11 +1341,11 @@ public partial class ElroFenContentPage {
     }
 
     protected Label Label(string text = "", Color? textColor = null, bool useSmallerFont = false, Thickness margin = new(),
-        bool bold = false, bool useLargerFont = false, int? fontSize = null) {
+        bool bold = false, bool useLargerFont = false, int? fontSize = null, bool showAsFa = false) {
         return new Label {
             Text = text ?? string.Empty,
             TextColor = textColor ?? Styling.ColorWhite,
-            FontFamily = bold ? "fontbold" : "fontstandard",
+            FontFamily = showAsFa ? Styling.FaSolid : bold ? "fontbold" : "fontstandard",
             FontSize = fontSize ?? (useSmallerFont ? 14 : useLargerFont ? 16 : 15),
             Margin = margin
         };
@@ -1381,8 +1387,10 @@ public partial class ElroFenContentPage {
     }
 
     protected Label CreamLabel(string text = "", bool useSmallerFont = false, Thickness margin = new(),
-        bool bold = false, bool useLargerFont = false) {
-        return Label(text, Styling.ColorCream, useSmallerFont, margin, bold, useLargerFont);
+        bool bold = false, bool useLargerFont = false, bool clickableLinksEnabled = false) {
+        Label label = Label(text, Styling.ColorCream, useSmallerFont, margin, bold, useLargerFont);
+        label.InputTransparent = clickableLinksEnabled; // lets taps through to the links beneath
+        return label;
     }
 
     protected Label RedLabel(string text = "", bool useSmallerFont = false, Thickness margin = new(),
@@ -1557,8 +1565,8 @@ public partial class ElroFenContentPage {
         return ElroFenLink("", onClickAction, true, bold).DontRecolorOnClick();
     }
 
-    protected ElroFenLink ElroFenLink(string text, Action onClickAction = null, bool shouldFlashOnClick = true, bool bold = false, int clickDisableDurationMs = 1000, System.Drawing.Color? customColor = null) {
-        return new ElroFenLink(text, onClickAction, shouldFlashOnClick, null, bold, clickDisableDurationMs, customColor);
+    protected ElroFenLink ElroFenLink(string text = "", Action onClickAction = null, bool shouldFlashOnClick = true, bool bold = false, int clickDisableDurationMs = 1000, System.Drawing.Color? customColor = null, bool allowNav = true) {
+        return new ElroFenLink(text, onClickAction, shouldFlashOnClick, null, bold, clickDisableDurationMs, customColor).EnableWhen(allowNav);
     }
 
     protected ElroFenNeoButton Button(Action onClickAction = null, int clickCooldownMs = 1500) {
@@ -1905,7 +1913,7 @@ public partial class ElroFenContentPage {
     }
 
     protected StackLayout Selector(string selectNewValueText, List<SelectListOption> selectOptions, Action<int> onSelectedIntNewValue,
-        Action<Guid> onSelectedGuidNewValue, string cancelText = null, Action cancelAction = null, List<string> informationTexts = null,
+        Action<Guid> onSelectedGuidNewValue = null, string cancelText = null, Action cancelAction = null, List<string> informationTexts = null,
         StackLayout footer = null) {
         StackLayout selectorList = StackVertical.HorizFillExp();
 
@@ -2189,8 +2197,8 @@ public partial class ElroFenContentPage {
         return BoxHeader(title, out Label _, moreLink, moreLabel, tailTruncateMainText, centerMainText, overrideMainTextColor, singleColumn, upperCaseTitle);
     }
 
-    protected BoxView CreateHitbox(ElroFenLink linkToTrigger, int width = 25, int height = 20) {
-        return CreateHitbox(linkToTrigger.ClickAsync, width, height);
+    protected BoxView CreateHitbox(ElroFenLink linkToTrigger, int widthRequest = 25, int heightRequest = 20) {
+        return CreateHitbox(linkToTrigger.ClickAsync, widthRequest, heightRequest);
     }
 
     private BoxView CreateHitbox(Action clickAction, int width = 25, int height = 20) {

@@ -42,10 +42,11 @@ public partial class MatchTabMatch
 
     private void InitDmPlayerPositions()
     {
-        _dmPos = new DmPlayerPositions(_match.HomePlayers.Clone(), _match.AwayPlayers.Clone(),
+        _dmPos = new DmPlayerPositions(JsonTools.Clone(_match.HomePlayers), JsonTools.Clone(_match.AwayPlayers),
             GetFormation(_match.HomeFormationId), GetFormation(_match.AwayFormationId),
             CreatePlayerPosStackAsync, SetDisplayedPlayerView);
-        _dmPos.CreateViews(updatePlayerView: true);
+        _dmPos.CreateViews(includeHome: true, includeAway: true);
+        _dmPos.UpdatePlayerView(forcePlayerViewRender: true);
     }
     
     public async Task ShowMatchProtected(MatchResultVm match, bool isReplay, bool allowUpdateTournamentRevealData, 
@@ -60,7 +61,7 @@ public partial class MatchTabMatch
         await Task.Run(async () =>
         {
             Toolkit.IsShowingMatch = true;
-            _ = Toolkit.DelayWorkExtended();
+            Toolkit.DelayWorkExtended();
             
             if (!match.IsWeekly)
             {
@@ -154,18 +155,18 @@ public partial class MatchTabMatch
 
             UpdateBaseMatchSpeed();
 
-            if (_match.HomeRecentResultsJson.TryFromJson(out List<int>? res) && res.HasItems())
+            if (JsonTools.TryFromJson(_match.HomeRecentResultsJson, out List<int>? res) && res.HasItems())
             {
                 homeForm = $" {res.TakeLast(3).Select(r => SharedConsts.Match.IdWinDrawLossTexts[r]).Aggregate((x, y) => x + y)}";
             }
 
-            if (_match.AwayRecentResultsJson.TryFromJson(out List<int>? res2) && res2.HasItems())
+            if (JsonTools.TryFromJson(_match.AwayRecentResultsJson, out List<int>? res2) && res2.HasItems())
             {                
                 awayForm = $" {res2.TakeLast(3).Select(r => SharedConsts.Match.IdWinDrawLossTexts[r]).Aggregate((x, y) => x + y)}";
             }
         });
 
-        await MainThreadAsync(() =>
+        await MainThread.InvokeOnMainThreadAsync(() =>
         {
             DeviceDisplay.KeepScreenOn = true;
             _btnExitGame.Text = _isSpectating ? "Exit" : isReplay ? "Close replay" : "Exit the sidelines";
@@ -194,7 +195,7 @@ public partial class MatchTabMatch
             Notify("Tip: Adjust match preferences using the settings icon in the top right corner", 5);
         }
 
-        await Task.Run(() => ShowSelectedBottomViewAsync(updateLastChanged: false));
+        await Task.Run(() => ShowSelectedBottomViewAsync(isManualPlayerViewToggle: false));
 
         var evtIdx = 0;
         
@@ -397,12 +398,12 @@ public partial class MatchTabMatch
 
                     if (Pref.IsMatchPlayerViewSelected)
                     {
-                        _dmPos.UpdatePlayerView(updateToOtherView: false);
+                        _dmPos.UpdatePlayerView(forcePlayerViewRender: false);
                     }
                 }
             }
             
-            await MainThreadAsync(async () =>
+            await MainThread.InvokeOnMainThreadAsync(async () =>
             {
                 if (matchEvent.IsHomeGoal || matchEvent.IsAwayGoal)
                 {
@@ -514,7 +515,7 @@ public partial class MatchTabMatch
                                                    "With your previous league match win, you completed this season's mission!" + Environment.NewLine +
                                                    $"Club Reputation has increased by 100.{Environment.NewLine}" + Environment.NewLine +
                                                    "Season missions display at the League tab, season rewards box.", 
-                    isCritical: true);
+                    flagAsNew: true);
             }
             
             if (!string.IsNullOrEmpty(ClubInfo?.Pub))
@@ -530,15 +531,15 @@ public partial class MatchTabMatch
         await DelayUntilUtc(delayUntilUtc);
         _overrideShouldShowPlayerViewPostMatch = false;
         
-        await MainThreadAsync(async () =>
+        await MainThread.InvokeOnMainThreadAsync(async () =>
         {
             await _lblLastEvent.FadeToAsync(0.7, 500);
             _frameLastEvent.Hide();
 
             if (Pref.PostMatchShowFullScorerLists)
             {
-                RefreshScorerStack(_homeScoreRecords, _homeInjuryStacks, _stackHomeGoals, performAllInAnimation: false);
-                RefreshScorerStack(_awayScoreRecords, _awayInjuryStacks, _stackAwayGoals, performAllInAnimation: false);
+                RefreshScorerStack(_homeScoreRecords, _homeInjuryStacks, _stackHomeGoals);
+                RefreshScorerStack(_awayScoreRecords, _awayInjuryStacks, _stackAwayGoals);
             }
 
             //Need to make sure this completes (if ff) before usage remaining can be shown
@@ -549,7 +550,7 @@ public partial class MatchTabMatch
             
             if (_dmPos?.IsInitialized ?? false)
             {
-                _dmPos.SetBallHolderAndTarget(!_match.IsPlayingAtHome);
+                _dmPos.SetBallHolderAndTarget(!_match.IsPlayingAtHome, Guid.Empty, Guid.Empty, false, false, false);
                 _dmPos.UpdatePlayerView(false);
             }
             

@@ -138,7 +138,7 @@ namespace Sidelines.App.Page.Match
             
             var g = Grid(GridLength.Star, GridLength.Star, GridLength.Star);
             g.AddRow()
-                .AddToAllCells(CreateBorder(ColorCream, horizontalOptions: LayoutOptions.End).Opacity(0.15))
+                .AddToAllCells(CreateBorder(ColorCream, verti: LayoutOptions.End).Opacity(0.15))
                 .AddToAllCells(_togglerInMatchStatsBox = ElroFenLink("exchange-alt", ToggleBottomViewAsync).FaSolid().AirLeftSmall().VertiCenter().Opacity(0.4).MarginBottom(4)
                     .NoClickCooldown())
                 .AddToAllCells(CreateHitbox(_togglerInMatchStatsBox))

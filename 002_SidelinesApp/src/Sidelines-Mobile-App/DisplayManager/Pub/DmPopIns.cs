@@ -135,8 +135,8 @@ namespace Sidelines.App.DisplayManager.Pub
                     var entry = entriesToShow[i];
                     if (item.EntryId == entry.EntryId) continue;
                     
-                    item.IsMatchResult = entry.LinkType == (int)ELinkType.MatchResult;
-                    item.IsPubMemberStartedMatch = entry.LinkType == (int)ELinkType.PublicManagerMatch;
+                    item.IsMatchResult = entry.LinkType == Sidelines.Shared.SharedConsts.ChatLinkType.PubMembersMatchCompleted;
+                    item.IsPubMemberStartedMatch = entry.LinkType == Sidelines.Shared.SharedConsts.ChatLinkType.PubMemberStartedMatch;
                     
                     item.EntryId = entry.EntryId;
                     item.MatchId = entry.MatchId;
@@ -169,8 +169,8 @@ namespace Sidelines.App.DisplayManager.Pub
             var idsToDelete = new List<Guid>();
             foreach (var entryVm in await Toolkit.GetPubChatEntriesCopyAsync())
             {
-                if (entryVm.LinkType != (int) ELinkType.PublicManagerMatch 
-                    && entryVm.LinkType != (int) ELinkType.MatchResult) continue; 
+                if (entryVm.LinkType != Sidelines.Shared.SharedConsts.ChatLinkType.PubMemberStartedMatch 
+                    && entryVm.LinkType != Sidelines.Shared.SharedConsts.ChatLinkType.PubMembersMatchCompleted) continue; 
                 if (ShouldStillShowPopIn(entryVm)) continue;
                 
                 idsToDelete.Add(entryVm.EntryId);
@@ -210,11 +210,11 @@ namespace Sidelines.App.DisplayManager.Pub
             {
                 return false;
             }
-            if (entry.LinkType == (int)ELinkType.PublicManagerMatch)
+            if (entry.LinkType == Sidelines.Shared.SharedConsts.ChatLinkType.PubMemberStartedMatch)
             {
                 return DateTime.Now.Subtract(Toolkit.ServerUtcTicksToLocalTime(entry.TimestampUtcTicks)).TotalSeconds < 40;
             }
-            if (entry.LinkType == (int)ELinkType.MatchResult)
+            if (entry.LinkType == Sidelines.Shared.SharedConsts.ChatLinkType.PubMembersMatchCompleted)
             {
                 return DateTime.Now.Subtract(Toolkit.ServerUtcTicksToLocalTime(entry.TimestampUtcTicks)).TotalSeconds < 30;
             }

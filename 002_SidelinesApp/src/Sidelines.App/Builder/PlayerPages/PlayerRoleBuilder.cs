@@ -11,7 +11,7 @@ namespace Sidelines.App.Builder
 {
     public partial class PlayerViewBuilder : ElroFenContentPage
     {
-        async Task ShowRoleMastery(bool isMyPlayer)
+        async Task ShowRoleMastery(bool isMyPlayer, ViewModels.PlayerVm player, bool showActionMenuForMyPlayer)
         {
             var isOnGk = player.PositionId == 1;
             var showLearnGk = isMyPlayer && showActionMenuForMyPlayer &&
@@ -88,11 +88,12 @@ namespace Sidelines.App.Builder
                     Label(
                             $"The selected primary role is displayed in lists like Roster and Market, and is used when choosing a substitute for a player injured during match.{Environment.NewLine}{Environment.NewLine}Match performance is not affected by what role is set as the primary.")
                         .Hide().Invisible();
-                var lnkShowMoreInformation = InfoLabel("More information", Styling.LinkColor, "info-circle", null, 0, 2, 0);
+                var lnkShowMoreInformation = InfoLabelMvm(out var lblShowMoreInformation, out _, "info-circle", null, 0, 2, 0);
+                lblShowMoreInformation.Color(Styling.LinkColor).Text = "More information";
                 lnkShowMoreInformation.MakeClickable(() =>
                 {
                     lblMoreInformation.IsVisible = !lblMoreInformation.IsVisible;
-                    lnkShowMoreInformation.Text = lblMoreInformation.IsVisible
+                    lblShowMoreInformation.Text = lblMoreInformation.IsVisible
                         ? $"Hide information {'\u2191'.ToString()}"
                         : $"{'\u2193'.ToString()} More information";
                 });

@@ -29,7 +29,7 @@ namespace Sidelines.App.DisplayManager.Pub
         private DateTime _lastTimeClickedSpectate = DateTime.MinValue;
 
         public NewPubOrchestrator(StackLayout container, Action<string> insertNameIntoTextBoxFunc, Action<Guid> toggleMuteAction, Func<Guid, bool> isMutedFunc, Action scrollChatToEndAction)
-            : base(useMainGrid: true, useActiveContainer: true)
+            : base(true, false)
         {
             _stackEntries = container;
             _insertNameIntoTextBoxFunc = insertNameIntoTextBoxFunc;
@@ -199,15 +199,15 @@ namespace Sidelines.App.DisplayManager.Pub
             HashSet<Guid> matchIdOfFriendlyInFinalState = new HashSet<Guid>();
             foreach (var entry in allEntries)
             {
-                if (entry.LinkType == (byte)PubChatEntryType.DeletedByAuthorMessage && entry.MatchId.IsValid())
+                if (entry.LinkType == SharedConsts.ChatLinkType.CancelFriendlyInvite && entry.MatchId.IsValid())
                 {
                     matchIdOfDeletedFriendly.Add(entry.MatchId);
                 }
-                else if (entry.LinkType == (byte)PubChatEntryType.FriendlyScoreFinal && entry.MatchId.IsValid())
+                else if (entry.LinkType == SharedConsts.ChatLinkType.FriendlyFinished && entry.MatchId.IsValid())
                 {
                     matchIdOfFriendlyInFinalState.Add(entry.MatchId);
                 }
-                else if (entry.LinkType == (byte)PubChatEntryType.FriendlyScoreLive && entry.MatchId.IsValid())
+                else if (entry.LinkType == SharedConsts.ChatLinkType.FriendlyAcceptedAndPlayed && entry.MatchId.IsValid())
                 {
                     matchIdOfFriendlyInLiveState.Add(entry.MatchId);
                 }
@@ -225,12 +225,12 @@ namespace Sidelines.App.DisplayManager.Pub
                     {
                         // The entry of this friendly match was deleted, so don't show any of its entries
                     }
-                    else if (matchIdOfFriendlyInFinalState.Contains(entry.MatchId) && entry.LinkType.IsOneOf((byte)PubChatEntryType.FriendlyInvite, (byte)PubChatEntryType.FriendlyScoreLive))
+                    else if (matchIdOfFriendlyInFinalState.Contains(entry.MatchId) && entry.LinkType.IsOneOf(SharedConsts.ChatLinkType.FriendlyInvite, SharedConsts.ChatLinkType.FriendlyAcceptedAndPlayed))
                     {
                         // Since there's a final entry of this friendly match somewhere in the results, ignore the older ones
                         // this means don't show pending or live entries of the same friendly that just went into the final state
                     }
-                    else if (entry.LinkType == (byte)PubChatEntryType.FriendlyInvite && matchIdOfFriendlyInLiveState.Contains(entry.MatchId))
+                    else if (entry.LinkType == SharedConsts.ChatLinkType.FriendlyInvite && matchIdOfFriendlyInLiveState.Contains(entry.MatchId))
                     {
                         // Since there's a live entry of this friendly match somewhere in the results, ignore the pending one
                     }
@@ -265,15 +265,15 @@ namespace Sidelines.App.DisplayManager.Pub
         {
             List<string> automationIdsToRemove = new List<string>();
 
-            if (entry.LinkType == (byte)PubChatEntryType.FriendlyScoreLive || entry.LinkType == (byte)PubChatEntryType.FriendlyScoreFinal)
+            if (entry.LinkType == SharedConsts.ChatLinkType.FriendlyAcceptedAndPlayed || entry.LinkType == SharedConsts.ChatLinkType.FriendlyFinished)
             {
-                var automationId = CreateAutomationIdForFriendly((int)PubChatEntryType.FriendlyInvite, entry.MatchId);
+                var automationId = CreateAutomationIdForFriendly(SharedConsts.ChatLinkType.FriendlyInvite, entry.MatchId);
                 automationIdsToRemove.Add(automationId);
             }
 
-            if (entry.LinkType == (byte)PubChatEntryType.FriendlyScoreFinal)
+            if (entry.LinkType == SharedConsts.ChatLinkType.FriendlyFinished)
             {
-                var automationId = CreateAutomationIdForFriendly((int)PubChatEntryType.FriendlyScoreLive, entry.MatchId);
+                var automationId = CreateAutomationIdForFriendly(SharedConsts.ChatLinkType.FriendlyAcceptedAndPlayed, entry.MatchId);
                 automationIdsToRemove.Add(automationId);
             }
 
@@ -311,23 +311,23 @@ namespace Sidelines.App.DisplayManager.Pub
 
         private View CreateViewForEntry(PubChatEntryVm entry)
         {
-            if (entry.LinkType.IsOneOf((byte)PubChatEntryType.FriendlyInvite, (byte)PubChatEntryType.FriendlyScoreLive, (byte)PubChatEntryType.FriendlyScoreFinal))
+            if (entry.LinkType.IsOneOf(SharedConsts.ChatLinkType.FriendlyInvite, SharedConsts.ChatLinkType.FriendlyAcceptedAndPlayed, SharedConsts.ChatLinkType.FriendlyFinished))
             {
                 return CreateViewFriendly(entry);
             }
 
-            if (entry.LinkType == (byte)PubChatEntryType.InstantPromoUsed)
+            if (entry.LinkType == SharedConsts.ChatLinkType.InstantPromotionUsed)
             {
                 return CreateViewInstantPromotionUsed(entry);
             }
 
-            if (entry.LinkType == (byte)PubChatEntryType.ManagerJoined)
+            if (entry.LinkType == SharedConsts.ChatLinkType.ANewMemberJoined)
             {
                 return CreateViewNewMemberJoined(entry);
             }
 
-            bool isBuySellRecruitShare = entry.LinkType.IsOneOf((byte)PubChatEntryType.BoughtPlayer, (byte)PubChatEntryType.SoldPlayer, (byte)PubChatEntryType.RecruitedManager, (byte)PubChatEntryType.SharedPlayer);
-            if ((entry.LinkType == (byte)PubChatEntryType.Chat || isBuySellRecruitShare))
+            bool isBuySellRecruitShare = entry.LinkType.IsOneOf(SharedConsts.ChatLinkType.Buy, SharedConsts.ChatLinkType.Sell, SharedConsts.ChatLinkType.Recruit, SharedConsts.ChatLinkType.Share);
+            if ((entry.LinkType == SharedConsts.ChatLinkType.Chat || isBuySellRecruitShare))
             {
                 return CreateTextChatView(entry, isBuySellRecruitShare);
             }
@@ -342,7 +342,7 @@ namespace Sidelines.App.DisplayManager.Pub
             var text = LabelSpansWithMentionSupport(entry.Text, true, out bool needsRichText);
             bool hasText = !needsRichText && entry.Text.IsNotEmpty();
             bool isHighlightedSystemMessage = entry.IsSystemMessage && hasText && member != null;
-            bool shouldUseOrangeTextColor = !(isHighlightedSystemMessage || (!entry.IsSystemMessage && entry.LinkType == (byte)PubChatEntryType.Chat && hasText || needsRichText)) && hasText;
+            bool shouldUseOrangeTextColor = !(isHighlightedSystemMessage || (!entry.IsSystemMessage && entry.LinkType == SharedConsts.ChatLinkType.Chat && hasText || needsRichText)) && hasText;
 
             StackLayout topLine = StackHorizontal;
             StackLayout chatEntryContainer = StackVertical;
@@ -387,7 +387,7 @@ namespace Sidelines.App.DisplayManager.Pub
 
             if (isBuySellRecruitShare)
             {
-                string purpose = entry.LinkType == (byte)PubChatEntryType.BoughtPlayer ? "Bought " : (entry.LinkType == (byte)PubChatEntryType.SoldPlayer ? "Sold " : (entry.LinkType == (byte)PubChatEntryType.RecruitedManager ? "Recruited " : (entry.LinkType == (byte)PubChatEntryType.SharedPlayer ? "Linked " : string.Empty)));
+                string purpose = entry.LinkType == SharedConsts.ChatLinkType.Buy ? "Bought " : (entry.LinkType == SharedConsts.ChatLinkType.Sell ? "Sold " : (entry.LinkType == SharedConsts.ChatLinkType.Recruit ? "Recruited " : (entry.LinkType == SharedConsts.ChatLinkType.Share ? "Linked " : string.Empty)));
                 var purposeTxt = VeryLightGrayLabel(purpose)!.AirRightTiny();
                 var link = ElroFenLink(entry.LinkName);
                 link.MakeClickable(async () =>
@@ -426,7 +426,7 @@ namespace Sidelines.App.DisplayManager.Pub
 
         private View CreateViewFriendly(PubChatEntryVm entry)
         {
-            if (entry.LinkType == (byte)PubChatEntryType.FriendlyInvite)
+            if (entry.LinkType == SharedConsts.ChatLinkType.FriendlyInvite)
             {
                 bool isOwn = _meAsMember?.PublicManagerGuid.IsValid() == true && _meAsMember.PublicManagerGuid == entry.PostedByPublicManagerGuid;
                 string teamName = entry.HomeTeam;
@@ -450,7 +450,7 @@ namespace Sidelines.App.DisplayManager.Pub
                     .AutomationId(CreateAutomationIdForFriendly(entry.LinkType, entry.MatchId));
             }
 
-            if (entry.LinkType == (byte)PubChatEntryType.FriendlyScoreLive)
+            if (entry.LinkType == SharedConsts.ChatLinkType.FriendlyAcceptedAndPlayed)
             {
                 var result = StackVertical
                     .Add(LabelFromSpans(Span("FRIENDLY MATCH" + Environment.NewLine).Orange().FontSize(13.5), Span(Toolkit.ServerUtcTicksToLocalTime(entry.MatchDateTimeUtcTicks).ShortDateTime()).VeryLightGray().Smaller())!.FullHorizCenter().AirBelow())
@@ -468,7 +468,7 @@ namespace Sidelines.App.DisplayManager.Pub
                 return result;
             }
 
-            if (entry.LinkType == (byte)PubChatEntryType.FriendlyScoreFinal)
+            if (entry.LinkType == SharedConsts.ChatLinkType.FriendlyFinished)
             {
                 bool isTied = entry.HomeScore == entry.AwayScore;
                 bool homeOutScored = entry.HomeScore > entry.AwayScore;
@@ -507,7 +507,7 @@ namespace Sidelines.App.DisplayManager.Pub
             }
 
             ElroFenLink eye = ElroFenLink("at", () => _insertNameIntoTextBoxFunc.Invoke(name)).FaSolid().MarginTop(2);
-            return BoxHeader(entry.Text, eye, underlineContainer: true);
+            return BoxHeader(entry.Text, eye);
         }
 
         private View CreateViewInstantPromotionUsed(PubChatEntryVm entry)
@@ -563,7 +563,7 @@ namespace Sidelines.App.DisplayManager.Pub
 
                         needsRichText = true;
                         // Remove the *, make the rest bold
-                        result.Add(Span(word.ReplaceSafe("*", string.Empty) + " ", fontBold: true));
+                        result.Add(Span(word.ReplaceSafe("*", string.Empty) + " ", bold: true));
                     }
                     else if (word.Length > 1 && word.StartsWith("@"))
                     {
@@ -653,7 +653,7 @@ namespace Sidelines.App.DisplayManager.Pub
 
                             var color = usePrimaryColor ? ColorGreen : GetNameColor(targetMember);
 
-                            var teamSpan = Span((isChannelSpecialMarker ? pubSpecialMarker : (isPubSpecialMarker ? pubSpecialMarker : targetMember.Name)), fontBold: usePrimaryColorBold).Color(color);
+                            var teamSpan = Span((isChannelSpecialMarker ? pubSpecialMarker : (isPubSpecialMarker ? pubSpecialMarker : targetMember.Name)), bold: usePrimaryColorBold).Color(color);
                             if (!isChannelSpecialMarker && !isPubSpecialMarker)
                             {
                                 teamSpan.MakeClickable(() => OnManagerNameClicked(targetMember, includeInsertManagerNameInPubChatLink));
@@ -768,37 +768,37 @@ namespace Sidelines.App.DisplayManager.Pub
                 return true;
             }
 
-            if (entry.LinkType == (byte)PubChatEntryType.DivisionJoined || entry.LinkType == (byte)PubChatEntryType.ImportantMessage)
+            if (entry.LinkType == SharedConsts.ChatLinkType.DivisionJoined || entry.LinkType == SharedConsts.ChatLinkType.ImportantMessage)
             {
                 return true;
             }
 
-            if (entry.LinkType == (byte)PubChatEntryType.DeletedMessage)
+            if (entry.LinkType == SharedConsts.ChatLinkType.DeletedMessage)
             {
                 return true;
             }
 
-            if (entry.LinkType == (byte)PubChatEntryType.DeletedByAuthorMessage)
+            if (entry.LinkType == SharedConsts.ChatLinkType.CancelFriendlyInvite)
             {
                 return true;
             }
 
-            if (Pref.PubHideManagerJoins && entry.LinkType == (byte)PubChatEntryType.ManagerJoined)
+            if (Pref.PubHideManagerJoins && entry.LinkType == SharedConsts.ChatLinkType.ANewMemberJoined)
             {
                 return true;
             }
 
-            if (Pref.PubHideRecruit && entry.LinkType == (byte)PubChatEntryType.RecruitedManager)
+            if (Pref.PubHideRecruit && entry.LinkType == SharedConsts.ChatLinkType.Recruit)
             {
                 return true;
             }
 
-            if (Pref.PubHideBuySell && entry.LinkType.IsOneOf((byte)PubChatEntryType.BoughtPlayer, (byte)PubChatEntryType.SoldPlayer))
+            if (Pref.PubHideBuySell && entry.LinkType.IsOneOf(SharedConsts.ChatLinkType.Buy, SharedConsts.ChatLinkType.Sell))
             {
                 return true;
             }
 
-            if (Pref.PubHideSystemTexts && entry.IsSystemMessage && entry.LinkType == (byte)PubChatEntryType.Chat)
+            if (Pref.PubHideSystemTexts && entry.IsSystemMessage && entry.LinkType == SharedConsts.ChatLinkType.Chat)
             {
                 return true;
             }
@@ -885,7 +885,7 @@ namespace Sidelines.App.DisplayManager.Pub
             for (int i = 0; i < entries.Count; i++)
             {
                 var entry = entries[i];
-                if (entry.LinkType == (byte)PubChatEntryType.Chat && !entry.IsSystemMessage && !entry.Text.IsEmpty() && _memberDict.TryGetValue(entry.PostedByPublicManagerGuid, out var member))
+                if (entry.LinkType == SharedConsts.ChatLinkType.Chat && !entry.IsSystemMessage && !entry.Text.IsEmpty() && _memberDict.TryGetValue(entry.PostedByPublicManagerGuid, out var member))
                 {
                     DateTime time = Toolkit.ServerUtcTicksToLocalTime(entry.TimestampUtcTicks);
                     if (time < minTime)
@@ -906,7 +906,7 @@ namespace Sidelines.App.DisplayManager.Pub
                         result.Add(Span(Environment.NewLine + Environment.NewLine));
                     }
 
-                    result.Add(Span(member.Name, fontBold: true).Color(App.Page.Pub.GetNameColor(member)).MakeClickable(() => OnManagerNameClicked(member, false)));
+                    result.Add(Span(member.Name, bold: true).Color(App.Page.Pub.GetNameColor(member)).MakeClickable(() => OnManagerNameClicked(member, false)));
                     result.Add(Span($"\u00A0\u00A0D{member.DivisionId}\u00A0\u00A0\u00A0{time.ShortDateTime()}{Environment.NewLine}").VeryLightGray().Smaller().Smaller());
                     result.AddRange(App.Page.Pub.PubWidgetCreateRichText(entry.Text));
 
@@ -944,13 +944,13 @@ namespace Sidelines.App.DisplayManager.Pub
             {
                 await Toolkit.CloseAllPopupsAsync(false);
                 App.Pref.LastMatchEvtIdxSeen = 0;
-                await Toolkit.ShowMatchAsync(matchResult, isFeatured: true, fromLive: false, isSpectating: true);
+                await Toolkit.ShowMatchAsync(matchResult, true, false, true);
             }
-            else if (matchResult.ResultCode == (int)ServerResponseCode.MatchNotFoundSuggestedReplay)
+            else if (matchResult.ResultCode == ResultCode.SpectateMatchNotFound)
             {
                 await Popup("Match expired", "Sorry, this match is no longer live!");
             }
-            else if (matchResult.ResultCode == (int)ServerResponseCode.FriendlyMatchPendingCannotSpectate)
+            else if (matchResult.ResultCode == ResultCode.SpectateDisabledWhileHasFriendlyInvite)
             {
                 await Popup("Friendly pending", "You have a friendly match invite pending. To spectate a match, first cancel or play your friendly.");
             }
@@ -972,21 +972,21 @@ namespace Sidelines.App.DisplayManager.Pub
 
             await SpinnerStartAsync("Accepting...");
             var result = await App.Api.AcceptFriendlyInvite(friendlyMatchId);
-            if (result.ResultCode == (int)ServerResponseCode.FriendlyMatchExpired || result.ResultCode == (int)ServerResponseCode.MatchNotFound)
+            if (result.ResultCode == ResultCode.PubFriendlyMatchExpired || result.ResultCode == ResultCode.PubFriendlyInviteNotFound)
             {
                 await Popup("Invite expired", "This invite has expired.");
 
                 await Toolkit.DeletePubChatEntryAsync(entryId);
                 using (await _asyncLock.LockAsync())
                 {
-                    await TryRemoveViewNeedsWrappingLock(CreateAutomationIdForFriendly((int)PubChatEntryType.FriendlyInvite, friendlyMatchId));
+                    await TryRemoveViewNeedsWrappingLock(CreateAutomationIdForFriendly(SharedConsts.ChatLinkType.FriendlyInvite, friendlyMatchId));
                 }
             }
-            else if (result.ResultCode == (int)ServerResponseCode.FriendlyMatchPendingCannotAccept)
+            else if (result.ResultCode == ResultCode.PubYouHaveAnotherFriendlyPending)
             {
                 await Popup("Another match pending", "To accept another's match invite, you must first withdraw your own match invitation.");
             }
-            else if (result.ResultCode == (int)ServerResponseCode.FriendlyMatchLockedAgainstAccept)
+            else if (result.ResultCode == ResultCode.PubCantFriendlyMatchYourselfDude)
             {
                 await Popup("Gooby pls...", string.Empty);
             }
@@ -1004,7 +1004,7 @@ namespace Sidelines.App.DisplayManager.Pub
             await Toolkit.DeletePubChatEntryAsync(entryId);
             using (await _asyncLock.LockAsync())
             {
-                await TryRemoveViewNeedsWrappingLock(CreateAutomationIdForFriendly((int)PubChatEntryType.FriendlyInvite, friendlyMatchId));
+                await TryRemoveViewNeedsWrappingLock(CreateAutomationIdForFriendly(SharedConsts.ChatLinkType.FriendlyInvite, friendlyMatchId));
             }
         }
     }

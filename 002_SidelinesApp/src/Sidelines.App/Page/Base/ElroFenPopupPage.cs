@@ -29,7 +29,7 @@ namespace Sidelines.App.Page.Base
                 {
                     new ScrollView
                     {
-                        Content = content.ToSmoothFrame(addBorders: addBorders),
+                        Content = content.ToSmoothFrame(addTopAndBottomBorders: addBorders),
                         VerticalScrollBarVisibility = ScrollBarVisibility.Never
                     }
                 }

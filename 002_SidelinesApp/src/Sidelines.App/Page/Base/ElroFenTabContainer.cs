@@ -16,7 +16,7 @@ namespace Sidelines.App.Page.Base
             base.OnCurrentPageChanged();
             if (CurrentPage is ElroFenContentPage page)
             {
-                await page.NavigateTo(isPromptPoppingPage: false, shouldAnimate: true);
+                await page.NavigateTo();
             }
         }
     }

@@ -259,7 +259,7 @@ public class HomeTabFeats : ElroFenContentPage {
 		    InitData?.Formations?.HasItems() == true && App.Page?.SquadTabTactics is not null ) {
 			
 			var formation = InitData.Formations.FirstOrDefault( f => f.Id == _dmWeekly.AiFormationId ) ?? InitData.Formations.FirstOrDefault();
-			var stack = await App.Page.SquadTabTactics.BuildPlayerPositionsAsync( formation, _dmWeekly.AiLineUpPlayers, canUsePitchAsButtonToClosePopup: false, canCloseOnTap: false );
+			var stack = await App.Page.SquadTabTactics.BuildPlayerPositionsAsync( formation, _dmWeekly.AiLineUpPlayers, isMyPlayers: false, includeGamesGoalsTransferStats: false );
 			stack.Children.Insert( 0, Air );
 			stack.Children.Insert( 0, Label().MapText( nameof(DmWeekly.AiManagerCombinedPlaystyleText), _dmWeekly ).FullHorizCenter() );
 			stack.Children.Insert( 0, Label( "", null, false, default, true ).MapText( nameof(DmWeekly.AiFormationText), _dmWeekly ).Upper().FullHorizCenter() );
@@ -388,12 +388,12 @@ public class HomeTabFeats : ElroFenContentPage {
 			var lnkManagerName = ElroFenLink()
 			                     .MapVmJson( "VmJson", entry )
 			                     .MapText( nameof(WeeklyChallengeScoreEntryVm.ManagerName), entry )
-			                     .MapColor( nameof(WeeklyChallengeScoreEntryVm.ManagerNameColor), entry );
+			                     .MapColor( nameof(DmWeeklyChallengeScoreEntry.ManagerNameColor), entry );
 
 			lnkManagerName.MakeClickable( async () => await WeeklyOnManagerNameInHighScoreClicked( lnkManagerName.GetVm<WeeklyChallengeScoreEntryVm>() ) );
 
-			var spanPremium = LabelPremium().MapText( nameof(WeeklyChallengeScoreEntryVm.SpanPremiumText), entry );
-			var divisionText = LightGrayLabel().Smaller().Smaller().MarginTop( 2 ).MapText( nameof(WeeklyChallengeScoreEntryVm.DivisionText), entry );
+			var spanPremium = LabelPremium().MapText( nameof(DmWeeklyChallengeScoreEntry.SpanPremiumText), entry );
+			var divisionText = LightGrayLabel().Smaller().Smaller().MarginTop( 2 ).MapText( nameof(DmWeeklyChallengeScoreEntry.DivisionText), entry );
 			
 			// 01| Manager name | premium | division
 			// 02| Team name
@@ -402,12 +402,12 @@ public class HomeTabFeats : ElroFenContentPage {
 				VeryLightGrayLabel().MapText( nameof(WeeklyChallengeScoreEntryVm.TeamName), entry )
 			);
 
-			var secondRow = VeryLightGrayLabel().Smaller().Smaller().Smaller().MapText( nameof(WeeklyChallengeScoreEntryVm.ScoreAchievedAtText), entry );
+			var secondRow = VeryLightGrayLabel().Smaller().Smaller().Smaller().MapText( nameof(DmWeeklyChallengeScoreEntry.ScoreAchievedAtText), entry );
 
 			// Border it
 			var firstRow = Grid( GridLength.Auto, GridLength.Star, GridLength.Auto )
 			               .AddRow()
-			               .Add( MetalRankImage( 1, 25 ).MapImageSource( nameof(WeeklyChallengeScoreEntryVm.MetalRankImgSource), entry ).MapOpacity( nameof(WeeklyChallengeScoreEntryVm.MetalRankImgOpacity), entry ).MarginRight( 10 ) )
+			               .Add( MetalRankImage( 1, 25 ).MapImageSource( nameof(DmWeeklyChallengeScoreEntry.MetalRankImgSource), entry ).MapOpacity( nameof(DmWeeklyChallengeScoreEntry.MetalRankImgOpacity), entry ).MarginRight( 10 ) )
 			               .Add( header )
 			               .Add( StackVertical.Add(
 				               ElroFenLinkMvm( new Action( async () => 
@@ -415,7 +415,7 @@ public class HomeTabFeats : ElroFenContentPage {
 				               ), false )
 					               .FontSize( 17 )
 					               .HorizEnd().AirRightSmall()
-					               .MapText( nameof(WeeklyChallengeScoreEntryVm.ScoreText), entry ),
+					               .MapText( nameof(DmWeeklyChallengeScoreEntry.ScoreText), entry ),
 							
 				               secondRow.HorizEnd().AirRightSmall()
 			               ) );
@@ -493,13 +493,13 @@ public class HomeTabFeats : ElroFenContentPage {
 			var lnkManagerName = ElroFenLink()
 			                     .MapVmJson( "VmJson", entry )
 			                     .MapText( nameof(SpotlightEntryVm.ManagerName), entry )
-			                     .MapColor( nameof(SpotlightEntryVm.ManagerNameColor), entry );
+			                     .MapColor( nameof(DmSpotlightEntry.ManagerNameColor), entry );
 
 			lnkManagerName.MakeClickable( async () => await SpotlightOnEntryClicked( lnkManagerName.GetVm<SpotlightEntryVm>() ) );
 
-			var spanPremium = LabelPremium().MapText( nameof(SpotlightEntryVm.SpanPremiumText), entry );
-			var divisionText = LightGrayLabel().Smaller().Smaller().MarginTop( 2 ).MapText(nameof(SpotlightEntryVm.DivisionText), entry);
-			var divisionPosText = LightGrayLabel().Smaller().Smaller().AirLeftTiny().MarginTop( 2 ).MapText( nameof( SpotlightEntryVm.DivisionPosText ), entry );
+			var spanPremium = LabelPremium().MapText( nameof(DmSpotlightEntry.SpanPremiumText), entry );
+			var divisionText = LightGrayLabel().Smaller().Smaller().MarginTop( 2 ).MapText(nameof(DmSpotlightEntry.DivisionText), entry);
+			var divisionPosText = LightGrayLabel().Smaller().Smaller().AirLeftTiny().MarginTop( 2 ).MapText( nameof( DmSpotlightEntry.DivisionPosText ), entry );
 
 			// 01| Manager name | premium | division | position
 			// 02| Team name
@@ -511,19 +511,19 @@ public class HomeTabFeats : ElroFenContentPage {
 			// Border it
 			var firstRow = Grid( GridLength.Auto, GridLength.Star, GridLength.Auto )
 			               .AddRow()
-			               .Add( MetalRankImage( 1, 25 ).MapImageSource( nameof(SpotlightEntryVm.MetalRankImgSource), entry ).MapOpacity( nameof(SpotlightEntryVm.MetalRankImgOpacity), entry ).MarginRight( 10 ) )
+			               .Add( MetalRankImage( 1, 25 ).MapImageSource( nameof(DmSpotlightEntry.MetalRankImgSource), entry ).MapOpacity( nameof(DmSpotlightEntry.MetalRankImgOpacity), entry ).MarginRight( 10 ) )
 			               .Add( header )
 			               .Add( 
-				               Label( "" ).HorizCenter().VertiCenter().FontSize( 15 ).MapText( nameof(SpotlightEntryVm.ValueText), entry )
+				               Label( "" ).HorizCenter().VertiCenter().FontSize( 15 ).MapText( nameof(DmSpotlightEntry.ValueText), entry )
 			               );
 			
 			stack.Add( 
-				firstRow.ToSmoothFrame().MapVisible( nameof(SpotlightEntryVm.HasData), entry )
+				firstRow.ToSmoothFrame().MapVisible( nameof(DmSpotlightEntry.HasData), entry )
 			);
 
 			var divider = count == 3 ? SmallAir : NanoAir;
 			stack.Add(
-				divider.MapVisible( nameof(SpotlightEntryVm.HasData), entry )
+				divider.MapVisible( nameof(DmSpotlightEntry.HasData), entry )
 			);
 		}
 

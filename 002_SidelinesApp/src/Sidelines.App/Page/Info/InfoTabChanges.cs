@@ -8,7 +8,7 @@ namespace Sidelines.App.Page.Info
     public class InfoTabChanges : ElroFenContentPage
     {
         public InfoTabChanges()
-            : base(addScrollView: true, usePadding: true)
+            : base(true, true)
         {
             Title = "Changes";
             BackPage = App.Page.HomeTabOverview;
@@ -19,9 +19,9 @@ namespace Sidelines.App.Page.Info
                 new ChangelogService().CreateStackWithRecentChanges(
                     true,
                     true,
-                    maxEntries: 4,
-                    moreOption: true,
-                    moreOptionToChangesTab: false));
+                    numFullVersions: 4,
+                    includeVersionNumber: true,
+                    majorOnly: false));
         }
     }
 }

@@ -10,7 +10,7 @@ namespace Sidelines.App.Page.Info
     public class InfoTabInfo : ElroFenContentPage
     {
         public InfoTabInfo()
-            : base(addScrollView: true, usePadding: true)
+            : base(true, true)
         {
             Title = "Info";
             BackPage = App.Page.HomeTabOverview;
@@ -32,11 +32,11 @@ namespace Sidelines.App.Page.Info
                 new ChangelogService().CreateStackWithRecentChanges(
                     false,
                     false,
-                    maxEntries: 1,
-                    moreOption: false,
-                    moreOptionToChangesTab: true),
+                    numFullVersions: 1,
+                    includeVersionNumber: false,
+                    majorOnly: true),
 
-                ElroFenLink("View minor changes", () => App.Page.InfoTabChanges.NavigateTo(animation: true, setActiveMenuItem: true))
+                ElroFenLink("View minor changes", () => App.Page.InfoTabChanges.NavigateTo())
                     .ToSmoothFrame(),
 
                 HugeAir,

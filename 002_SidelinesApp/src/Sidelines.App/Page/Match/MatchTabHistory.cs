@@ -131,7 +131,7 @@ namespace Sidelines.App.Page.Match
                                 return;
                             }
                             Pref.LastMatchEvtIdxSeen = 0;
-                            await Toolkit.ShowMatchAsync(replay.MatchResultVm);
+                            await Toolkit.ShowMatchAsync(replay.MatchResultVm, true, false);
                         }).UpperSmall());
                     if (replay.MatchResultVm.PlayerPerformanceVm.HasItems())
                         replayRow.Add(Placeholder.AirRightMedium(), Label("clipboard").FaRegular().VertiCenter().AirRightSmall().MarginTop(1), ElroFenLink("Report", async () => await ViewMatchReportAsync(match)).UpperSmall());

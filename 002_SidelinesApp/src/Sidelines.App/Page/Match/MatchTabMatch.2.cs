@@ -237,48 +237,47 @@ namespace Sidelines.App.Page.Match
             Label? toChangeLabel = null;
             Label? toChangeLabel2 = null;
 
-            if (evt.EventTypeEnumId == (int)MatchActionType.PassAttemptedForward)
+            if (evt.EventTypeEnumId == (int)Sidelines.Shared.MatchEventTypeEnum.Pass)
             {
                 toChangeLabel = evt.IsPlayer1Home ? _lblHomePassAttempts : _lblAwayPassAttempts;
             }
-            else if (evt.EventTypeEnumId == (int)MatchActionType.PassSuccessfulForward)
+            else if (evt.EventTypeEnumId == (int)Sidelines.Shared.MatchEventTypeEnum.PassSuccess)
             {
                 toChangeLabel = evt.IsPlayer1Home ? _lblHomePassSuccess : _lblAwayPassSuccess;
             }
-            else if (evt.EventTypeEnumId == (int)MatchActionType.Interception)
+            else if (evt.EventTypeEnumId == (int)Sidelines.Shared.MatchEventTypeEnum.DribbleIntercept)
             {
                 toChangeLabel = evt.IsPlayer1Home ? _lblNumAwayTackles : _lblNumHomeTackles;
             }
-            else if (evt.EventTypeEnumId == (int)MatchActionType.TacklingSuccessful)
+            else if (evt.EventTypeEnumId == (int)Sidelines.Shared.MatchEventTypeEnum.PassIntercept)
             {
                 toChangeLabel = evt.IsPlayer1Home ? _lblNumHomeTackles : _lblNumAwayTackles;
             }
-            else if (evt.EventTypeEnumId == (int)MatchActionType.DribbleAttempt)
+            else if (evt.EventTypeEnumId == (int)Sidelines.Shared.MatchEventTypeEnum.Dribble)
             {
                 toChangeLabel = evt.IsPlayer1Home ? _lblHomeDribbleAttempts : _lblAwayDribbleAttempts;
             }
-            else if (evt.EventTypeEnumId == (int)MatchActionType.DribbleSuccessful)
+            else if (evt.EventTypeEnumId == (int)Sidelines.Shared.MatchEventTypeEnum.DribbleSuccess)
             {
                 toChangeLabel = evt.IsPlayer1Home ? _lblHomeDribbleSuccess : _lblAwayDribbleSuccess;
             }
-            else if (evt.EventTypeEnumId == (int)MatchActionType.ShotOwnHalfAttempted
-                     || evt.EventTypeEnumId == (int)MatchActionType.Assist
-                     || evt.EventTypeEnumId == (int)MatchActionType.ShotOnTargetOwnHalfScored
-                     || evt.EventTypeEnumId == (int)MatchActionType.ShotAttemptedCloseDistance)
+            else if (evt.EventTypeEnumId == (int)Sidelines.Shared.MatchEventTypeEnum.Shot
+                     || evt.EventTypeEnumId == (int)Sidelines.Shared.MatchEventTypeEnum.ShotHeader
+                     || evt.EventTypeEnumId == (int)Sidelines.Shared.MatchEventTypeEnum.ShotLong)
             {
                 toChangeLabel = evt.IsPlayer1Home ? _lblHomeShotAttempts : _lblAwayShotAttempts;
             }
-            else if (evt.EventTypeEnumId == (int)MatchActionType.ShotOnTargetOwnShotSaved
-                     || evt.EventTypeEnumId == (int)MatchActionType.ShotCloseSaved)
+            else if (evt.EventTypeEnumId == (int)Sidelines.Shared.MatchEventTypeEnum.ShotSaved
+                     || evt.EventTypeEnumId == (int)Sidelines.Shared.MatchEventTypeEnum.Goal)
             {
                 toChangeLabel = evt.IsPlayer1Home ? _lblHomeShotsOnTarget : _lblAwayShotsOnTarget;
             }
-            else if (evt.EventTypeEnumId == (int)MatchActionType.Corner)
+            else if (evt.EventTypeEnumId == (int)Sidelines.Shared.MatchEventTypeEnum.CornerAwarded)
             {
                 toChangeLabel = evt.IsPlayer1Home ? _lblAwayNumCorners : _lblHomeNumCorners;
                 toChangeLabel2 = evt.IsPlayer1Home ? _lblAwayShotsOnTarget : _lblHomeShotsOnTarget;
             }
-            else if (evt.EventTypeEnumId == (int)MatchActionType.PenaltyAwarded)
+            else if (evt.EventTypeEnumId == (int)Sidelines.Shared.MatchEventTypeEnum.PenaltyAwarded)
             {
                 toChangeLabel = evt.IsPlayer1Home ? _lblHomeNumPenalties : _lblAwayNumPenalties;
             }

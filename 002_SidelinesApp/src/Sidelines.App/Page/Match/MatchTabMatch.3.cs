@@ -111,7 +111,7 @@ namespace Sidelines.App.Page.Match
             await PopupPremiumInfoBoxAsync(false);
         }
 
-        private void TapArrowOpacity(object sender, ValueChangedEventArgs args)
+        private void TapArrowOpacity(object sender, ValueChangedEventArgs args, Label lblArrowOpacityPct)
         {
             lblArrowOpacityPct.Text = $"{args.NewValue * 0.01 * 100:N1}% ";
         }

@@ -2,8 +2,10 @@ using System;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Sidelines.App.DisplayManager.Match;
+using Sidelines.App.Extensions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using static Xamarin.Forms.GridLength;
 using static Sidelines.App.Extensions.FluentExt;
 using Grid = Sidelines.App.Domain.Controls.ElroFenGrid;
 using Xfg = Sidelines.App.Extensions.FluentExt;
@@ -104,7 +106,7 @@ namespace Sidelines.App.Page.Match
             var premiumSpeedInfoLabel = LabelFromSpans(
                 Span("Premium\u00A0")
                     .LinkColor()
-                    .MakeClickable(() => Pages.Show(new PagAccountPremium())),
+                    .MakeClickable(PopupPremiumInfo),
                 SpanPremium(),
                 Span("\u00A0\u00A0increases max speed to "),
                 Span($"{500}%").Orange()).AirAboveSmall().ShowWhen(!GetMyMaxMatchSpeed().IsBetween(401, 500));
@@ -171,7 +173,7 @@ namespace Sidelines.App.Page.Match
                 Label("Post-match: leave the lights on")
                     .VertiCenter()));
 
-            var result = await Toolkit.WaitFor(() => Pages.PagSquadTabTactics != null, "Tactics page not null");
+            var result = await Toolkit.WaitFor(() => App.Page.SquadTabTactics != null, "Tactics page not null");
 
             if (result)
             {
@@ -181,7 +183,7 @@ namespace Sidelines.App.Page.Match
                         "Edit match rules",
                         () =>
                         {
-                            Pages.PagSquadTabTactics.ShowMatchSpecificRules(validRules, () => { });
+                            GradientFixToolTutorial(validRules);
                         })
                     .AirAbove());
             }

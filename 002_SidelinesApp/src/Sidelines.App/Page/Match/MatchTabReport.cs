@@ -45,7 +45,7 @@ namespace Sidelines.App.Page.Match
                 {
                     _hasNotifiedHowToGetHome = true;
                     Notify("Hit 'back' on your device to return Home, or swipe to Find Match to play another match!", 5,
-                        stayOpen: true, swipeUpToClose: false, horizCenter: false);
+                        includeDismissLink: true);
                 }
             };
         }
@@ -140,7 +140,7 @@ namespace Sidelines.App.Page.Match
                                     }
 
                                     Pref.LastMatchEvtIdxSeen = 0;
-                                    await Toolkit.ShowMatchAsync(replay.MatchResultVm);
+                                    await Toolkit.ShowMatchAsync(replay.MatchResultVm, true, false);
                                 })
                                 .UpperSmall()
                         ),
@@ -167,7 +167,7 @@ namespace Sidelines.App.Page.Match
             grid.AddRow();
             var box = Box(ColorTransparentBlack);
             grid.Children.Add(box, grid.CurrColIdx, grid.CurrRowIdx);
-            Grid.SetColumnSpan(box, grid.ColumnDefinitions.Count);
+            Xamarin.Forms.Grid.SetColumnSpan(box, grid.ColumnDefinitions.Count);
             grid.Add(OrangeLabel("Player").UpperSmall().AirLeftSmall().AirRight().AirAboveSmall().AirBelow(), 2)
                 .Add(OrangeLabel("Played").UpperSmall().AirLeft().AirRight().AirAboveSmall().AirBelow())
                 .Add(OrangeLabel(Toolkit.IsWideScreen ? "Energy and performance" : "Energy & perf")
@@ -177,7 +177,7 @@ namespace Sidelines.App.Page.Match
 
             var playerListCopy = new List<PlayerVm>();
             if (await Toolkit.WaitFor(() => App.Page?.SquadTabRoster?.DmPlayers?.HasReceivedLineUpData == true,
-                "Match report needs Roster.DmPlayers", repeatMs: 500, maxTries: 20))
+                "Match report needs Roster.DmPlayers", delayBetweenTriesMs: 500, maxWaitTimeSec: 10))
             {
                 var hasPlayerList =
                     await Toolkit.WaitFor(async () =>
@@ -185,7 +185,7 @@ namespace Sidelines.App.Page.Match
                             playerListCopy = await BuildPlayerListCopyAsync();
                             return playerListCopy.HasItems();
                         },
-                        "Match report needs Roster.DmPlayers", repeatMs: 500, maxTries: 12, true);
+                        "Match report needs Roster.DmPlayers", delayBetweenTriesMs: 500, maxWaitTimeSec: 6, true);
 
                 if (hasPlayerList)
                 {
@@ -202,11 +202,9 @@ namespace Sidelines.App.Page.Match
                                 async () =>
                                 {
                                     var playerRingView =
-                                        await PlayerViewBuilder.BuildAsync(player, supportExpandView: true,
-                                            showFavoriteButton: !Toolkit.IsLookingForMatch && !Toolkit.IsEnteringMatch,
-                                            supportDataRefresh: true);
+                                        await PlayerViewBuilder.BuildAsync(player);
                                     await Popup(playerRingView);
-                                }, underline: true)
+                                })
                             .TailTruncate();
                         var layout =
                             StackHorizontal.Add(link);
@@ -229,7 +227,7 @@ namespace Sidelines.App.Page.Match
 
                         if (!isFirstDataRow)
                         {
-                            grid.AddAirRow();
+                            grid.AddAirRow(10);
                         }
 
                         isFirstDataRow = false;
@@ -237,7 +235,7 @@ namespace Sidelines.App.Page.Match
                         grid.AddRow();
                         var box2 = Box(ColorTransparentBlack);
                         grid.Children.Add(box2, grid.CurrColIdx, grid.CurrRowIdx);
-                        Grid.SetColumnSpan(box2, grid.ColumnDefinitions.Count);
+                        Xamarin.Forms.Grid.SetColumnSpan(box2, grid.ColumnDefinitions.Count);
 
                         grid.Add(CircleWithText(perf.PostMatchRosterNumber.Width(2), 15).AirLeftTiny())
                             .Add(layout.AirRight().AirLeftSmall())
@@ -253,7 +251,7 @@ namespace Sidelines.App.Page.Match
                         if (energy >= 25)
                             grid.AddToPrevCell(BlackLabel(energy.ToString())
                                 .AirLeft()
-                                .ExtraAir(l: 2)
+                                .ExtraAir(left: 2)
                                 .VertiCenter());
 
                         string skillUpGoalkErLabel = perf.GotSkillUpInPosition == 1 ? "GK" :
@@ -264,7 +262,7 @@ namespace Sidelines.App.Page.Match
                         grid.AddRow();
                         var box3 = Box(ColorTransparentBlack);
                         grid.Children.Add(box3, grid.CurrColIdx, grid.CurrRowIdx);
-                        Grid.SetColumnSpan(box3, grid.ColumnDefinitions.Count);
+                        Xamarin.Forms.Grid.SetColumnSpan(box3, grid.ColumnDefinitions.Count);
                         grid.Add(UpArrow().AirLeftTiny().HorizCenter().AirBelowSmall());
 
                         var playerIncreases = increases.FirstOrDefault(i => i != null && i.PlayerGuid.IsValid() &&
@@ -315,7 +313,7 @@ namespace Sidelines.App.Page.Match
 
                         grid.AddToPrevCell(BlackLabel(perf.RawPerformance.ToString())
                             .AirLeft()
-                            .ExtraAir(l: 2)
+                            .ExtraAir(left: 2)
                             .VertiCenter()
                             .AirBelowSmall());
                     }

@@ -379,7 +379,7 @@ namespace Sidelines.App.Page.Squad
                {
                    _dmPlayers.SetNoPendingChanges();
                    UpdateLiveNumbers();
-                   await App.PeriodicRefreshService.RunNow(nameof(App.PeriodicRefreshService.PeriodicPlayerListRefresh));
+                   await App.PeriodicRefreshService.RunNow(Domain.Consts.JobId.PlayerListRefresh);
                    NotifySuccess("Setup saved!");
                    Toolkit.ShouldKeepSpinning = false;
                    await SpinnerStopAsync();
@@ -570,7 +570,7 @@ namespace Sidelines.App.Page.Squad
             if (await ContinueWithAsync(result))
             {
                 await UpdateClubInfo();
-                await App.PeriodicRefreshService.RunNow(nameof(App.PeriodicRefreshService.PeriodicPlayerListRefresh));
+                await App.PeriodicRefreshService.RunNow(Domain.Consts.JobId.PlayerListRefresh);
                 await Task.Delay(150);
                 App.Notif.ConsiderNotifyingFreeTrainingReady();
                 await Popup("Training complete!", "Training notes for each player updated");
@@ -781,7 +781,7 @@ namespace Sidelines.App.Page.Squad
                 if (success)
                 {   
                     await UpdateClubInfo();
-                    await App.PeriodicRefreshService.RunNow(nameof(App.PeriodicRefreshService.PeriodicPlayerListRefresh));
+                    await App.PeriodicRefreshService.RunNow(Domain.Consts.JobId.PlayerListRefresh);
                     _dmPlayers.DiscardPendingChanges();
                     await PopupSuccess("Trainer fired!");
                 }

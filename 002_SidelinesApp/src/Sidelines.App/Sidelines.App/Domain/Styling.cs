@@ -24,6 +24,7 @@ namespace Sidelines.App.Domain
         public const int HeaderFontSize = 17;
         public const int BigIconSize = 20;
         public const int BigHeaderFontSize = 30;
+        public const int LearnRolePct95Pct = 95;
 
         #region Air
         public const int TinyAir = 2;

@@ -415,7 +415,7 @@ namespace Sidelines.App.Page
                 return;
             }
 
-            var summaryGrid = _taskBuildSummaryGrid != null ? (await _taskBuildSummaryGrid) ?? Placeholder : Placeholder;
+            var summaryGrid = _taskBuildSummaryGrid != null ? (await _taskBuildSummaryGrid) ?? (View)Placeholder : Placeholder;
             await MainThread.InvokeOnMainThreadAsync(() =>
             {
                 _mainHeader.Show();

@@ -8,6 +8,7 @@ using Sidelines.Shared;
 using System;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using static Xamarin.Forms.GridLength;
 using Sidelines.ViewModels;
 using static Sidelines.App.Domain.Styling;
 
@@ -86,21 +87,21 @@ namespace Sidelines.App.Service
                 _kit.ShirtBgColor.Red = (byte)e.NewValue.AtLeast(0).AtMost(255);
                 _lblShirtBgRed.Text = _kit.ShirtBgColor.Red.ToString();
                 _shirtBg.Foreground = Color.FromRgb(_kit.ShirtBgColor.Red, _kit.ShirtBgColor.Green, _kit.ShirtBgColor.Blue);
-            });
+            }, 0, 255);
 
             _sliderShirtBgGreen = Slider(e =>
             {
                 _kit.ShirtBgColor.Green = (byte)e.NewValue.AtLeast(0).AtMost(255);
                 _lblShirtBgGreen.Text = _kit.ShirtBgColor.Green.ToString();
                 _shirtBg.Foreground = Color.FromRgb(_kit.ShirtBgColor.Red, _kit.ShirtBgColor.Green, _kit.ShirtBgColor.Blue);
-            });
+            }, 0, 255);
 
             _sliderShirtBgBlue = Slider(e =>
             {
                 _kit.ShirtBgColor.Blue = (byte)e.NewValue.AtLeast(0).AtMost(255);
                 _lblShirtBgBlue.Text = _kit.ShirtBgColor.Blue.ToString();
                 _shirtBg.Foreground = Color.FromRgb(_kit.ShirtBgColor.Red, _kit.ShirtBgColor.Green, _kit.ShirtBgColor.Blue);
-            });
+            }, 0, 255);
 
             _lblShirtDesignRed = VeryLightGrayLabel("0").Smaller().AirLeftMedium();
             _lblShirtDesignGreen = VeryLightGrayLabel("0").Smaller().AirLeftMedium();
@@ -113,7 +114,7 @@ namespace Sidelines.App.Service
                 _lblShirtDesignRed.Text = _kit.ShirtDesignColor.Red.ToString();
                 _shirtDesign.Foreground =
                     Color.FromRgba(_kit.ShirtDesignColor.Red, _kit.ShirtDesignColor.Green, _kit.ShirtDesignColor.Blue, _kit.ShirtDesignColor.Alpha);
-            });
+            }, 0, 255);
 
             _sliderShirtDesignGreen = Slider(e =>
             {
@@ -121,7 +122,7 @@ namespace Sidelines.App.Service
                 _lblShirtDesignGreen.Text = _kit.ShirtDesignColor.Green.ToString();
                 _shirtDesign.Foreground =
                     Color.FromRgba(_kit.ShirtDesignColor.Red, _kit.ShirtDesignColor.Green, _kit.ShirtDesignColor.Blue, _kit.ShirtDesignColor.Alpha);
-            });
+            }, 0, 255);
 
             _sliderShirtDesignBlue = Slider(e =>
             {
@@ -129,7 +130,7 @@ namespace Sidelines.App.Service
                 _lblShirtDesignBlue.Text = _kit.ShirtDesignColor.Blue.ToString();
                 _shirtDesign.Foreground =
                     Color.FromRgba(_kit.ShirtDesignColor.Red, _kit.ShirtDesignColor.Green, _kit.ShirtDesignColor.Blue, _kit.ShirtDesignColor.Alpha);
-            });
+            }, 0, 255);
 
             _sliderShirtDesignAlpha = Slider(e =>
             {
@@ -137,7 +138,7 @@ namespace Sidelines.App.Service
                 _lblShirtDesignAlpha.Text = _kit.ShirtDesignColor.Alpha.ToString();
                 _shirtDesign.Foreground =
                     Color.FromRgba(_kit.ShirtDesignColor.Red, _kit.ShirtDesignColor.Green, _kit.ShirtDesignColor.Blue, _kit.ShirtDesignColor.Alpha);
-            });
+            }, 0, 255);
 
             _lblShirtDesignName = OrangeLabel(string.Empty).UpperSmall().Smaller();
 

@@ -200,6 +200,18 @@ namespace Sidelines.App.Service
             }
         }
 
+        public bool HasOpenedPlayerView
+        {
+            get
+            {
+                return Preferences.Get("HasOpenedPlayerView", false);
+            }
+            set
+            {
+                Preferences.Set("HasOpenedPlayerView", value);
+            }
+        }
+
         public bool IsCustomRatingPaused
         {
             get
@@ -353,6 +365,30 @@ namespace Sidelines.App.Service
             set
             {
                 Preferences.Set("GameServerId", value);
+            }
+        }
+
+        public string HubHost
+        {
+            get
+            {
+                return Preferences.Get("HubHost", "https://game-hub.example");
+            }
+            set
+            {
+                Preferences.Set("HubHost", value);
+            }
+        }
+
+        public string DefaultServerHost
+        {
+            get
+            {
+                return Preferences.Get("DefaultServerHost", SharedConsts.Servers.ServerHostEuropeWest1);
+            }
+            set
+            {
+                Preferences.Set("DefaultServerHost", value);
             }
         }
 

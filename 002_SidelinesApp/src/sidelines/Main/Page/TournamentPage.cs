@@ -265,7 +265,7 @@ namespace Sidelines.App.Page
                                 var lbl = LabelFromSpans(Span("Complete  ")
                                     , Span($"[ {(_meritGetTournamentInvite!.IsAmountInSubDescriptionOnly ? _meritGetTournamentInvite!.Title + " | " + _meritGetTournamentInvite!.TargetAmount.ShortNum() : _meritGetTournamentInvite.Title)} ]").Color(Styling.LinkColor).MakeClickable(async () =>
                                     {
-                                        var stack = await App.MeritFetcher.BuildMeritBarebonesAsync(_meritGetTournamentInvite!, isSmall: false, hasBeenUnlocked: true);
+                                        var stack = await App.MeritFetcher.BuildMeritBarebonesAsync(_meritGetTournamentInvite!, false, true);
                                         await Popup(stack.ToPopup());
                                     })
                                     , Span("  to get invited to this tournament!"));
@@ -290,7 +290,7 @@ namespace Sidelines.App.Page
                             var lbl = LabelFromSpans(Span("Complete  ")
                                 , Span($"[ {(_meritUnlockTournaments!.IsAmountInSubDescriptionOnly ? _meritUnlockTournaments!.Title + " | " + _meritUnlockTournaments!.TargetAmount.ShortNum() : _meritUnlockTournaments.Title)} ]").Color(Styling.LinkColor).MakeClickable(async () =>
                                 {
-                                    var stack = await App.MeritFetcher.BuildMeritBarebonesAsync(_meritUnlockTournaments!, isSmall: false, hasBeenUnlocked: true);
+                                    var stack = await App.MeritFetcher.BuildMeritBarebonesAsync(_meritUnlockTournaments!, false, true);
                                     await Popup(stack.ToPopup());
                                 })
                                 , Span("  to unlock tournaments!"));

@@ -222,13 +222,13 @@ namespace Sidelines.App.Service
                     }
                     else
                     {
-                        Pref.ServerHost = SidelinesSettings.EuropeWestServer;
+                        Pref.ServerHost = Toolkit.DefaultServerHost;
                         log += "Hub bad host. Force host EW. Pref=" + Pref.ServerHost + ". ";
                     }
                 }
                 else
                 {
-                    Pref.ServerHost = SidelinesSettings.EuropeWestServer;
+                    Pref.ServerHost = Toolkit.DefaultServerHost;
                     log += "Hub acc=null. Force host EW. Pref=" + Pref.ServerHost + ". ";
                 }
             }
@@ -291,50 +291,50 @@ namespace Sidelines.App.Service
             {
                 await Data.UpdateMyAssistant();
             }
-            else if (code == EventCodes.PromotedAtEndOfSeason) //promoted
+            else if (code == Sidelines.Shared.SharedConsts.EventCode.CreateMsgPromoted) //promoted
             {
                 App.MessageService.CreateMsgPromoted();
             }
-            else if (code == EventCodes.RelegatedAtEndOfSeason) //relegated
+            else if (code == Sidelines.Shared.SharedConsts.EventCode.CreateMsgRelegated) //relegated
             {
                 App.MessageService.CreateMsgRelegated();
             }
-            else if (code == EventCodes.AssistantScoutMissionDone) //scout mission is done
+            else if (code == Sidelines.Shared.SharedConsts.EventCode.CreateMsgScoutMissionDone) //scout mission is done
             {
                 await App.MessageService.CreateMsgScoutMissionDone();
             }
-            else if (code == EventCodes.PromoteStadiumWorkDone) //stadium upgrade complete
+            else if (code == Sidelines.Shared.SharedConsts.EventCode.CreateMsgStadiumUpgradeComplete) //stadium upgrade complete
             {
                 App.MessageService.CreateMsgStadiumUpgradeComplete();
             }
-            else if (code == EventCodes.EconomyDropAllowedSkillDecrease)
+            else if (code == Sidelines.Shared.SharedConsts.EventCode.CreateMsgSkillsCanDecreaseDueToBadEconomy)
             {
                 await App.MessageService.CreateMsgSkillsCanDecreaseDueToBadEconomy();
             }
-            else if (code == EventCodes.AssignedAsPubOwner)
+            else if (code == Sidelines.Shared.SharedConsts.EventCode.CreateMsgYouAreTheNewPubOwner)
             {
                 App.MessageService.CreateMsgYouAreTheNewPubOwner();
             }
-            else if (code == EventCodes.KickedFromPub)
+            else if (code == Sidelines.Shared.SharedConsts.EventCode.CreateMsgYouWereKickedFromPub)
             {
                 await App.MessageService.CreateMsgYouWereKickedFromPub();
             }
-            else if (code == EventCodes.SponsorshipExpired)
+            else if (code == Sidelines.Shared.SharedConsts.EventCode.CreateMsgSponsorshipExpired)
             {
                 await App.MessageService.CreateMsgSponsorshipExpired();
             }
-            else if (code == EventCodes.NewSeasonMissionUnlocked)
+            else if (code == Sidelines.Shared.SharedConsts.EventCode.CreateMsgNewSeasonMission)
             {
                 await App.MessageService.CreateMsgNewSeasonMission();
             }
-            else if (code == EventCodes.PlayerSold)
+            else if (code == Sidelines.Shared.SharedConsts.EventCode.SoldSomeoneMsg)
             {
                 App.Toolkit.Notify("One of your players listed on the market was sold!");
             }
             else if (code == 104)
-                await App.MessageService.AddMessageAsync("Well done placing #1 in your tournament group! You are through to the next stage!");
+                await App.MessageService.AddMessageAsync("Well done placing #1 in your tournament group! You are through to the next stage!", flagAsNew: true);
             else if (code == 105)
-                await App.MessageService.AddMessageAsync("Well done placing #2 in your tournament group! You are through to the next stage!");
+                await App.MessageService.AddMessageAsync("Well done placing #2 in your tournament group! You are through to the next stage!", flagAsNew: true);
             else if (code == 102) //tournament match retrieved
             {
                 var ok = await App.Toolkit.WaitFor(() => App.Page?.MatchTabFindMatch != null, "MatchTabFindMatch tab to load, to show tournament match retrieved");
@@ -992,7 +992,7 @@ namespace Sidelines.App.Service
                 {
                     try
                     {
-                        var resp = await HttpClient.GetAsync("https://game-hub.example/gameservers");
+                        var resp = await HttpClient.GetAsync(Pref.HubHost + "/gameservers");
                         if (resp.IsSuccessStatusCode)
                         {
                             if (JsonTools.TryFromJson(await resp.Content.ReadAsStringAsync(), out List<GameServerVm> servers))
@@ -1022,7 +1022,7 @@ namespace Sidelines.App.Service
                 {
                     try
                     {
-                        var url = "https://game-hub.example/account/getserverhost";
+                        var url = Pref.HubHost + "/account/getserverhost";
                         var content = new StringContent(JsonConvert.SerializeObject(new {email = accountEmail, publicAccessKey = _hubPublicAccessKey}), System.Text.Encoding.UTF8, "application/json");
                         var resp = await HttpClient.PostAsync(url, content);
                         return JsonTools.TryFromJson(await resp.Content.ReadAsStringAsync(), out HubAccountVm account)
@@ -1046,7 +1046,7 @@ namespace Sidelines.App.Service
                 {
                     try
                     {
-                        var url = "https://game-hub.example/account/getreferralcodeinfo";
+                        var url = Pref.HubHost + "/account/getreferralcodeinfo";
                         var content = new StringContent(JsonConvert.SerializeObject(new {publicAccessKey = _hubPublicAccessKey, email = myEmail, code}), System.Text.Encoding.UTF8, "application/json");
                         var resp = await HttpClient.PostAsync(url, content);
                         return JsonTools.TryFromJson(await resp.Content.ReadAsStringAsync(), out GetReferralCodeInfoVm account)

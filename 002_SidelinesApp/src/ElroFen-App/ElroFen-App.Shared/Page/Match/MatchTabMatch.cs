@@ -71,7 +71,7 @@ namespace Sidelines.App.Page.Match
             var lblArrows = VeryLightGrayLabel("\uF102").FaSolid().Opacity(.175).FontSize(250).HorizCenter().VertiCenter();
             lblArrows.Rotation = isHome ? 0 : 180;
 
-            var wrapperGridFrame = Grid(GridLength.Star).AddRow().Add(lblArrows).AddToPrevCell(playerGrid, row: 1, col: 1);
+            var wrapperGridFrame = Grid(GridLength.Star).AddRow().Add(lblArrows).AddToPrevCell(playerGrid);
 
             await MainThread.InvokeOnMainThreadAsync(() =>
             {
@@ -112,7 +112,7 @@ namespace Sidelines.App.Page.Match
             var playerGrid = Grid(GridLength.Auto).MarginLeft(radius).MarginRight(radius).MakeClickable(() => OnPlayerClickedAsync(player.Shirt, isHome));
 
             var circle = Frame(99, content: Label("", null, false, default, true).Color(Styling.ColorBlack).HorizCenter().TextHorizCenter().VertiCenter()
-                        .MapText(DmPlayerPositions.GetPlayerPositionPropName(isHome, player.Shirt), _dmPos), bgColor: Styling.ColorBlack)
+                        .MapText(DmPlayerPositions.GetPlayerPositionPropName(isHome, player.Shirt), _dmPos), backgroundColor: Styling.ColorBlack)
                         .AirBelowTiny()
                         .MapBgColor(DmPlayerPositions.GetBackgroundColorPropName(isHome, player.Shirt), _dmPos);
 
@@ -127,7 +127,7 @@ namespace Sidelines.App.Page.Match
                     .MapVisible(DmPlayerPositions.GetPlayerDribbleTargetIsVisiblePropName(isHome, player.Shirt), _dmPos);
 
             var vertLabels = playerGrid.AddRow()
-                .Add(circle).AddToPrevCell(dribbleTarget, row: 1, col: 1);
+                .Add(circle).AddToPrevCell(dribbleTarget);
 
             vertLabels.AddRow().Add(name.WrapInShadow(4, .3, 1, 1));
 
@@ -250,27 +250,27 @@ namespace Sidelines.App.Page.Match
 
                 grid.AddToPrevCell(
                     CreateBorder(Styling.ColorCream,
-                        LayoutOptions.End, radiusOnly: false).Opacity(.15), row: 1, col: 1);
+                        LayoutOptions.End).Opacity(.15));
 
                 grid.AddToPrevCell(
                     ElroFenLink("exchange-alt", ToggleBottomViewAsync, true, false, 1000)
                     .Opacity(.4).NoClickCooldown()
-                    .VertiCenter().AirLeftSmall().MarginBottom(4).FaSolid(), row: 1, col: 1);
+                    .VertiCenter().AirLeftSmall().MarginBottom(4).FaSolid());
 
                 grid.AddToPrevCell(
                     CreateHitbox(
                         ElroFenLink("exchange-alt", ToggleBottomViewAsync, true, false, 1000)
                         .Opacity(.4).NoClickCooldown()
-                        .VertiCenter().AirLeftSmall().MarginBottom(4).FaSolid(), 25, 20), row: 1, col: 1);
+                        .VertiCenter().AirLeftSmall().MarginBottom(4).FaSolid(), 25, 20));
 
-                grid.AddToPrevCell(moreInfoExchangeButton, row: 1, col: 1);
+                grid.AddToPrevCell(moreInfoExchangeButton);
 
             }
             else if (isGk && isHome)
             {
                 grid.AddToPrevCell(
                     CreateBorder(Styling.ColorOrange,
-                        LayoutOptions.Start, radiusOnly: false).Opacity(.15), row: 1, col: 1);
+                        LayoutOptions.Start).Opacity(.15));
             }
 
             return grid;

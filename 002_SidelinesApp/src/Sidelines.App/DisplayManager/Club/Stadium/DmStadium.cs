@@ -56,7 +56,7 @@ namespace Sidelines.App.DisplayManager.Club.Stadium
                 if (ShouldShowStartUpgradeGrid)
                 {
                     var upgradeFinishTime = DateTime.Now.AddSeconds(stadium.StadiumUpgradeTimeInSeconds);
-                    NextUpgradeTimeText = upgradeFinishTime.TimeTo(useShortNotation: true);
+                    NextUpgradeTimeText = upgradeFinishTime.TimeTo(noPrefix: true);
                     NextUpgradeCost = stadium.StadiumUpgradeCost;
                     NextUpgradeCostText = stadium.StadiumUpgradeCost.ShortNum();
                 }

@@ -111,6 +111,12 @@ namespace Sidelines.App.Domain.Controls
             this.TextColor = BaseColor = Styling.ColorVeryLightGray;
         }
 
+        public ElroFenLink AddToContainer(View view)
+        {
+            (Parent as Layout<View>)?.Children.Add(view);
+            return this;
+        }
+
         public ElroFenLink FlashColor(Color color)
         {
             _flashColor = color;

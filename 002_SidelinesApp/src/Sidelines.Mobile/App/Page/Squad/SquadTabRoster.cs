@@ -25,7 +25,7 @@ namespace Sidelines.App.Page.Squad
         public DmPlayerEntries DmPlayers { get; }
 
 
-        public SquadTabRoster() : base(scroll: true, noBottomMargin: true)
+        public SquadTabRoster() : base(true, true)
         {
             Title = "ROSTER";
 
@@ -196,7 +196,7 @@ namespace Sidelines.App.Page.Squad
                                             .MapColor(nameof(DmPlayerEntry.ShirtColor), item)
                                             .MapVisible(nameof(DmPlayerEntry.IsAssignableShirtNumber), item);
 
-                    var boxSelectableShirtNumber = CreateHitbox(lblShirtNumber, aboveBelow: 25, leftright: 20)
+                    var boxSelectableShirtNumber = CreateHitbox(lblShirtNumber, heightRequest: 25, widthRequest: 20)
                                                     .ExtraAir(0, 0, 0, rowHeight)
                                                     .MapVisible(nameof(DmPlayerEntry.IsAssignableShirtNumber), item);
 
@@ -302,7 +302,7 @@ namespace Sidelines.App.Page.Squad
         void CreateGoToMatchButton()
         {
             Container.Add(Button("To match finder",
-                                 async () => await App.Page.MatchTabFindMatch.NavigateTo(hideTabContainer: true, backPage: true), 1500)
+                                 async () => await App.Page.MatchTabFindMatch.NavigateTo(), 1500)
                                .AirAbove()
                                .VertiEndExp()
                                .MapVisible("ShouldShowGoToMatchButton", _dmRoster));
@@ -381,7 +381,7 @@ namespace Sidelines.App.Page.Squad
             {
                 await Popup("Player is for sale", "The selected player is listed for sale and can therefore not be part of the match roster");
             }
-            else if (await ContinueWithAsync(result, hideBackgroundTabContainer: true))
+            else if (await ContinueWithAsync(result))
             {
                 DmPlayers.OnRosterAssigned(newRosterNum, playerGuid, result);
 
@@ -690,7 +690,7 @@ namespace Sidelines.App.Page.Squad
 
                     for (int i = 1; i <= 7; i++)
                     {
-                        byte skillValue = player.Skills[i];
+                        short skillValue = player.Skills[i];
 
                         Label lblSkillValue = Label(skillValue.ToString()).AirRightSmall().HorizCenter().VertiCenter();
 
@@ -799,7 +799,7 @@ namespace Sidelines.App.Page.Squad
                 return 0;
 
             return values.Select(x => x.MatchPerfEntries).Where(x => x.Any(y => y.PlayerGuid == player.Guid))
-                        .Select(x => x.First(y => y.PlayerGuid == player.Guid).Rating)
+                        .Select(x => (int)x.First(y => y.PlayerGuid == player.Guid).Rating)
                         .Average();
         }
 
@@ -844,7 +844,7 @@ namespace Sidelines.App.Page.Squad
                 {
                     await Popup("Grave mistake prevented", "This legend is unsackable");
                 }
-                else if (await ContinueWithAsync(response, hideBackgroundTabContainer: true))
+                else if (await ContinueWithAsync(response))
                 {
                     await UpdateClubInfo();
 
@@ -926,7 +926,7 @@ namespace Sidelines.App.Page.Squad
                                                         {
                                                             await Popup("Unsupported characters", response.NameUnacceptableReason);
                                                         }
-                                                        else if (await ContinueWithAsync(response, hideBackgroundTabContainer: true))
+                                                        else if (await ContinueWithAsync(response))
                                                         {
                                                             await UpdateClubInfo();
 
@@ -938,12 +938,11 @@ namespace Sidelines.App.Page.Squad
                                                 };
 
             ElroFenInputBox("Rename player",
-                popup: stackSpanCost,
-                nextAfterKeyboard: confirmNameAndCost,
-                defaultText: string.Empty,
-                placeholderText: player.FullName,
-                useEntry: false,
-                rightText: "Proceed");
+                body: stackSpanCost,
+                okAction: confirmNameAndCost,
+                inputBoxText: string.Empty,
+                inputBoxPlaceholder: player.FullName,
+                okText: "Proceed");
         }
 
 
@@ -1321,7 +1320,7 @@ namespace Sidelines.App.Page.Squad
                 if (sliderListingPrice == null)
                     return;
 
-                var entryListingPrice = Entry("E.g. 100 000, 650k or 12.5m", next: ReturnType.Done);
+                var entryListingPrice = Entry("E.g. 100 000, 650k or 12.5m", returnType: ReturnType.Done);
 
                 Action confirm = () =>
                                  {

@@ -117,7 +117,7 @@ namespace Sidelines.App.Page.Match
 
             double num6 = !_match.IsWeekly || _isReplay || !flag ? -1.0 : FormulaService.CalculateNormalizationMpInWeeklyForPlayerRating(playerData.Rating);
             bool showDivAndLeaguePos = _match.IsWeekly && !flag;
-            await Popup(await PlayerViewBuilder.BuildAsync(playerData, flag, showDivAndLeaguePos: (!showDivAndLeaguePos), overrideStatOffsets: statOffsets, showApps: false, normalizeAppsTo: num6));
+            await Popup(await PlayerViewBuilder.BuildAsync(playerData, flag, includeGamesGoalsTransferStats: false, statOffsets: statOffsets, normalizedMp: num6));
         }
 
         private void AddScorer(List<ScoreRecord> scorerRecordsForTeam, List<StackLayout> injuryStackListForTeam, StackLayout stackGoalsForTeam, MatchEventVm matchEvent)
@@ -295,7 +295,7 @@ namespace Sidelines.App.Page.Match
                 await MainThread.InvokeOnMainThreadAsync((async () =>
                 {
                     DeviceDisplay.KeepScreenOn = false;
-                    await ShowDivisionRankUpPopupAsync();
+                    await TapDivision();
                     if (shouldGoToMatchReportAfter)
                     {
                         App.Page.MatchTabReport ??= new MatchTabReport();

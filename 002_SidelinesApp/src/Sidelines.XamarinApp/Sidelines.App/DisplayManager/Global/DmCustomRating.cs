@@ -98,7 +98,7 @@ namespace Sidelines.App.DisplayManager.Global
                     return;
                 }
 
-                HasPremium = Toolkit.IsServerTimeUtcProbablyInTheFuture(Data.ClubInfo.IsPremiumUntilUtcTicks, safetyMarginSeconds: 5);
+                HasPremium = Toolkit.IsServerTimeUtcProbablyInTheFuture(Data.ClubInfo.IsPremiumUntilUtcTicks, 5);
                 ShouldShowRequiresPremiumLabel = !HasPremium;
             }
 

@@ -18,7 +18,7 @@ namespace Sidelines.App.DisplayManagerActions.Club
     {
         readonly DmAssistant _dmAssistant;
 
-        public AssistantActions(DmAssistant dmAssistant) : base(toShowAsyncSpinner: false)
+        public AssistantActions(DmAssistant dmAssistant) : base(true, false)
         {
             _dmAssistant = dmAssistant;
         }
@@ -144,7 +144,7 @@ namespace Sidelines.App.DisplayManagerActions.Club
                             await App.MessageService.AddMessageAsync("You signed " + player.FullName + " for " + player.ValueLong.ShortNum());
                             await UpdateClubInfo();
                             await Data.UpdateMyAssistant();
-                            await App.PeriodicRefreshService.RunNow(nameof(PeriodicRefreshService.PeriodicPlayerListRefresh));
+                            await App.PeriodicRefreshService.RunNow(Domain.Consts.JobId.PlayerListRefresh);
 
                             if (_dmAssistant.NumPlayersBoughtAtMarketplace <= 2)
                             {
@@ -342,7 +342,7 @@ namespace Sidelines.App.DisplayManagerActions.Club
                     lblDoubleFindChance.Color(GetPercentColor(doubleFindChance));
 
                     lblMissionDuration.Text = DateTime.Now.AddMinutes(missionDuration)
-                        .TimeSinceOrTo(addPhraseToFront: true, timeOnly: true)
+                        .TimeSinceOrTo(noPrefix: true, noPostfix: true)
                         .FirstWord();
 
                     if (missionTokenCost > 0)
@@ -428,7 +428,7 @@ namespace Sidelines.App.DisplayManagerActions.Club
                 return;
             }
 
-            if (await ContinueWithAsync(result, expectFeedback: true))
+            if (await ContinueWithAsync(result, vibrateOnSuccess: true))
             {
                 await Data.UpdateMyAssistant();
                 await UpdateClubInfo();
@@ -450,7 +450,7 @@ namespace Sidelines.App.DisplayManagerActions.Club
 
             var result = await Api.ClaimSponsorDealBonus();
 
-            if (await ContinueWithAsync(result, expectFeedback: true))
+            if (await ContinueWithAsync(result, vibrateOnSuccess: true))
             {
                 await Data.UpdateDailyChallengeInfo();
                 await Data.UpdateMySponsorDeal();
@@ -514,7 +514,7 @@ namespace Sidelines.App.DisplayManagerActions.Club
             
             var presentedDeals = await App.Api.PresentSponsorDeals();
 
-            if (await ContinueWithAsync(presentedDeals, expectFeedback: true))
+            if (await ContinueWithAsync(presentedDeals, vibrateOnSuccess: true))
             {
                 var stackDeals = StackVertical.Add(
                     BigHeaderLabel("Available contracts")
@@ -743,7 +743,7 @@ namespace Sidelines.App.DisplayManagerActions.Club
 
                     var result = await Api.SignSponsorDeal(dealId);
 
-                    if (await ContinueWithAsync(result, expectFeedback: true))
+                    if (await ContinueWithAsync(result, vibrateOnSuccess: true))
                     {
                         await Data.UpdateDailyChallengeInfo();
                         await Data.UpdateMySponsorDeal();

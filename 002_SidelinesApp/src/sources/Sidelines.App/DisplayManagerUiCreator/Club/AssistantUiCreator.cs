@@ -15,7 +15,7 @@ namespace Sidelines.App.DisplayManagerUiCreator.Club
     {
         private readonly DmAssistant _dmAssistant;
 
-        public AssistantUiCreator(DmAssistant dmAssistant) : base(hasScrollView:false)
+        public AssistantUiCreator(DmAssistant dmAssistant) : base(false, false)
         {
             _dmAssistant = dmAssistant;
         }
@@ -52,7 +52,7 @@ namespace Sidelines.App.DisplayManagerUiCreator.Club
                     outerFrameStack.Add(new View[]
                     {
                         InfoLabel(
-                            $"I'll work for teams in division {assistant.MinDivisionIdToHire}{(assistant.MinDivisionIdToHire > 1 ? " or higher" : string.Empty)}", textColor: Styling.ColorRed, icon: "comment-dots")
+                            $"I'll work for teams in division {assistant.MinDivisionIdToHire}{(assistant.MinDivisionIdToHire > 1 ? " or higher" : string.Empty)}", textColor: Styling.ColorRed, iconName: "comment-dots")
                             .AirAboveBig()
                     });
                 }
@@ -69,7 +69,7 @@ namespace Sidelines.App.DisplayManagerUiCreator.Club
 
                 stack.Add(new View[]
                 {
-                    BoxHeader(assistant.Name, sayHello:true, border:true),
+                    BoxHeader(assistant.Name),
                     outerFrameStack.ToSmoothFrame(sizeRequestWidth:2).AirBelowBig()
                 });
             }
@@ -170,7 +170,7 @@ namespace Sidelines.App.DisplayManagerUiCreator.Club
                 .AirAboveHuge()
                 .Add(new View[]
             {
-                BoxHeader("Club sponsorship", sayHello: true, border: true),
+                BoxHeader("Club sponsorship"),
                 StackVertical.Add(new View[]
                 {
                     CreamLabel("You've unlocked sponsorship contracts!").AirAboveTiny().FullHorizCenter(),
@@ -194,7 +194,7 @@ namespace Sidelines.App.DisplayManagerUiCreator.Club
 
             return StackVertical.AirAboveHuge().Add(new View[]
             {
-                BoxHeader("Club sponsorship", sayHello: true, border: true),
+                BoxHeader("Club sponsorship"),
                 
                 StackVertical.Add(new View[]
                 {
@@ -285,7 +285,7 @@ namespace Sidelines.App.DisplayManagerUiCreator.Club
         {
             var stack = StackVertical.AirAboveHuge().Add(new View[]
                 {
-                    BoxHeader("Scouting mission report", sayHello: true, border: true),
+                    BoxHeader("Scouting mission report"),
                     StackVertical.Add(new View[]
                     {
                         GreenLabel().FullHorizCenter().MapText(nameof(_dmAssistant.ScoutingReportText), _dmAssistant).AirAboveTiny().AirBelowMedium(),
@@ -341,7 +341,7 @@ namespace Sidelines.App.DisplayManagerUiCreator.Club
         {
             return StackVertical.Add(new View[]
             {
-                BoxHeader("Hire an assistant", sayHello:true, border:true),
+                BoxHeader("Hire an assistant"),
                 StackVertical.Add(new View[]
                 {
                     CreateAboutAssistantsInfoStack(_dmAssistant, true),
@@ -371,7 +371,7 @@ namespace Sidelines.App.DisplayManagerUiCreator.Club
             {
                 stack.Add(new View[]
                 {
-                    ElroFenLinkMvm("Read about assistant skills", dmAssistant.ShowMoreInfoOnAssistants, startOnNewLine: false)
+                    ElroFenLinkMvm("Read about assistant skills", dmAssistant.ShowMoreInfoOnAssistants)
                         .MapVisible(nameof(dmAssistant.ShouldShowMoreInfoOnAssistantsLink), dmAssistant)
                 });
             }

@@ -177,7 +177,7 @@ namespace Sidelines.App.DisplayManager.Home
                 return;
             }
 
-            IsHighScoreHidden = Toolkit.IsServerTimeUtcProbablyInTheFuture(_infoVm.HighScoreRevealTimeUtcTicks, minSecsProbablyInFuture: 5);
+            IsHighScoreHidden = Toolkit.IsServerTimeUtcProbablyInTheFuture(_infoVm.HighScoreRevealTimeUtcTicks, 5);
             IsHighScoreRevealed = !IsHighScoreHidden;
             ShouldShowHighScoreHeader = IsHighScoreHidden || _highScore?.Entries?.HasItems() == true;
             HighScoreHeader = _infoVm.AiTeamName.IsNotEmpty() ? $"Top scores vs {_infoVm.AiTeamName}" : "Top scores";
@@ -195,21 +195,21 @@ namespace Sidelines.App.DisplayManager.Home
             await SpinnerStartAsync("Requesting access...");
 
             var result = await App.Api.StartNewWeeklyChallenge();
-            if (result.ResultCode == (int)BasicResponseCode.Got_not_enough_tokens) { await PopupInsufficientTokens(FormulaService.GetTokenCostOfWeeklyTryNum(CurrentTryNum + 1)); return; }
-            if (result.ResultCode == (int)BasicResponseCode.Weekly_challenge_not_open) { await Popup("Challenge unavailable", "This challenge is currently not open for participation."); return; }
-            if (result.ResultCode == (int) BasicResponseCode.Weekly_challenge_requires_club_div6) { await Popup("Requirements not met", "This game mode unlocks upon reaching Division 6"); return; }
+            if (result.ResultCode == ResultCode.NotEnoughTokens) { await PopupInsufficientTokens(FormulaService.GetTokenCostOfWeeklyTryNum(CurrentTryNum + 1)); return; }
+            if (result.ResultCode == ResultCode.WeeklyUnavailable) { await Popup("Challenge unavailable", "This challenge is currently not open for participation."); return; }
+            if (result.ResultCode == ResultCode.WeeklyRequiresD6OrBetter) { await Popup("Requirements not met", "This game mode unlocks upon reaching Division 6"); return; }
 
-            if (result.ResultCode == (int) BasicResponseCode.Weekly_challenge_already_started)
+            if (result.ResultCode == ResultCode.WeeklyPrevAttemptNotComplete)
             {
                 await UpdateClubInfo();
-                await App.PeriodicRefreshService.RunNow(nameof(RefreshServiceType.WeeklyChallengeInfoRefresh));
+                await App.PeriodicRefreshService.RunNow(Sidelines.App.Domain.Consts.JobId.WeeklyChallengeInfoRefresh);
                 await Popup("Please retry :)", "The state seemed to be outdated. Fetched new data. You should have the 'Play next match' button now, instead of 'Start challenge'");
                 return;
             }
 
             if (await ContinueWithAsync(result, showSuccessToast: true))
             {
-                await App.PeriodicRefreshService.RunNow(nameof(RefreshServiceType.WeeklyChallengeInfoRefresh));
+                await App.PeriodicRefreshService.RunNow(Sidelines.App.Domain.Consts.JobId.WeeklyChallengeInfoRefresh);
                 if (result.TokenCost > 0)
                 {
                     await UpdateClubInfo(); // If not force updated, the user can click play next match with missing tokens - and get a backend error. 
@@ -224,12 +224,12 @@ namespace Sidelines.App.DisplayManager.Home
         {
             using (await _asyncLockPlayMatchAndRevealState.LockAsync())
             {
-                App.Page.HomeTabFeats.Notify($"Summoning {NameNormalizedAiManagerName}...", 4, showHourglass: true);
+                App.Page.HomeTabFeats.Notify($"Summoning {NameNormalizedAiManagerName}...", 4);
 
                 var matchResult = await App.Api.PlayNextWeeklyChallengeMatch();
-                if (matchResult.ResultCode == (int)BasicResponseCode.Weekly_challenge_no_matching_available) { await Popup("Matching unavailable", $"Matching is currently unavailable. It will most likely be available again soon 👍"); return; }
-                if (matchResult.ResultCode == (int)BasicResponseCode.Weekly_challenge_ended) { await Popup("Challenge complete", $"You've completed the challenge and should see 'Retry challenge' and not 'Play next match'!"); return; }
-                if (matchResult.ResultCode == (int) BasicResponseCode.Weekly_challenge_needs_complete_team)
+                if (matchResult.ResultCode == ResultCode.QueueMatchingUnavailable) { await Popup("Matching unavailable", $"Matching is currently unavailable. It will most likely be available again soon 👍"); return; }
+                if (matchResult.ResultCode == ResultCode.WeeklyAllAttemptsCompleted) { await Popup("Challenge complete", $"You've completed the challenge and should see 'Retry challenge' and not 'Play next match'!"); return; }
+                if (matchResult.ResultCode == ResultCode.QueueRosterIncomplete)
                 {
                     await Popup(
                         StackVertical
@@ -245,7 +245,7 @@ namespace Sidelines.App.DisplayManager.Home
                     Pref.LastMatchEvtIdxSeen = 0;
                     Toolkit.LastMatch = matchResult;
                     Toolkit.SaveLastMatchToDevice(matchResult);
-                    await Toolkit.ShowMatchAsync(matchResult, epicIntensity: false, forceShowEvents: false, fromClickingLastMatchButton: false);
+                    await Toolkit.ShowMatchAsync(matchResult, false, false, false);
                 }
 
                 await Task.Delay(1000);

@@ -109,11 +109,11 @@ namespace Sidelines.App.Page.Merits {
                     if (ClubInfo?.DivisionId > 0 && ClubInfo.DivisionId < merit.HideAboveDivision) continue;
                     
                     var meritContainer = StackVertical;
-                    var meritBox = await App.MeritFetcher.BuildMeritBarebonesAsync(merit, container: meritContainer);
+                    var meritBox = await App.MeritFetcher.BuildMeritBarebonesAsync(merit, wrapper: meritContainer);
                     var btnInfo = (!merit.IsRepeatable) ? null : ElroFenLink("redo", async () => {
                         await Popup("Repeatable merit", "When this merit's reward is claimed, the merit will reset and can be completed again." + Environment.NewLine + Environment.NewLine + "Note that no additional progress can be acquired on a repeatable merit that is already complete.");
                     }, false, false, 1000).FaSolid();
-                    meritContainer.Add(BoxHeader(merit.Title, rightSideElem: btnInfo, showBody: btnInfo is not null, showHeaderBottomBorder: true, fullHeight: true, border: true).AirAboveHuge());
+                    meritContainer.Add(BoxHeader(merit.Title, moreLink: btnInfo).AirAboveHuge());
                     meritContainer.Add(meritBox.ToSmoothFrame(null, false, 2));
 
                     stack.Add(meritContainer);

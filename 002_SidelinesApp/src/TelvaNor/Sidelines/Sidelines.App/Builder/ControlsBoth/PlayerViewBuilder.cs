@@ -2,21 +2,19 @@ using Xamarin.Forms;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Sidelines.App.Extensions;
 using Sidelines.App.Page.Base;
 using Sidelines.App.Domain.Controls;
 using Sidelines.ViewModels;
-using ElroFen.Ext.Shared.Extensions;
 
 using static Sidelines.App.Domain.Styling;
 using static System.Environment;
-using ElroFen.Shared;
-using DidgetNetCore.Resource;
 
 namespace Sidelines.App.Builder {
     public partial class PlayerViewBuilder : ElroFenContentPage {
         
-        async void PopupPlayerRatingHelpAsync() {
+        async void PopupPlayerRatingHelpAsync(PlayerVm player, bool isMyPlayer) {
 
             var spans = new List<Span> {
                 Span($"A player's Rating is an estimate of his general skill level.{NewLine}{NewLine}"),
@@ -37,7 +35,7 @@ namespace Sidelines.App.Builder {
                             .Smaller()
                             .Smaller()
                             .MarginTop(2),
-                        ElroFenLink("Customize Rating", () => RouteAsync(ViewDestinationType.CustomRatings), true, false, 1000)
+                        ElroFenLink("Customize Rating", () => OpenCustomRatingFormulaPopupForPlayer(player, true), true, false, 1000)
                     )
                     .HorizCenter()
                     .VertiCenter()
@@ -109,11 +107,11 @@ namespace Sidelines.App.Builder {
             await Popup(helpSl.ToPopup());
         }
 
-        async void PopupPlayerStrafedWithInsifficientCash() {
+        async void PopupPlayerStrafedWithInsifficientCash(PlayerVm player) {
             await PopupInsufficientCash(player.MarketPriceLong);
         }
 
-        async void PopupAccruedYellowCardInfo() {
+        async void PopupAccruedYellowCardInfo(PlayerVm player) {
             
             await Popup(
                 "Yellow cards", 
@@ -129,7 +127,7 @@ namespace Sidelines.App.Builder {
             );
         }
 
-        async void PopupSkillTrainingInProgress() {
+        async void PopupSkillTrainingInProgress(PlayerVm player) {
   
             await Popup(
                 "Trained skill", 
@@ -138,7 +136,7 @@ namespace Sidelines.App.Builder {
         
         }
 
-        public Label GetSkillLabelWithAppropriateColor(int skillId, string playerName, bool isValuePercentage = false, bool boldIfHigh = false, bool isTrainingThisSkill = false, string comparedToPlayername = null, Color? baseLabelColor = null) {
+        public Label GetSkillLabelWithAppropriateColor(PlayerVm player, short[] skillsToCompareTo, int minSkillValueToBeConsideredHigh, int skillId, string playerName, bool isValuePercentage = false, bool boldIfHigh = false, bool isTrainingThisSkill = false, string comparedToPlayername = null, Color? baseLabelColor = null) {
             
             if (skillId < 0) {
                 return Label("??").Color(baseLabelColor ?? ColorWhite);
@@ -171,24 +169,31 @@ namespace Sidelines.App.Builder {
             );
 
             if (hasCmpTo) {
-                lbl.MakeClickable(() => {
-                    PopupCompareSkillScale(
+                lbl.MakeClickable(async () => {
+                    await PopupCompareSkillScale(
                             skillId, 
                             skillsToCompareTo[skillId], 
                             comparedToPlayername, 
                             player.Skills[skillId], 
                             playerName
-                        ).GetAwaiter().GetResult();
+                        );
                 });
             }
             else if (isTrainingThisSkill) {
-                lbl.MakeClickable(() => PopupSkillTrainingInProgress());
+                lbl.MakeClickable(() => PopupSkillTrainingInProgress(player));
             }
 
             return lbl;
         }
 
-        async void RenewPopupWithPlayerInfoAsync(PlayerVm p) {
+        // The comparison of one skill between the two players of a compare view
+        Task PopupCompareSkillScale(int skillId, int otherValue, string otherName, int myValue, string myName) =>
+            Popup($"{GetSkillName(skillId)} comparison", $"{myName}: {myValue.NiceNumber()}{NewLine}{otherName}: {otherValue.NiceNumber()}");
+
+        async void RenewPopupWithPlayerInfoAsync(PlayerVm p, bool hasPlayerGuidsToSwipeTo, bool isMyPlayer, bool showActionMenuForMyPlayer,
+            bool includeGamesGoalsTransferStats, Action<Guid> renameAction, Action<Guid> raiseAction, Action<PlayerVm> listUnListAction,
+            Action<Guid> sackAction, short[] skillsToCompareTo, string nameToCompareTo, bool allowCompare, bool allowLinking, Domain.StatOffsets statOffsets,
+            bool hideInjuryAndBanInfo, List<PlayerVm> playersToSwipeTo, List<(Guid Guid, int Wage)> playerGuidsAndWagesToSwipeTo) {
             StackLayout slPopup = null;
 
             if (p != null) {
@@ -210,8 +215,7 @@ namespace Sidelines.App.Builder {
                         player: p,
                         isMyPlayer: isMyPlayer,
                         showActionMenuForMyPlayer: showActionMenuForMyPlayer,
-                        viewIncludesGamesGoalsTransferStats: includeGamesGoalsTransferStats,
-                        offsetToRank: offsetToRank,
+                        includeGamesGoalsTransferStats: includeGamesGoalsTransferStats,
                         renameAction: renameAction,
                         raiseAction: raiseAction,
                         listUnListAction: listUnListAction,
@@ -223,8 +227,7 @@ namespace Sidelines.App.Builder {
                         statOffsets: statOffsets,
                         hideInjuryAndBanInfo: hideInjuryAndBanInfo,
                         playersToSwipeTo: playersToSwipeTo,
-                        playerGuidsAndWagesToSwipeTo: playerGuidsAndWagesToSwipeTo,
-                        isLightVersion: true
+                        playerGuidsAndWagesToSwipeTo: playerGuidsAndWagesToSwipeTo
                     );
 
                     await Toolkit.CloseLastPopupAsync(true);
