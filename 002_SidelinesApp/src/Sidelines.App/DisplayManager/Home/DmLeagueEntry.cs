@@ -1,18 +1,9 @@
 using System;
-using Sidelines.App.DisplayManager.Base;
-using Xamarin.Forms;
 
 namespace Sidelines.App.DisplayManager.Home
 {
-	public class DmLeagueEntry : ElroFenGridItemEntry
+	public class DmLeagueEntry : DmManagerEntry
 	{
-		private bool _hasData;
-		public override bool HasData
-		{
-			get => _hasData;
-			set => SetProperty(ref _hasData, value);
-		}
-
 		private Guid _publicManagerGuid;
 		public Guid PublicManagerGuid
 		{
@@ -25,48 +16,6 @@ namespace Sidelines.App.DisplayManager.Home
 		{
 			get => _rankText;
 			set => SetProperty(ref _rankText, value);
-		}
-
-		private string _managerName;
-		public string ManagerName
-		{
-			get => _managerName;
-			set => SetProperty(ref _managerName, value);
-		}
-
-		private Color _managerNameColor;
-		public Color ManagerNameColor
-		{
-			get => _managerNameColor;
-			set => SetProperty(ref _managerNameColor, value);
-		}
-
-		private string _spanPremiumText;
-		public string SpanPremiumText
-		{
-			get => _spanPremiumText;
-			set => SetProperty(ref _spanPremiumText, value);
-		}
-
-		private string _teamName;
-		public string TeamName
-		{
-			get => _teamName;
-			set => SetProperty(ref _teamName, value);
-		}
-
-		private double _metalRankImgOpacity;
-		public double MetalRankImgOpacity
-		{
-			get => _metalRankImgOpacity;
-			set => SetProperty(ref _metalRankImgOpacity, value);
-		}
-
-		private string _metalRankImgSource;
-		public string MetalRankImgSource
-		{
-			get => _metalRankImgSource;
-			set => SetProperty(ref _metalRankImgSource, value);
 		}
 
 		private string _scoreText;

@@ -57,12 +57,8 @@ namespace Sidelines.App.DisplayManager.Home
 				transfers = new List<TransferEntryVm>(_transfers);
 			}
 
-			var i = 0;
-
-			for (; i < Math.Min(Items.Count, transfers.Count); i++)
+			FillItems(transfers, (item, transfer, i) =>
 			{
-				var item = Items[i];
-				var transfer = transfers[i];
 				item.HasData = true;
 				item.Opacity = 1 - 0.15 * i;
 				item.PlayerGuid = transfer.PlayerGuid;
@@ -72,12 +68,7 @@ namespace Sidelines.App.DisplayManager.Home
 				item.PriceText = transfer.PriceLong.ShortNum();
 				item.TeamFrom = transfer.TeamFrom;
 				item.TeamTo = transfer.TeamTo;
-			}
-
-			for (; i < Items.Count; i++)
-			{
-				Items[i].HasData = false;
-			}
+			});
 		}
 	}
 }

@@ -1,40 +1,24 @@
-using Sidelines.App.DisplayManager.Base;
 using Sidelines.App.Extensions;
 using Sidelines.Shared;
+using Sidelines.ViewModels;
 
 namespace Sidelines.App.DisplayManager.Club.Stadium
 {
-    public class DmStadiumQuality : DmBase
+    public class DmStadiumQuality : DmStadiumPart
     {
-        private readonly object _lock = new object();
-
-        public DmStadiumQuality()
+        protected override void OnUpdatedStadium(ClubInfoVm clubInfo, StadiumInfoVm stadium)
         {
-            Data.OnClubInfoChanged += (sender, args) => OnUpdatedClubInfo();
-        }
+            HasUnlockedQualityUpgrades = clubInfo.HasUnlockedStadiumQualityUpgrades;
+            HasNotUnlockedQualityUpgrades = !clubInfo.HasUnlockedStadiumQualityUpgrades;
 
-        void OnUpdatedClubInfo()
-        {
-            lock (_lock)
-            {
-                var clubInfo = Data?.ClubInfo;
-                var stadium = clubInfo?.Stadium;
+            var (cashCost, tokenCost) = FormulaService.GetCashAndTokenCostForStadiumQualityUpgrade(stadium.StadiumCapacity, stadium.StadiumQuality);
+            CashCost = cashCost;
+            TokenCost = tokenCost;
+            CashCostAmountText = cashCost.ShortNum();
+            TokenCostAmountText = tokenCost.NiceNumber();
 
-                if (stadium == null || clubInfo.ManagerName.IsEmpty())
-                    return;
-
-                HasUnlockedQualityUpgrades = clubInfo.HasUnlockedStadiumQualityUpgrades;
-                HasNotUnlockedQualityUpgrades = !clubInfo.HasUnlockedStadiumQualityUpgrades;
-
-                var (cashCost, tokenCost) = FormulaService.GetCashAndTokenCostForStadiumQualityUpgrade(stadium.StadiumCapacity, stadium.StadiumQuality);
-                CashCost = cashCost;
-                TokenCost = tokenCost;
-                CashCostAmountText = cashCost.ShortNum();
-                TokenCostAmountText = tokenCost.NiceNumber();
-
-                CurrentDemandText = GetDemandText(stadium.StadiumQuality);
-                UpgradedDemandText = GetDemandText(stadium.StadiumQuality + 1);
-            }
+            CurrentDemandText = GetDemandText(stadium.StadiumQuality);
+            UpgradedDemandText = GetDemandText(stadium.StadiumQuality + 1);
         }
 
         private static string GetDemandText(int qualityLevel)

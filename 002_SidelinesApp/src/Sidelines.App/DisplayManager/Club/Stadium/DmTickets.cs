@@ -1,32 +1,15 @@
-using Sidelines.App.DisplayManager.Base;
-using Sidelines.App.Extensions;
+using Sidelines.ViewModels;
 
 namespace Sidelines.App.DisplayManager.Club.Stadium
 {
-    public class DmTickets : DmBase
+    public class DmTickets : DmStadiumPart
     {
-        private readonly object _lock = new object();
-
-        public DmTickets()
+        protected override void OnUpdatedStadium(ClubInfoVm clubInfo, StadiumInfoVm stadium)
         {
-            Data.OnClubInfoChanged += (sender, args) => OnUpdatedClubInfo();
-        }
-
-        void OnUpdatedClubInfo()
-        {
-            lock (_lock)
-            {
-                var clubInfo = Data?.ClubInfo;
-                var stadium = clubInfo?.Stadium;
-
-                if (stadium == null || clubInfo.ManagerName.IsEmpty())
-                    return;
-
-                TicketPrice = stadium.StadiumTicketPrice;
-                TicketPriceText = stadium.StadiumTicketPrice.ToString();
-                HasAssistant = clubInfo.AssistantId > 0;
-                HasNoAssistant = !HasAssistant;
-            }
+            TicketPrice = stadium.StadiumTicketPrice;
+            TicketPriceText = stadium.StadiumTicketPrice.ToString();
+            HasAssistant = clubInfo.AssistantId > 0;
+            HasNoAssistant = !HasAssistant;
         }
 
         private int _ticketPrice;
