@@ -1,7 +1,7 @@
 // The host example: does Android's part for the Sidelines app, and no more. It starts MainActivity as Android would
 // (on the app's main thread), shows the current screen as text and takes the user's input as lines on standard input:
 //   tap N | type N TEXT | enter N | pick N INDEX | slide N VALUE | swipe N left|right | tab NAME | back
-//   account NAME | wait SECONDS | quit          (an empty line shows the screen again)
+//   account NAME | network none|internet | wait SECONDS | quit          (an empty line shows the screen again)
 // Shown are the visible texts of the top of the screen (the account chooser, else an open dialog, else the top popup,
 // else the current page or tab), in tree order; what can be tapped or typed into is numbered, as [N] at the start of
 // a line or [N:text] within one. The notifications on show are listed below and can be tapped. Alarms set through
@@ -204,6 +204,9 @@ async Task<string> Do(string line)
             if (chooser == null || whole == "") return "no account is asked for";
             await Run(() => chooser.Answer(Result.Ok, new Intent().PutExtra(AccountManager.KeyAccountName, whole)));
             return null;
+        case "network" when Enum.TryParse<NetworkAccess>(first, true, out var access):
+            await Run(() => Connectivity.Change(access));
+            return null;
         case "tab":
             var tabs = await MainLoop.InvokeAsync(() => HostScreen.CurrentPage as TabbedPage);
             var tab = tabs?.Children.FirstOrDefault(p => string.Equals(p.Title?.Trim(), whole, StringComparison.OrdinalIgnoreCase));
@@ -212,7 +215,7 @@ async Task<string> Do(string line)
             return null;
     }
     if (!new[] { "tap", "type", "enter", "pick", "slide", "swipe" }.Contains(command))
-        return $"unknown line \"{line}\" (tap N, type N TEXT, enter N, pick N INDEX, slide N VALUE, swipe N left|right, tab NAME, back, account NAME, wait SECONDS, quit)";
+        return $"unknown line \"{line}\" (tap N, type N TEXT, enter N, pick N INDEX, slide N VALUE, swipe N left|right, tab NAME, back, account NAME, network none|internet, wait SECONDS, quit)";
     if (target == null)
         return $"no item {first} on the screen ({line})";
     switch (command, target)

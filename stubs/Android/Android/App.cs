@@ -245,6 +245,7 @@ namespace Android.App
                 Alarms.RemoveAll(a => a.Operation.Matches(operation));
                 Alarms.Add(new PendingAlarm(triggerAtMillis, operation));
             }
+            HostLog.Write($"Alarm: set #{operation.RequestCode} for {DateTimeOffset.FromUnixTimeMilliseconds(triggerAtMillis).UtcDateTime:u}");
         }
 
         public void Cancel(PendingIntent operation)

@@ -1,6 +1,7 @@
 // Stand-in for Xamarin.Essentials (not served here): preferences kept in a JSON file in the app-data folder
 // (chosen by the environment variable SIDELINES_APPDATA), the main thread of the stand-in, a fixed display,
-// a connection that answers internet, and the device's share/launch/vibrate services written to the log.
+// a connection that answers internet (unless the host reports otherwise), and the device's share/launch/vibrate
+// services written to the log.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -21,9 +22,16 @@ namespace Xamarin.Essentials
 
     public static class Connectivity
     {
-        public static NetworkAccess NetworkAccess => NetworkAccess.Internet;
+        public static NetworkAccess NetworkAccess { get; private set; } = NetworkAccess.Internet;
 
         public static event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged;
+
+        /// <summary>The host reports that the device's connection changed (Android's connectivity broadcast).</summary>
+        public static void Change(NetworkAccess access)
+        {
+            NetworkAccess = access;
+            ConnectivityChanged?.Invoke(null, new ConnectivityChangedEventArgs(access));
+        }
     }
 
     public static class FileSystem

@@ -128,7 +128,11 @@ namespace Xamarin.Forms
             if (ItemsSource == null) return;
             Items.Clear();
             foreach (var item in ItemsSource) Items.Add(DisplayText(item));
-            SelectedIndex = IndexOf(SelectedItem);
+            // the selected item keeps its place; else the selection keeps its index as far as the new items reach
+            var i = IndexOf(SelectedItem);
+            if (i < 0) i = Math.Min(SelectedIndex, ItemsSource.Count - 1);
+            if (i == SelectedIndex) SelectedItem = i < 0 ? null : ItemsSource[i];
+            else SelectedIndex = i;
         }
 
         private string DisplayText(object item)

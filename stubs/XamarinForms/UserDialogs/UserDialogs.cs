@@ -1,5 +1,5 @@
 // Stand-in for Acr.UserDialogs (not served here): toasts go to the log; a loading spinner is an open host
-// dialog of kind "loading" (no choices) until it is disposed.
+// dialog of kind "loading" (no choices) until it is disposed or a new spinner takes its place.
 using System;
 using System.Linq;
 using Xamarin.Forms;
@@ -72,6 +72,8 @@ namespace Acr.UserDialogs
                 if (IsShowing)
                     return;
                 HostLog.Write("Loading: " + _title);
+                foreach (var shown in HostDialogs.Open.Where(d => d.Kind == "loading"))
+                    shown.Answer(null); // one spinner at a time: the new one takes the place of the one shown
                 var answer = HostDialogs.Ask("loading", _title, null, null);
                 _open = HostDialogs.Open.FirstOrDefault(d => d.Result == answer);
             }

@@ -46,7 +46,7 @@ namespace Sidelines.App.Service
                 productIds.AddRange(tokenOffers.Select(o => o.GoogleProductId));
 
                 // Add subscriptions
-                productIds.AddMany("com.ejaydev.sidelines.premium30", "com.ejaydev.sidelines.premium60", "com.ejaydev.sidelines.premium90");
+                productIds.AddMany("com.quaretia.sidelines.premium30", "com.quaretia.sidelines.premium60", "com.quaretia.sidelines.premium90");
 
                 var didConnect = false;
                 for (var i = 1; i <= 5; i++)

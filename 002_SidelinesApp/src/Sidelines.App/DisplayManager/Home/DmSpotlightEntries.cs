@@ -105,7 +105,7 @@ namespace Sidelines.App.DisplayManager.Home
 					item.SetManager(entry, entry.ManagerName, entry.PublicManagerGuid, myPublicManagerGuid,
 						entry.ShowPremium, entry.DivisionId, entry.TeamName, entry.ManagerMetalRank);
 					item.DivisionPosText = entry.DivisionRank > 0 ? $"#{entry.DivisionRank}" : string.Empty;
-					item.ValueText = _showGoals ? entry.Value.ToString("N2") : entry.Value.NiceNumber();
+					item.ValueText = _showGoals ? entry.Value.ToString("N2") : entry.Value.NiceNumber(0);
 				});
 			}
 		}

@@ -117,7 +117,8 @@ namespace Sidelines.App.Page.Match
                 args => lblMatchSpeedPct.Text = $"{args.NewValue}%",
                 25,
                 maxSpeed,
-                matchSpeed);
+                matchSpeed,
+                value => { Pref.MatchSpeed = (int)value; UpdateBaseMatchSpeed(); });
 
             popup.Add(Grid(Star)
                 .AirBelowBig()

@@ -98,7 +98,7 @@ public static class TournamentMapper
     Tournament3GroupVm group, byte numRoundsCompleted)
   {
     TournamentGroupVm groupVm = new TournamentGroupVm
-      { Teams = group?.Teams?.Select(MapTeamForGroup).ToList() };
+      { Teams = group?.Teams?.Select(MapTeamForGroup).ToList() ?? new List<TournamentGroupTeamVm>() };
 
     groupVm.GroupId = group?.GroupId ?? 0;
 
