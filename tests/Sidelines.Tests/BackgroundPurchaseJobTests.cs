@@ -15,19 +15,10 @@ namespace Sidelines.Tests
     /// game-server stand-in.</summary>
     public class BackgroundPurchaseJobTests : AppTest
     {
-        // From now on the server answers the endpoint with its current data changed so.
-        private void Change(string endpoint, Action<JsonObject> change)
-        {
-            var data = Server.World[endpoint].DeepClone().AsObject();
-            change(data);
-            Server.Set(endpoint, data.ToJsonString());
-        }
-
         // Starts the app and waits for Home with its menu.
         private async Task<Screen> HomeAsync(IDictionary<string, object> preferences = null)
         {
-            await StartAppAsync(preferences: preferences);
-            await App.WaitFor("==== HomeTabOverview");
+            await StartAtHomeAsync(preferences: preferences);
             return await App.WaitFor("] CLUB");
         }
 
@@ -77,7 +68,7 @@ namespace Sidelines.Tests
         {
             await HomeAsync();
             var before = Server.Requests.Count;
-            Change("GetClubInfo", c => c["k"] = 777);
+            ServerAnswers("GetClubInfo", c => c["k"] = 777);
 
             await SignalAsync("6,1,2,4,3,1");
             var home = await App.WaitFor("777", 30);
@@ -149,7 +140,7 @@ namespace Sidelines.Tests
             await App.Tap("CLUB");
             await App.Tab("STADIUM");
             var finish = DateTime.UtcNow.AddSeconds(22).Ticks;
-            Change("GetClubInfo", c => { c["ac"]["l"] = true; c["ac"]["k"] = finish; });
+            ServerAnswers("GetClubInfo", c => { c["ac"]["l"] = true; c["ac"]["k"] = finish; });
             var s = await App.Tap("UPGRADE CAPACITY");
             Assert.True(s.Contains("The stadium upgrade work has started!"), s.Text);
         }
@@ -162,7 +153,7 @@ namespace Sidelines.Tests
 
             await App.WaitFor("Stadium: Capacity upgrade complete!", 45);
             // The upgrade is done: the job that checks for it fetches the club now.
-            Change("GetClubInfo", c => { c["ac"]["l"] = false; c["ac"]["d"] = 20750; });
+            ServerAnswers("GetClubInfo", c => { c["ac"]["l"] = false; c["ac"]["d"] = 20750; });
             await App.WaitFor("20,750");
             var before = Requested("GetClubInfo").Count;
             var s = await App.Tap("Capacity upgrade complete!");

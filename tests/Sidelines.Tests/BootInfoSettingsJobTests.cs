@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.Json.Nodes;
-using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Sidelines.Tests.Harness;
 using Xunit;
@@ -21,40 +19,6 @@ namespace Sidelines.Tests
             for (var i = 0; i < 20 && !App.Log.Contains("[log] " + line); i++)
                 await App.Do("wait 0.3");
             Assert.Contains("[log] " + line, App.Log);
-        }
-
-        // The check box in front of an option's label (on the line before it): its number, null when it is disabled.
-        private int? CheckBox(string label)
-        {
-            var lines = App.Screen.Lines.ToList();
-            var i = lines.FindIndex(l => l.Contains(label));
-            Assert.True(i > 0 && lines[i - 1].Contains("(checkbox)"), $"no check box for \"{label}\"\n{App.Screen.Text}");
-            var number = Regex.Match(lines[i - 1], @"^\[(\d+)\]");
-            return number.Success ? int.Parse(number.Groups[1].Value) : null;
-        }
-
-        private Task<Screen> Toggle(string label) => App.Do($"tap {CheckBox(label)}");
-
-        // From now on the server answers the club info with this field changed (the app may be running).
-        private void SetClubInfo(string key, JsonNode value)
-        {
-            var club = Server.World["GetClubInfo"].DeepClone();
-            club[key] = value;
-            Server.Set("GetClubInfo", club.ToJsonString());
-        }
-
-        // True when the club info was fetched again after the request to the endpoint.
-        private bool ClubInfoFetchedAfter(string endpoint)
-        {
-            var endpoints = Server.Requests.Select(r => r.Endpoint).ToList();
-            return endpoints.Skip(endpoints.IndexOf(endpoint)).Contains("GetClubInfo");
-        }
-
-        private async Task<Screen> OpenOptionsAsync()
-        {
-            await StartAppAsync();
-            await App.WaitFor("] OPTIONS");
-            return await App.Tap("OPTIONS");
         }
 
         // Waits until the app has closed (its activity finished).
@@ -195,7 +159,7 @@ namespace Sidelines.Tests
             var second = App.Screen.Items.Where(i => i.Value.Trim() == "CHOOSE").Last().Key;
             await App.Do($"tap {second}");
             await App.Tap("FINISH PLAYER SELECTION");
-            SetClubInfo("dk", false);
+            ServerAnswers("GetClubInfo", c => c["dk"] = false);
             await App.Tap("YES");
             await App.WaitFor("==== HomeTabOverview");
 
@@ -290,9 +254,7 @@ namespace Sidelines.Tests
         [Fact]
         public async Task I1_GameInfoAndCommunityLinks()
         {
-            await StartAppAsync();
-            await App.WaitFor("] INFO");
-            var info = await App.Tap("INFO");
+            var info = await StartAtAsync("INFO");
 
             Assert.Equal("InfoTabInfo", info.Page);
             Assert.True(info.Contains("Roadmap - informal") && info.Contains("I'm ElroFen, from Oslo, Norway."), info.Text);
@@ -307,8 +269,7 @@ namespace Sidelines.Tests
         [Fact]
         public async Task I2_ReadTheChangelog()
         {
-            await StartAppAsync();
-            await App.WaitFor("==== HomeTabOverview");
+            await StartAtHomeAsync();
             var changes = await App.Tap("v3.48");
 
             Assert.Equal("InfoTabChanges", changes.Page);
@@ -320,10 +281,7 @@ namespace Sidelines.Tests
         [Fact]
         public async Task I3_HelpTabLeadsToThePub()
         {
-            await StartAppAsync();
-            await App.WaitFor("] INFO");
-            await App.Tap("INFO");
-            var help = await App.Tab("Help");
+            var help = await StartAtAsync("INFO", "Help");
 
             Assert.Equal("InfoTabHelp", help.Page);
             Assert.True(help.Contains("THE PUB"), help.Text);
@@ -334,7 +292,7 @@ namespace Sidelines.Tests
         [Fact]
         public async Task ST1_RosterShowsFullNames()
         {
-            await OpenOptionsAsync();
+            await StartAtAsync("OPTIONS");
             await Toggle("Show full names");
             await App.Back();
             var roster = await App.Tap("SQUAD");
@@ -349,23 +307,23 @@ namespace Sidelines.Tests
         public async Task ST2_UsePinkStar()
         {
             Server.World["GetClubInfo"]["dz"] = true;   // pink star unlocked
-            await OpenOptionsAsync();
+            await StartAtAsync("OPTIONS");
             Assert.Null(CheckBox("Show premium badge"));   // premium only: the club is not premium
             Assert.Null(CheckBox("Use supporter star"));   // never supported the game
 
-            SetClubInfo("ea", true);
+            ServerAnswers("GetClubInfo", c => c["ea"] = true);
             await Toggle("Use pink star");
             var saved = await App.WaitFor("Preference saved");
 
             Assert.Equal("ElroFenPopupPage", saved.Top);
             Assert.True((bool)Requested("UsePinkStar").Single()["isEnabled"]);
-            Assert.True(ClubInfoFetchedAfter("UsePinkStar"));
+            Assert.Contains("GetClubInfo", RequestedSince("UsePinkStar"));
         }
 
         [Fact]
         public async Task ST3_NoFreeTokensNotificationWhenTurnedOff()
         {
-            await OpenOptionsAsync();
+            await StartAtAsync("OPTIONS");
             await Toggle("Notify of free tokens from the Accountant");
             await App.Back();
             await App.Tap("CLUB");
@@ -382,7 +340,7 @@ namespace Sidelines.Tests
         [Fact]
         public async Task ST4_HidePubWidgetAndPremiumAutoAcceptLocked()
         {
-            await OpenOptionsAsync();
+            await StartAtAsync("OPTIONS");
             Assert.Null(CheckBox("Auto-accept & deliver challenges"));   // premium only
 
             await Toggle("Home: hide pub widget");
@@ -396,7 +354,7 @@ namespace Sidelines.Tests
         [Fact]
         public async Task ST5_BookCampWithoutConfirmation()
         {
-            await OpenOptionsAsync();
+            await StartAtAsync("OPTIONS");
             await Toggle("Camp & Spa: confirm booking");
             await App.Back();
             await App.Tap("SQUAD");
@@ -411,19 +369,19 @@ namespace Sidelines.Tests
         [Fact]
         public async Task ST6_KeepMyMeritsPrivate()
         {
-            await OpenOptionsAsync();
-            SetClubInfo("eb", true);
+            await StartAtAsync("OPTIONS");
+            ServerAnswers("GetClubInfo", c => c["eb"] = true);
             await Toggle("Keep my merits private");
 
             var request = Requested("KeepMyMeritsPrivate").Single();
             Assert.Equal((HostedApp.ManagerId.ToString(), true), ((string)request["managerId"], (bool)request["isEnabled"]));
-            Assert.True(ClubInfoFetchedAfter("KeepMyMeritsPrivate"));
+            Assert.Contains("GetClubInfo", RequestedSince("KeepMyMeritsPrivate"));
         }
 
         [Fact]
         public async Task ST7_DeleteMyAccount()
         {
-            await OpenOptionsAsync();
+            await StartAtAsync("OPTIONS");
             await App.WaitFor("] ACCOUNT DELETION");   // enabled after its countdown
             var confirm = await App.Tap("ACCOUNT DELETION");
 
@@ -440,9 +398,7 @@ namespace Sidelines.Tests
         [Fact]
         public async Task ST8_MatchViewingPreferences()
         {
-            await StartAppAsync();
-            await App.WaitFor("] MATCH");
-            var finder = await App.Tap("MATCH");
+            var finder = await StartAtAsync("MATCH");
             await App.Do($"tap {finder.Items.Last(i => i.Value.Trim() == "FIND MATCH").Key}");   // the button, not the tab
             await App.WaitFor("==== MatchTabMatch");
             var prefs = await App.Tap("cog");

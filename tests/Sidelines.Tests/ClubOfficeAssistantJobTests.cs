@@ -18,19 +18,9 @@ namespace Sidelines.Tests
         // Home → CLUB (the office tab), then the tab titled so.
         private async Task<Screen> OpenClubAsync(string tab = "OFFICE")
         {
-            await StartAppAsync();
-            await App.WaitFor("] CLUB"); // the menu on Home
-            var s = await App.Tap("CLUB");
+            var s = await StartAtAsync("CLUB");
             Assert.Equal("ClubTabOffice", s.Page);
             return tab == "OFFICE" ? s : await App.Tab(tab);
-        }
-
-        // From now on the server answers the endpoint's entry changed so.
-        private void ServerAnswers(string endpoint, Action<JsonNode> change)
-        {
-            var entry = Server.World[endpoint].DeepClone();
-            change(entry);
-            Server.Set(endpoint, entry.ToJsonString());
         }
 
         // The n-th item (from 0) whose text is exactly this.
@@ -108,8 +98,7 @@ namespace Sidelines.Tests
 
             Assert.Contains("Manager name updated", s.Texts);
             Assert.Equal("Sam Carter", (string)Requested("ChangeManagerName").Single()["newManagerName"]);
-            var endpoints = Server.Requests.Select(r => r.Endpoint).ToList();
-            Assert.Contains("GetClubInfo", endpoints.Skip(endpoints.IndexOf("ChangeManagerName")));
+            Assert.Contains("GetClubInfo", RequestedSince("ChangeManagerName"));
         }
 
         [Fact]
@@ -190,8 +179,7 @@ namespace Sidelines.Tests
             Assert.Equal(5, (int)Requested("SaveNumReservedSalaries").Single()["numReservedSalaries"]);
             Assert.Contains("5 wages (300k)", s.Texts);
             Assert.False((bool)App.Preference("TutorialAdjustSalaryBudget"));
-            var endpoints = Server.Requests.Select(r => r.Endpoint).ToList();
-            Assert.Contains("GetClubInfo", endpoints.Skip(endpoints.IndexOf("SaveNumReservedSalaries")));
+            Assert.Contains("GetClubInfo", RequestedSince("SaveNumReservedSalaries"));
         }
 
         [Fact]
@@ -342,8 +330,7 @@ namespace Sidelines.Tests
             Assert.True(s.Contains("Tomas Lindqvist has joined your club!"), s.Text);
             Assert.False((bool)Requested("SignScoutedPlayer").Single()["isPlayerTwo"]);
             Assert.Contains("You signed Tomas Lindqvist for 80k", App.Preference("LocalMessages").ToString());
-            var endpoints = Server.Requests.Select(r => r.Endpoint).ToList();
-            Assert.Contains("GetMyPlayersList", endpoints.Skip(endpoints.IndexOf("SignScoutedPlayer")));
+            Assert.Contains("GetMyPlayersList", RequestedSince("SignScoutedPlayer"));
         }
 
         [Fact]

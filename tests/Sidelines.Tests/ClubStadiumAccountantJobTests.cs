@@ -1,6 +1,4 @@
-using System;
 using System.Linq;
-using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Sidelines.Shared;
 using Sidelines.Tests.Harness;
@@ -15,31 +13,14 @@ namespace Sidelines.Tests
         // "beer", around Christmas "christmas ale"
         private static readonly string Beer = SharedConsts.BeerOrChristmasAle();
 
-        // Home → CLUB, then the tab titled so ("STADIUM" or "ACCOUNT").
-        private async Task<Screen> OpenClubTabAsync(string tab)
-        {
-            await StartAppAsync();
-            await App.WaitFor("] CLUB"); // the menu on Home
-            await App.Tap("CLUB");
-            return await App.Tab(tab);
-        }
-
-        // From now on the server answers GetClubInfo changed so (its stadium is "ac").
-        private void ServerClubBecomes(Action<JsonNode> change)
-        {
-            var club = Server.World["GetClubInfo"].DeepClone();
-            change(club);
-            Server.Set("GetClubInfo", club.ToJsonString());
-        }
-
         [Fact]
         public async Task C1_BuyTheFirstStadium()
         {
             Server.World["GetClubInfo"]["ac"]["c"] = 0;
 
-            var s = await OpenClubTabAsync("STADIUM");
+            var s = await StartAtAsync("CLUB", "STADIUM");
             Assert.Contains("A stadium is listed for sale in the local newspapers.", s.Texts);
-            ServerClubBecomes(c => c["ac"]["c"] = 1);
+            ServerAnswers("GetClubInfo", c => c["ac"]["c"] = 1);
             s = await App.Tap("PURCHASE STADIUM");
 
             Assert.Single(Requested("EstablishStadium"));
@@ -53,9 +34,9 @@ namespace Sidelines.Tests
         [Fact]
         public async Task C2_UpgradeStadiumCapacity()
         {
-            var s = await OpenClubTabAsync("STADIUM");
+            var s = await StartAtAsync("CLUB", "STADIUM");
             Assert.Contains("1.54m", s.Texts);
-            ServerClubBecomes(c => { c["ac"]["l"] = true; c["ac"]["k"] = "now+1h"; });
+            ServerAnswers("GetClubInfo", c => { c["ac"]["l"] = true; c["ac"]["k"] = "now+1h"; });
             s = await App.Tap("UPGRADE CAPACITY");
 
             Assert.Single(Requested("UpgradeStadium"));
@@ -70,7 +51,7 @@ namespace Sidelines.Tests
         {
             Server.World["GetClubInfo"]["ac"]["h"] = 9000000;
 
-            await OpenClubTabAsync("STADIUM");
+            await StartAtAsync("CLUB", "STADIUM");
             var s = await App.Tap("UPGRADE CAPACITY");
 
             Assert.Equal("ElroFenPopupPage", s.Top);
@@ -86,7 +67,7 @@ namespace Sidelines.Tests
             stadium["l"] = true;
             stadium["k"] = "now+1h";
 
-            await OpenClubTabAsync("STADIUM");
+            await StartAtAsync("CLUB", "STADIUM");
             var s = await App.Tap("BRING IN SOME EXPERTS");
             await App.Tap("+20 EXPERTS");
             s = await App.Tap("+20 EXPERTS");
@@ -104,8 +85,8 @@ namespace Sidelines.Tests
             Server.World["GetClubInfo"]["ac"]["c"] = 5;
             Server.World["GetClubInfo"]["ez"] = 250;
 
-            await OpenClubTabAsync("STADIUM");
-            ServerClubBecomes(c => c["ez"] = 0);
+            await StartAtAsync("CLUB", "STADIUM");
+            ServerAnswers("GetClubInfo", c => c["ez"] = 0);
             var s = await App.Tap("FREE +250 SEATS UPGRADE");
 
             Assert.Single(Requested("UseFreeSeatUpgrade"));
@@ -117,9 +98,9 @@ namespace Sidelines.Tests
         [Fact]
         public async Task C5_UpgradeSeatQuality()
         {
-            var s = await OpenClubTabAsync("STADIUM");
+            var s = await StartAtAsync("CLUB", "STADIUM");
             Assert.Equal(new[] { "x1.00", "x1.03" }, s.Texts.SkipWhile(t => t != "STADIUM QUALITY").Skip(2).Take(2));
-            ServerClubBecomes(c => c["ac"]["m"] = 2);
+            ServerAnswers("GetClubInfo", c => c["ac"]["m"] = 2);
             s = await App.Tap("UPGRADE QUALITY");
 
             Assert.Single(Requested("UpgradeSeatQuality"));
@@ -131,12 +112,12 @@ namespace Sidelines.Tests
         [Fact]
         public async Task C6_SetTheTicketPrice()
         {
-            var s = await OpenClubTabAsync("STADIUM");
+            var s = await StartAtAsync("CLUB", "STADIUM");
             s = await App.Tap("12");
             Assert.Equal("prompt", s.Top);
             Assert.Contains("Enter a new ticket price", s.Texts);
 
-            ServerClubBecomes(c => c["ac"]["f"] = 40);
+            ServerAnswers("GetClubInfo", c => c["ac"]["f"] = 40);
             s = await App.Type("(entry)", "40");
 
             Assert.Equal(40, (int)Requested("SetTicketPrice").Single()["ticketPrice"]);
@@ -148,7 +129,7 @@ namespace Sidelines.Tests
         [Fact]
         public async Task C6_NudgeTheTicketPriceTo11_CompletesTheTutorialStep()
         {
-            await OpenClubTabAsync("STADIUM");
+            await StartAtAsync("CLUB", "STADIUM");
             var s = await App.Tap("minus-square");
 
             // 12 / 1.005 rounds back to 12: the nudge takes one off instead.
@@ -160,7 +141,7 @@ namespace Sidelines.Tests
         [Fact]
         public async Task C7_AskTheAssistantForATicketPrice()
         {
-            await OpenClubTabAsync("STADIUM");
+            await StartAtAsync("CLUB", "STADIUM");
             var s = await App.Tap("ASSISTANT'S RECOMMENDATION");
             Assert.Contains("Pricing recommendation", s.Texts);
             s = await App.Tap("YES");
@@ -175,8 +156,8 @@ namespace Sidelines.Tests
         [Fact]
         public async Task C8_OfferFreeBeer()
         {
-            var s = await OpenClubTabAsync("STADIUM");
-            ServerClubBecomes(c => c["ac"]["g"] = true);
+            var s = await StartAtAsync("CLUB", "STADIUM");
+            ServerAnswers("GetClubInfo", c => c["ac"]["g"] = true);
             s = await App.Tap($"OFFER FREE {Beer.ToUpper()}");
 
             Assert.True((bool)Requested("SetFreeBeerState").Single()["isEnabled"]);
@@ -187,8 +168,8 @@ namespace Sidelines.Tests
         [Fact]
         public async Task C9_FindTheOmNomEasterEggMerit()
         {
-            var s = await OpenClubTabAsync("STADIUM");
-            ServerClubBecomes(c => c["et"] = true);
+            var s = await StartAtAsync("CLUB", "STADIUM");
+            ServerAnswers("GetClubInfo", c => c["et"] = true);
             s = await App.Tap("beer");
 
             Assert.Single(Requested("SetOmNomMeritComplete"));
@@ -204,9 +185,9 @@ namespace Sidelines.Tests
         [Fact]
         public async Task C10_ClaimDailyFreeTokens()
         {
-            var s = await OpenClubTabAsync("ACCOUNT");
+            var s = await StartAtAsync("CLUB", "ACCOUNT");
             Assert.Equal(new[] { "Get", "coins", "10", " for", "free" }, s.Texts.SkipWhile(t => t != "Get").Take(5));
-            ServerClubBecomes(c => { c["m2"] = false; c["k"] = 260; });
+            ServerAnswers("GetClubInfo", c => { c["m2"] = false; c["k"] = 260; });
             s = await App.Tap("Get");
 
             Assert.Single(Requested("ClaimFreeTokens"));
@@ -221,7 +202,7 @@ namespace Sidelines.Tests
         [Fact]
         public async Task C11_ExchangeTokensForCash()
         {
-            var s = await OpenClubTabAsync("ACCOUNT");
+            var s = await StartAtAsync("CLUB", "ACCOUNT");
             s = await App.Tap("money-bill-alt");
             Assert.Contains("Exchange 25 tokens for 250k?", s.Texts);
             s = await App.Tap("YES");
@@ -235,7 +216,7 @@ namespace Sidelines.Tests
         {
             Server.World["GetClubInfo"]["k"] = 20;
 
-            await OpenClubTabAsync("ACCOUNT");
+            await StartAtAsync("CLUB", "ACCOUNT");
             var s = await App.Tap("money-bill-alt");
 
             Assert.Contains("Insufficient tokens", s.Texts);
@@ -248,9 +229,9 @@ namespace Sidelines.Tests
             Server.World["GetClubInfo"]["eh"] = true;
             Server.Set("GetFreePremium", "{\"x\":1,\"a\":3}");
 
-            var s = await OpenClubTabAsync("ACCOUNT");
+            var s = await StartAtAsync("CLUB", "ACCOUNT");
             Assert.DoesNotContain(s.Texts, t => t.StartsWith("Premium active until"));
-            ServerClubBecomes(c => { c["eh"] = false; c["dm"] = "now+3d"; });
+            ServerAnswers("GetClubInfo", c => { c["eh"] = false; c["dm"] = "now+3d"; });
             s = await App.Tap("Get 3 days of free Premium!");
 
             Assert.Single(Requested("GetFreePremium"));

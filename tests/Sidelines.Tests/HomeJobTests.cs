@@ -204,8 +204,7 @@ namespace Sidelines.Tests
         [Fact]
         public async Task H8_LeagueTable()
         {
-            await StartAppAsync();
-            await App.WaitFor("==== HomeTabOverview");
+            await StartAtHomeAsync();
 
             var league = await App.Tab("LEAGUE");
 
@@ -223,9 +222,7 @@ namespace Sidelines.Tests
         [Fact]
         public async Task H9_BrowseAnotherDivision()
         {
-            await StartAppAsync();
-            await App.WaitFor("==== HomeTabOverview");
-            await App.Tab("LEAGUE");
+            await StartAtHomeAsync("LEAGUE");
             Server.Set("GetDivision", "{\"x\":1,\"a\":3,\"e\":\"now+9d\",\"b\":[{\"a\":\"Ines Duarte\",\"b\":\"Lakeside City\",\"c\":40,\"d\":10,\"g\":1,\"h\":\"a0000000-0000-0000-0000-000000000031\",\"j\":3,\"k\":20}]}");
 
             var selector = await App.Tap("bars");
@@ -240,9 +237,7 @@ namespace Sidelines.Tests
         [Fact]
         public async Task H10_SeasonRewardsAndPerks()
         {
-            await StartAppAsync();
-            await App.WaitFor("==== HomeTabOverview");
-            await App.Tab("LEAGUE");
+            await StartAtHomeAsync("LEAGUE");
 
             var popup = await App.Tap("gift");
 
@@ -260,9 +255,7 @@ namespace Sidelines.Tests
             Server.World["GetDivision"]["e"] = "now+5d";
             Server.World["GetClubInfo"]["ej"] = 120;             // economy rating
             Server.Set("ImmediatePromotion", "{\"x\":1,\"a\":5,\"b\":3000000,\"c\":300}");
-            await StartAppAsync();
-            await App.WaitFor("==== HomeTabOverview");
-            await App.Tab("LEAGUE");
+            await StartAtHomeAsync("LEAGUE");
 
             var info = await App.Tap("Instant promotion with 3x rewards");
             Assert.True(info.Contains("Club economy rating at least 100"), info.Text);
@@ -282,9 +275,7 @@ namespace Sidelines.Tests
             Server.World["GetDivision"]["e"] = "now+5d";
             Server.World["GetClubInfo"]["ej"] = 120;
             Server.Set("ImmediatePromotion", "{\"x\":640}");
-            await StartAppAsync();
-            await App.WaitFor("==== HomeTabOverview");
-            await App.Tab("LEAGUE");
+            await StartAtHomeAsync("LEAGUE");
 
             await App.Tap("Instant promotion with 3x rewards");
             await App.Tap("PROMOTE NOW");
@@ -303,9 +294,7 @@ namespace Sidelines.Tests
             club["fi"] = 300;      // ... completed
             Server.World["GetDivision"]["a"] = 1;
             Server.Set("UnlockNextD1SeasonMission", "{\"x\":1}");
-            await StartAppAsync();
-            await App.WaitFor("==== HomeTabOverview");
-            await App.Tab("LEAGUE");
+            await StartAtHomeAsync("LEAGUE");
 
             var rewards = await App.Tap("gift");
             Assert.True(rewards.Contains("Mission complete!"), rewards.Text);
@@ -322,9 +311,7 @@ namespace Sidelines.Tests
         [Fact]
         public async Task H13_PlayNextWeeklyMatch()
         {
-            await StartAppAsync();
-            await App.WaitFor("==== HomeTabOverview");
-            var feats = await App.Tab("FEATS");
+            var feats = await StartAtHomeAsync("FEATS");
             feats = await App.WaitFor("PLAY NEXT MATCH");
             Assert.Contains("COACH CIRCUIT", feats.Texts);
             var lineUp = await App.Tap("View");
@@ -342,9 +329,7 @@ namespace Sidelines.Tests
         {
             Server.World["GetWeeklyChallengeInfo"].AsObject().Remove("c");   // no entry this week yet
             Server.Set("StartNewWeeklyChallenge", "{\"x\":1}");
-            await StartAppAsync();
-            await App.WaitFor("==== HomeTabOverview");
-            await App.Tab("FEATS");
+            await StartAtHomeAsync("FEATS");
             await App.WaitFor("START CHALLENGE");
             var before = Requested("GetWeeklyChallengeInfo").Count;
 
@@ -360,9 +345,7 @@ namespace Sidelines.Tests
         {
             Server.World["GetSpotlightExt"]["a"]["f"] = System.Text.Json.Nodes.JsonNode.Parse(
                 "[{\"a\":\"Mia Jensen\",\"b\":\"Valley Wanderers\",\"e\":1234,\"f\":6,\"g\":\"a0000000-0000-0000-0000-000000000005\",\"i\":5}]");
-            await StartAppAsync();
-            await App.WaitFor("==== HomeTabOverview");
-            await App.Tab("FEATS");
+            await StartAtHomeAsync("FEATS");
 
             var goals = await App.Tap("SPOTLIGHT");
             Assert.Equal("2.40", goals.LineAfter("Harbour Athletic"));
@@ -396,9 +379,7 @@ namespace Sidelines.Tests
         [Fact]
         public async Task V2_ManagerProfile()
         {
-            await StartAppAsync();
-            await App.WaitFor("==== HomeTabOverview");
-            await App.Tab("LEAGUE");
+            await StartAtHomeAsync("LEAGUE");
 
             var profile = await App.Tap("Priya Shah");
 
@@ -415,9 +396,7 @@ namespace Sidelines.Tests
         public async Task V2_ManagersMerits()
         {
             Server.World["GetPublicManagerInfo"]["h"] = "[380,381]";
-            await StartAppAsync();
-            await App.WaitFor("==== HomeTabOverview");
-            await App.Tab("LEAGUE");
+            await StartAtHomeAsync("LEAGUE");
             var profile = await App.Tap("Priya Shah");
             Assert.NotNull(profile.Find("Gain 125 skill-ups through training"));   // her recent merits
 

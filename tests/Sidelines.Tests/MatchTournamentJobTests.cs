@@ -14,11 +14,10 @@ namespace Sidelines.Tests
     {
         private const string Queued = "{\"x\":1,\"ma\":true}";
 
-        // Home's main menu → MATCH: the match finder, once it shows the line-up on its pitch.
-        private async Task<Screen> OpenFindMatchAsync()
+        // Starts the app, Home's main menu → MATCH: the match finder, once it shows the line-up on its pitch.
+        private async Task<Screen> OpenFindMatchAsync(IDictionary<string, object> preferences = null)
         {
-            await App.WaitFor("] MATCH");
-            await App.Tap("MATCH");
+            await StartAtAsync("MATCH", preferences: preferences);
             await App.WaitFor("] GK");
             return await App.WaitFor("] FIND MATCH");
         }
@@ -87,7 +86,6 @@ namespace Sidelines.Tests
         {
             var match = Server.World["QueueForMatch"].ToJsonString();
             Server.Set("QueueForMatch", Queued);
-            await StartAppAsync();
             await OpenFindMatchAsync();
 
             await TapFindMatchAsync();
@@ -108,7 +106,6 @@ namespace Sidelines.Tests
         public async Task M1_QueueRefusedWithoutACaptainLeadsToTactics()
         {
             Server.Set("QueueForMatch", "{\"x\":241}");   // QueueRosterMissingCaptain
-            await StartAppAsync();
             await OpenFindMatchAsync();
 
             await TapFindMatchAsync();
@@ -124,7 +121,6 @@ namespace Sidelines.Tests
         public async Task M2_LeaveTheMatchQueue()
         {
             Server.Set("QueueForMatch", Queued);
-            await StartAppAsync();
             await OpenFindMatchAsync();
             await TapFindMatchAsync();
             var s = await App.WaitFor("Looking for an opponent");
@@ -148,7 +144,6 @@ namespace Sidelines.Tests
         public async Task M3_FixLineUpAndEnergyBeforePlaying()
         {
             Server.World["GetDivision"]["b"][1]["g"] = 6;   // 6th, low score: energy counts
-            await StartAppAsync();
             var s = await OpenFindMatchAsync();
             s = await App.WaitFor("Reduced player energy levels.");
 
@@ -164,8 +159,7 @@ namespace Sidelines.Tests
         [Fact]
         public async Task M4_WatchTheMatchToItsEndAndExit()
         {
-            await StartAppAsync(preferences: new Dictionary<string, object> { ["MatchSpeed"] = 200 });
-            await OpenFindMatchAsync();
+            await OpenFindMatchAsync(new Dictionary<string, object> { ["MatchSpeed"] = 200 });
             var (clubInfos, divisions) = (Requested("GetClubInfo").Count, Requested("GetDivision").Count);
             await TapFindMatchAsync();
             var s = await App.WaitFor("EXIT THE SIDELINES", 90);
@@ -208,8 +202,7 @@ namespace Sidelines.Tests
         [Fact]
         public async Task M6_BrowseHistoryAndWatchAReplay()
         {
-            await StartAppAsync(preferences: WithReplay(PlayedMatch()));
-            await OpenFindMatchAsync();
+            await OpenFindMatchAsync(WithReplay(PlayedMatch()));
             var s = await App.Tab("HISTORY");
             s = await App.WaitFor("HT 1-0");
 
@@ -229,8 +222,7 @@ namespace Sidelines.Tests
         {
             var replay = WithReplay(PlayedMatch());
             Server.Set("QueueForMatch", Queued);
-            await StartAppAsync(preferences: replay);
-            await OpenFindMatchAsync();
+            await OpenFindMatchAsync(replay);
             await TapFindMatchAsync();
             await App.WaitFor("Looking for an opponent");
 
@@ -247,8 +239,7 @@ namespace Sidelines.Tests
             var match = PlayedMatch();
             match["w"] = JsonNode.Parse("{\"a\":[{\"a\":\"10000000-0000-0000-0000-000000000010\",\"b\":[{\"b\":4,\"c\":60,\"e\":1}]}]}");
             match["a6"][2]["l"] = 2;   // the keeper is out injured for 2 games
-            await StartAppAsync(preferences: WithReplay(match));
-            await OpenFindMatchAsync();
+            await OpenFindMatchAsync(WithReplay(match));
             await App.Tab("HISTORY");
             await App.WaitFor("HT 1-0");
 
@@ -348,9 +339,7 @@ namespace Sidelines.Tests
                   {"a":"a0000000-0000-0000-0000-000000000007","b":"Nora Blake","c":"Kestrel Borough","d":5,"e":4,"g":3,"j":[1,1],"k":[1,0],"j2":[],"k2":[]},
                   {"a":"a0000000-0000-0000-0000-000000000008","b":"Omar Haddad","c":"Lakeside City","d":5,"e":4,"g":4,"j":[1,1],"k":[1,1],"j2":[],"k2":[]}]}}
                 """);
-            await StartAppAsync();
-            await App.WaitFor("] trophy");
-            await App.Tap("trophy");
+            await StartAtAsync("trophy");
             await App.WaitFor("GROUP 3 OF 16");
 
             var s = await App.Tap("forward");
@@ -373,9 +362,7 @@ namespace Sidelines.Tests
                   {"a":"a0000000-0000-0000-0000-000000000008","b":"Omar Haddad","c":"Lakeside City","d":6,"h":1,"j":[0,0,0,0,0,0,4],"k":[0,0,0,0,0,0,0],"j2":[],"k2":[]},
                   {"a":"a0000000-0000-0000-0000-000000000009","b":"Ida Berg","c":"Pine Rangers","d":6,"h":2,"l":7,"j":[0,0,0,0,0,0,0],"k":[0,0,0,0,0,0,4],"j2":[],"k2":[]}]}}
                 """);
-            await StartAppAsync();
-            await App.WaitFor("] trophy");
-            await App.Tap("trophy");
+            await StartAtAsync("trophy");
             await App.WaitFor("BRANCH 1 OF 4");
 
             var s = await App.Tap("forward");

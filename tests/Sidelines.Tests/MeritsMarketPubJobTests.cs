@@ -21,13 +21,11 @@ namespace Sidelines.Tests
         private const string Priya = "a0000000-0000-0000-0000-000000000003", Chris = "a0000000-0000-0000-0000-000000000004", Me = "a0000000-0000-0000-0000-000000000001";
 
         // Adds entries (JSON in the short keys of PubChatEntryVm) to the pub chat the server answers.
-        private void AddChat(params string[] entries)
+        private void AddChat(params string[] entries) => ServerAnswers("GetPubChat", chat =>
         {
-            var chat = Server.World["GetPubChat"].DeepClone();
             foreach (var entry in entries)
                 chat["b"].AsArray().Add(JsonNode.Parse(entry));
-            Server.Set("GetPubChat", chat.ToJsonString());
-        }
+        });
 
         // I (Alex Morgan) own the pub instead of Priya Shah.
         private void IOwnThePub()
@@ -40,24 +38,13 @@ namespace Sidelines.Tests
 
         private async Task<Screen> StartAtPubAsync()
         {
-            await StartAppAsync();
-            await App.WaitFor("] comments"); // the pub widget on Home
-            await App.Tap("comments");
+            await StartAtAsync("comments"); // the pub widget on Home
             return await App.WaitFor("Good luck in the cup, everyone.");
-        }
-
-        // The number of the item on the line before the line holding the text (e.g. a check box before its caption).
-        private static int ItemBefore(Screen s, string text)
-        {
-            var i = s.Lines.ToList().FindIndex(l => l.Contains(text));
-            return int.Parse(s.Lines[i - 1].Split(']')[0].TrimStart('['));
         }
 
         private async Task<Screen> StartAtMeritsAsync()
         {
-            await StartAppAsync();
-            await App.WaitFor("] MERITS"); // the menu on Home
-            await App.Tap("MERITS");
+            await StartAtAsync("MERITS");
             return await App.WaitFor("DELIBERATE PRACTICE");
         }
 
@@ -138,10 +125,7 @@ namespace Sidelines.Tests
         {
             NotInAPub();
             Server.World["GetClubInfo"]["cm"] = false;
-            await StartAppAsync();
-            await App.WaitFor("] CREATE A PUB");
-
-            var s = await App.Tap("CREATE A PUB");
+            var s = await StartAtAsync("CREATE A PUB");
             Assert.Equal("CreatePubPage", s.Page);
             Assert.Contains("Feature not yet unlocked", s.Texts);
             s = await App.Tap("Winning | 30");
@@ -153,9 +137,7 @@ namespace Sidelines.Tests
         [Fact]
         public async Task MK1_SearchTheTransferMarket()
         {
-            await StartAppAsync();
-            await App.WaitFor("] MARKET");
-            var s = await App.Tap("MARKET");
+            var s = await StartAtAsync("MARKET");
             Assert.Equal("MarketPage", s.Page);
             s = await App.WaitFor("Hugo Brandt"); // the first search runs by itself
             Assert.NotNull(s.Find("Felix Novak"));
@@ -173,9 +155,7 @@ namespace Sidelines.Tests
 
         private async Task<Screen> OpenListedPlayerAsync()
         {
-            await StartAppAsync();
-            await App.WaitFor("] MARKET");
-            await App.Tap("MARKET");
+            await StartAtAsync("MARKET");
             await App.WaitFor("Felix Novak");
             return await App.Tap("Felix Novak");
         }
@@ -223,9 +203,7 @@ namespace Sidelines.Tests
             var pub = Server.World["GetMyPubInfo"].ToJsonString();
             NotInAPub();
             Server.Set("FindOpenPubs", "{\"x\":1,\"a\":[" + pub + "]}");
-            await StartAppAsync();
-            await App.WaitFor("] FIND A PUB");
-            await App.Tap("FIND A PUB");
+            await StartAtAsync("FIND A PUB");
             await App.Type("Specific pub name", "Corner");
             var s = await App.Tap("LIST PUBS");
             Assert.Equal("Corner", (string)Requested("FindOpenPubs").Single()["nameFilter"]);
@@ -248,9 +226,7 @@ namespace Sidelines.Tests
             NotInAPub();
             Server.Set("FindOpenPubs", "{\"x\":1,\"a\":[" + pub + "]}");
             Server.Set("JoinPub", "{\"x\":220,\"a\":\"now+1h\"}");
-            await StartAppAsync();
-            await App.WaitFor("] FIND A PUB");
-            await App.Tap("FIND A PUB");
+            await StartAtAsync("FIND A PUB");
             await App.Tap("LIST PUBS");
             await App.Tap("Join");
 
@@ -265,9 +241,7 @@ namespace Sidelines.Tests
         public async Task P2_CreateAPub()
         {
             NotInAPub();
-            await StartAppAsync();
-            await App.WaitFor("] CREATE A PUB");
-            await App.Tap("CREATE A PUB");
+            await StartAtAsync("CREATE A PUB");
             await App.Type("The name of your pub", "The Golden Goal");
             await App.Type("A description for your pub", "Late kick-offs and cold drinks.");
             Server.Set("GetMyPubInfo", "{\"x\":1,\"a\":\"c0000000-0000-0000-0000-000000000002\",\"c\":\"The Golden Goal\",\"e\":\"Alex Morgan\",\"f\":1,\"g\":25,\"i\":true,\"l\":\"" + Me + "\",\"j\":[{\"b\":\"Alex Morgan\",\"c\":\"Riverside Rovers\",\"f\":true,\"i\":6,\"j\":\"" + Me + "\",\"l\":2}]}");
@@ -283,9 +257,7 @@ namespace Sidelines.Tests
         public async Task P2_CreatePubRefusesAShortNameBeforeAsking()
         {
             NotInAPub();
-            await StartAppAsync();
-            await App.WaitFor("] CREATE A PUB");
-            await App.Tap("CREATE A PUB");
+            await StartAtAsync("CREATE A PUB");
             await App.Type("The name of your pub", "Pub");
 
             var s = await App.Tap("CREATE PUB");
@@ -333,11 +305,11 @@ namespace Sidelines.Tests
             Assert.DoesNotContain("Chris Novak joined the pub", s.Text, System.StringComparison.OrdinalIgnoreCase); // hidden by default
 
             s = await App.Tap("cog");
-            s = await App.Do($"tap {ItemBefore(s, "Hide manager joins")}");
+            s = await Toggle("Hide manager joins");
             await App.Do($"slide {App.Item("(slider 20..200)")} 120");
             s = await App.Back();
 
-            Assert.Equal(false, (bool)App.Preference("PubHideManagerJoins"));
+            Assert.False((bool)App.Preference("PubHideManagerJoins"));
             Assert.Equal(120, (int)App.Preference("PubMaxNumEntriesToShow"));
             await App.WaitFor("Chris Novak joined the pub");
         }
@@ -525,9 +497,7 @@ namespace Sidelines.Tests
         [Fact]
         public async Task P12_ShareOneOfMyPlayersInThePub()
         {
-            await StartAppAsync();
-            await App.WaitFor("] SQUAD");
-            await App.Tap("SQUAD");
+            await StartAtAsync("SQUAD");
             await App.Tap("T. Harlow");
 
             var s = await App.Tap("share-alt");

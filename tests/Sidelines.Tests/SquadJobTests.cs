@@ -45,9 +45,7 @@ namespace Sidelines.Tests
         // The squad's tab, from Home's menu
         private async Task<Screen> OpenAsync(string tab, IDictionary<string, object> preferences = null)
         {
-            await StartAppAsync(preferences: preferences);
-            await App.WaitFor("SQUAD");
-            await App.Tap("SQUAD");
+            await StartAtAsync("SQUAD", preferences: preferences);
             await App.WaitFor("L. Ortega");
             return tab == "ROSTER" ? App.Screen : await App.Tab(tab);
         }
@@ -126,7 +124,7 @@ namespace Sidelines.Tests
             await WaitUntil(x => Row(x, "15")[2] == "M. Ruiz" && Row(x, "16")[2] == "R. Costa");
             Assert.Single(Requested("AutoAssignRoster"));
             Assert.True(Requested("GetMyPlayersList").Count > before);
-            Assert.Equal(false, (bool)App.Preference("TutorialAssignRoster"));
+            Assert.False((bool)App.Preference("TutorialAssignRoster"));
         }
 
         [Fact]
@@ -371,7 +369,7 @@ namespace Sidelines.Tests
             s = await App.Tap("(checkbox)");
 
             s = await App.WaitFor("Preference saved");
-            Assert.Equal(true, (bool)Requested("SelectReserveBySkill").Single()["isEnabled"]);
+            Assert.True((bool)Requested("SelectReserveBySkill").Single()["isEnabled"]);
         }
 
         [Fact]
@@ -441,7 +439,7 @@ namespace Sidelines.Tests
             s = await App.Tap("START TRAINING");
             s = await App.WaitFor("Training complete!");
             Assert.Single(Requested("StartTraining"));
-            Assert.Equal(true, (bool)App.Preference("HasWarnedTrainingNotFree"));
+            Assert.True((bool)App.Preference("HasWarnedTrainingNotFree"));
         }
 
         [Fact]

@@ -1132,7 +1132,7 @@ namespace Sidelines.App.Service
 				ms.Position = 0;
 				using (var zipStream = new GZipStream(ms, CompressionMode.Decompress))
 				{
-					zipStream.Read(buffer, 0, buffer.Length);
+					zipStream.ReadExactly(buffer, 0, buffer.Length);
 				}
 				return Encoding.UTF8.GetString(buffer);
 			}
