@@ -126,8 +126,9 @@ async Task<Screen> Settled()
         screen = await MainLoop.InvokeAsync(Screen.Render);
         var busy = (Cpu() - cpu) / (watch.Elapsed - wall) > 0.3;
         (cpu, wall) = (Cpu(), watch.Elapsed);
-        if (Regex.Replace(screen.Text, @"\d+", "#") != shape || Volatile.Read(ref requests) > 0 || busy)
-            (shape, since) = (Regex.Replace(screen.Text, @"\d+", "#"), watch.Elapsed);
+        var newShape = Regex.Replace(screen.Text, @"\d+", "#");
+        if (newShape != shape || Volatile.Read(ref requests) > 0 || busy)
+            (shape, since) = (newShape, watch.Elapsed);
     }
     return screen;
 }

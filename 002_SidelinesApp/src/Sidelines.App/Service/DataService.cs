@@ -6,6 +6,7 @@ using Sidelines.App.Domain;
 using Sidelines.App.Domain.Tournament;
 using Sidelines.App.Extensions;
 using Sidelines.App.Page;
+using Sidelines.Shared;
 using Sidelines.ViewModels;
 using Sidelines.ViewModels.InitData;
 
@@ -17,9 +18,6 @@ namespace Sidelines.App.Service
     /// </summary>
     public class DataService : ServiceBase
     {
-        private const int ResultCodeSuccess = 1;
-        private const int ResultCodeIsMaintenance = 270;
-
         private readonly object _chatLock = new object();
         private Tournament3InfoVm _tournamentInfo;
         private int _lastRetrievedTransferId;
@@ -86,7 +84,7 @@ namespace Sidelines.App.Service
         public async Task UpdateInitData()
         {
             var initData = await Api.GetInitData();
-            if (initData?.ResultCode != ResultCodeSuccess)
+            if (initData?.ResultCode != ResultCode.Success)
                 return;
 
             InitDataX = initData;
@@ -102,7 +100,7 @@ namespace Sidelines.App.Service
         {
             var startPackage = await Api.GetStartPackage(Toolkit.VersionNumber, (short)Pref.MatchSpeed, Pref.DeviceTotalRam);
 
-            LastErrorResultCode = startPackage?.ResultCode == ResultCodeSuccess ? -1 : startPackage?.ResultCode ?? 0;
+            LastErrorResultCode = startPackage?.ResultCode == ResultCode.Success ? -1 : startPackage?.ResultCode ?? 0;
 
             // The boot reads the result code from the club info, also when the package failed
             await SetClubInfoAsync(startPackage?.ClubInfo ?? new ClubInfoVm
@@ -112,7 +110,7 @@ namespace Sidelines.App.Service
                 MaintenanceInfo = startPackage?.MaintenanceInfo,
             });
 
-            if (startPackage?.ResultCode != ResultCodeSuccess)
+            if (startPackage?.ResultCode != ResultCode.Success)
                 return;
 
             Toolkit.IsAppVersionOld = startPackage.IsAppVersionOld;
@@ -180,7 +178,7 @@ namespace Sidelines.App.Service
             if (startPackage.MatchRulesSetupSaveTimeUtcTicks != Pref.MatchRulesSetupSaveTimeUtcTicks)
             {
                 var setup = await Api.GetMatchRulesSetupAsync();
-                if (setup?.ResultCode == ResultCodeSuccess)
+                if (setup?.ResultCode == ResultCode.Success)
                 {
                     Pref.MatchRules = setup.Rules ?? new List<MatchRuleVm>();
                     Pref.MatchRulesSetupSaveTimeUtcTicks = startPackage.MatchRulesSetupSaveTimeUtcTicks;
@@ -220,7 +218,7 @@ namespace Sidelines.App.Service
 
         public async Task SetMaintenanceInfo(BasicResponseVm response)
         {
-            if (response.ResultCode != ResultCodeIsMaintenance)
+            if (response.ResultCode != ResultCode.IsMaintenance)
             {
                 // The maintenance page goes back by itself once it sees this
                 IsMaintenance = false;
@@ -246,7 +244,7 @@ namespace Sidelines.App.Service
         public async Task UpdateClubInfo()
         {
             var clubInfo = await Api.GetClubInfo();
-            if (clubInfo?.ResultCode != ResultCodeSuccess)
+            if (clubInfo?.ResultCode != ResultCode.Success)
                 return;
 
             await SetClubInfoAsync(clubInfo);
@@ -256,7 +254,7 @@ namespace Sidelines.App.Service
         {
             ClubInfo = clubInfo;
 
-            if (clubInfo.ResultCode == ResultCodeSuccess)
+            if (clubInfo.ResultCode == ResultCode.Success)
             {
                 Toolkit.DeserializeTrainerIds(clubInfo);
                 Toolkit.DeserializeClaimedMeritIds(clubInfo);
@@ -276,7 +274,7 @@ namespace Sidelines.App.Service
         public async Task UpdatePlayerList()
         {
             var playerList = await Api.GetPlayerList();
-            if (playerList?.ResultCode != ResultCodeSuccess)
+            if (playerList?.ResultCode != ResultCode.Success)
                 return;
 
             SetPlayerList(playerList);
@@ -302,7 +300,7 @@ namespace Sidelines.App.Service
         public async Task UpdatePubInfo()
         {
             var pubInfo = await Api.GetMyPubInfo();
-            if (pubInfo?.ResultCode != ResultCodeSuccess)
+            if (pubInfo?.ResultCode != ResultCode.Success)
                 return;
 
             PubInfo = pubInfo;
@@ -312,7 +310,7 @@ namespace Sidelines.App.Service
         public async Task UpdatePubChat()
         {
             var chat = await Api.GetPubChat(Pref.PubChatSince);
-            if (chat?.ResultCode != ResultCodeSuccess)
+            if (chat?.ResultCode != ResultCode.Success)
                 return;
 
             var newEntries = new List<PubChatEntryVm>();
@@ -349,7 +347,7 @@ namespace Sidelines.App.Service
         public async Task UpdateMyDivision()
         {
             var division = await Api.GetDivision();
-            if (division?.ResultCode != ResultCodeSuccess)
+            if (division?.ResultCode != ResultCode.Success)
                 return;
 
             SetMyDivision(division);
@@ -365,7 +363,7 @@ namespace Sidelines.App.Service
         public async Task UpdateRecentTransfers()
         {
             var transfers = await Api.GetRecentTransfers(_lastRetrievedTransferId);
-            if (transfers?.ResultCode != ResultCodeSuccess)
+            if (transfers?.ResultCode != ResultCode.Success)
                 return;
 
             SetRecentTransfers(transfers);
@@ -385,7 +383,7 @@ namespace Sidelines.App.Service
         public async Task UpdateSpotlight()
         {
             var spotlight = await Api.GetSpotlightExt();
-            if (spotlight?.ResultCode != ResultCodeSuccess)
+            if (spotlight?.ResultCode != ResultCode.Success)
                 return;
 
             SpotlightExt = spotlight;
@@ -399,7 +397,7 @@ namespace Sidelines.App.Service
         public async Task UpdateTournament()
         {
             var info = await Api.GetTournamentInfo();
-            if (info?.ResultCode != ResultCodeSuccess)
+            if (info?.ResultCode != ResultCode.Success)
                 return;
 
             SetTournamentInfo(info);
@@ -467,7 +465,7 @@ namespace Sidelines.App.Service
         public async Task UpdateDailyChallengeInfo()
         {
             var dailyChallenge = await Api.GetDailyChallengeInfo();
-            if (dailyChallenge?.ResultCode != ResultCodeSuccess)
+            if (dailyChallenge?.ResultCode != ResultCode.Success)
                 return;
 
             DailyChallenge = dailyChallenge;
@@ -477,7 +475,7 @@ namespace Sidelines.App.Service
         public async Task UpdateWeeklyChallengeInfo()
         {
             var weeklyChallenge = await Api.GetWeeklyChallengeInfo();
-            if (weeklyChallenge?.ResultCode != ResultCodeSuccess)
+            if (weeklyChallenge?.ResultCode != ResultCode.Success)
                 return;
 
             WeeklyChallenge = weeklyChallenge;
@@ -487,7 +485,7 @@ namespace Sidelines.App.Service
         public async Task UpdateMyAssistant()
         {
             var assistant = await Api.GetMyAssistantInfo();
-            if (assistant?.ResultCode != ResultCodeSuccess)
+            if (assistant?.ResultCode != ResultCode.Success)
                 return;
 
             MyAssistant = assistant;
@@ -497,7 +495,7 @@ namespace Sidelines.App.Service
         public async Task UpdateMySponsorDeal()
         {
             var sponsorDeal = await Api.MySponsorDeal();
-            if (sponsorDeal?.ResultCode != ResultCodeSuccess)
+            if (sponsorDeal?.ResultCode != ResultCode.Success)
                 return;
 
             MySponsorDeal = sponsorDeal;

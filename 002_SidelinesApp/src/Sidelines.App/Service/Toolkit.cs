@@ -239,9 +239,9 @@ namespace Sidelines.App.Service
 			return Application.Current.MainPage.DisplayAlert(title, text, yesText, noText);
 		}
 
-		public Task<string> InputBox(string title, string description, string placeHolderText = null, string okText = "Ok", string cancelText = "Cancel", string initialValue = null, int maxLength = -1, bool isNumeric = false, string cancelButton = null, string text = null, bool numbersOnly = false)
+		public Task<string> InputBox(string title, string description, string placeHolderText = null, string okText = "Ok", string cancelButton = "Cancel", string text = null, int maxLength = -1, bool numbersOnly = false)
 		{
-			var inputBox = Application.Current.MainPage.DisplayPromptAsync(title, description ?? string.Empty, okText, cancelButton ?? cancelText, placeHolderText, maxLength, (isNumeric || numbersOnly ? Keyboard.Numeric : Keyboard.Default), text ?? initialValue);
+			var inputBox = Application.Current.MainPage.DisplayPromptAsync(title, description ?? string.Empty, okText, cancelButton, placeHolderText, maxLength, (numbersOnly ? Keyboard.Numeric : Keyboard.Default), text);
 			return inputBox;
 		}
 

@@ -155,12 +155,12 @@ public partial class MatchTabMatch
 
             UpdateBaseMatchSpeed();
 
-            if (JsonTools.TryFromJson(_match.HomeRecentResultsJson, out List<int>? res) && res.HasItems())
+            if (_match.HomeRecentResultsJson.TryFromJson(out List<int>? res) && res.HasItems())
             {
                 homeForm = $" {res.TakeLast(3).Select(r => SharedConsts.Match.IdWinDrawLossTexts[r]).Aggregate((x, y) => x + y)}";
             }
 
-            if (JsonTools.TryFromJson(_match.AwayRecentResultsJson, out List<int>? res2) && res2.HasItems())
+            if (_match.AwayRecentResultsJson.TryFromJson(out List<int>? res2) && res2.HasItems())
             {                
                 awayForm = $" {res2.TakeLast(3).Select(r => SharedConsts.Match.IdWinDrawLossTexts[r]).Aggregate((x, y) => x + y)}";
             }
