@@ -16,6 +16,7 @@
 //
 // In the data file a string value stands for something else when it reads:
 //   "$Name"            the top-level entry Name          "zip:$Name"   that entry zipped as ZippedJsonVm carries it
+//   "$Name[field]"     the member of the entry Name that the request's field names (null when it has none)
 //   "now", "now+2h"    .NET UTC ticks at answer time (s, m, h, d; + or -)   "date:now-1d"  the same as a date
 //   "req:field"        the request's field               "reqjson:field"  the request's field as a JSON string
 
@@ -125,6 +126,8 @@ public sealed class GameServerStandIn : IAsyncDisposable
     {
         JsonObject o => new JsonObject(o.Select(p => new KeyValuePair<string, JsonNode>(p.Key, Resolve(p.Value, request)))),
         JsonArray a => new JsonArray(a.Select(x => Resolve(x, request)).ToArray()),
+        JsonValue v when v.TryGetValue(out string s) && Regex.Match(s, @"^\$(\w+)\[(\w+)\]$") is { Success: true } m
+            => Resolve(world[m.Groups[1].Value]?[(string)request?[m.Groups[2].Value] ?? ""], request),
         JsonValue v when v.TryGetValue(out string s) => Placeholder(s, request) ?? v.DeepClone(),
         _ => node?.DeepClone()
     };

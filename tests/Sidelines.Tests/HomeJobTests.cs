@@ -197,7 +197,7 @@ namespace Sidelines.Tests
             var card = await App.Tap("Anton Vries");
 
             Assert.Equal("ElroFenPopupPage", card.Top);
-            Assert.Contains("Felix Novak", card.Texts);     // as the server looked the player up
+            Assert.Equal("Anton Vries", card.Texts.First());
             Assert.Equal("30000000-0000-0000-0000-000000000003", (string)Requested("LookupPlayer").Single()["playerGuid"]);
         }
 

@@ -170,6 +170,15 @@ namespace Sidelines.Tests
             Assert.Equal("Felix Novak", s.Items[1]);
             Assert.Contains("Listed for in 1d 23h, at 2.05m", s.Texts);
             Assert.NotNull(s.Find("BUY"));
+
+            await App.Do($"swipe {s.Find("Felix Novak")} left");    // the next listed player, looked up
+            s = await App.WaitFor("Hugo Brandt");
+            Assert.True(s.Contains("Defender") && s.Texts.Contains("430"), s.Text);   // his own position and skills
+            Assert.Equal("4.4k", s.LineAfter("RATING"));                              // the listing's wage
+            await App.Do($"swipe {s.Find("Hugo Brandt")} right");
+            await App.WaitFor("Felix Novak");
+            Assert.Equal(new[] { "30000000-0000-0000-0000-000000000001", "30000000-0000-0000-0000-000000000002" },
+                Requested("LookupPlayer").Select(r => (string)r["playerGuid"]));
         }
 
         [Fact]

@@ -319,6 +319,7 @@ namespace Sidelines.Tests
             var s = await OpenAsync("TACTICS");
             s = await App.Tap("Balanced"); // the defenders'
             Assert.Contains("Select defender playstyle", s.Texts);
+            Assert.Equal("+30% passing precision", s.LineAfter("-20% offense oriented"));
             Change(() => Club["ab"]["i"] = 1);
             await App.Tap("Defensive");
 

@@ -384,8 +384,8 @@ namespace Sidelines.App.Page.Squad
                  IntKey = lvl.Id,
                  DisplayName = lvl.Description,
                  ExtraDescription =
-                     $"{lvl.OffenseFocusMultiplier.MultiplierToPercent().PrefixPositiveNumberWithPlus()}% offense oriented" + Environment.NewLine +
-                     $"{lvl.PassingPrecisionMultiplier.MultiplierToPercent().PrefixPositiveNumberWithPlus()}% passing precision"
+                     $"{lvl.OffenseFocusMultiplier.MultiplierToPercent().Round(1).PrefixPositiveNumberWithPlus()}% offense oriented" + Environment.NewLine +
+                     $"{lvl.PassingPrecisionMultiplier.MultiplierToPercent().Round(1).PrefixPositiveNumberWithPlus()}% passing precision"
              }).ToList();
 
         private string GetSetPieceTakerName(List<PlayerVm> playerListCopy, Guid playerGuid) => playerListCopy

@@ -910,6 +910,11 @@ namespace Sidelines.App.Builder
                             }
                         }
 
+                        // A listed player is only his guid and wage: he is loaded before his card is shown
+                        void RenewWithListedPlayer(PlayerVm p) => RenewPopupWithPlayerInfoAsync(p, hasPlayerGuidsToSwipeTo, isMyPlayer, true,
+                            includeGamesGoalsTransferStats, renameAction, raiseAction, listUnListAction, sackAction, skillsToCompareTo,
+                            nameToCompareTo, allowCompare, allowLinking, statOffsets, hideInjuryAndBanInfo, playersToSwipeTo, playerGuidsAndWagesToSwipeTo);
+
                         void OnSwipedRight(object o, SwipedEventArgs args)
                         {
                             Vibration.Vibrate();
@@ -919,6 +924,12 @@ namespace Sidelines.App.Builder
                             async void GoLeft()
                             {
                                 IPopupBackgroundProvider.OverrideClose(null);
+
+                                if (hasPlayerGuidsToSwipeTo)
+                                {
+                                    RenewWithListedPlayer(playerToTheLeft);
+                                    return;
+                                }
 
                                 await Popup(
                                     BuildAsync(
@@ -979,6 +990,12 @@ namespace Sidelines.App.Builder
                             async void GoRight()
                             {
                                 IPopupBackgroundProvider.OverrideClose(null);
+
+                                if (hasPlayerGuidsToSwipeTo)
+                                {
+                                    RenewWithListedPlayer(playerToTheRight);
+                                    return;
+                                }
 
                                 await Popup(
                                     BuildAsync(

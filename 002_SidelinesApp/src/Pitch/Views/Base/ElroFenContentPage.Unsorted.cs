@@ -290,7 +290,7 @@ public partial class ElroFenContentPage {
 
         stack
             .Add(StackHorizontal.NoAirVisiStyleContainer()
-                .Add(BulletPoint(), Label($"+{1.2.MultiplierToPercent()}% tokens in token offers")));
+                .Add(BulletPoint(), Label($"+{1.2.MultiplierToPercent().Round(1)}% tokens in token offers")));
 
         stack
             .Add(StackHorizontal.NoAirVisiStyleContainer()
