@@ -361,10 +361,15 @@ namespace Sidelines.App.Page.Match
 
             Toolkit.IsWaitingForMatchQueueCall = true;
 
-            var result = await Api.RequestMatch();
-            await HandleMatchRequestResult(result);
-
-            Toolkit.IsWaitingForMatchQueueCall = false;
+            try
+            {
+                var result = await Api.RequestMatch();
+                await HandleMatchRequestResult(result);
+            }
+            finally
+            {
+                Toolkit.IsWaitingForMatchQueueCall = false;
+            }
         }
 
         private void SetQueueState(bool isQueued)
