@@ -116,6 +116,8 @@ namespace Sidelines.Tests
             Assert.True(refused.Contains("Someone already manages under this name."), refused.Text);
             Assert.Equal("Alex Morgan", (string)Requested("CreateManager").Single()["managerName"]);
             Assert.Null(App.Preference("ManagerId"));
+            var again = await App.Tap("(background)");
+            Assert.NotNull(again.Find("THIS WILL BE MY MANAGER NAME"));   // another name can be chosen
         }
 
         [Fact]

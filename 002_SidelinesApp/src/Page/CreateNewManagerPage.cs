@@ -181,6 +181,7 @@ public class CreateNewManagerPage : ElroFenContentPage
             else
                 await PopupError("Sorry, this name is unavailable.");
 
+            _stackEnterName.Show();
             return;
         }
         if(result.ResultCode == Sidelines.Shared.ResultCode.ReferrerDataUnavailable)
