@@ -362,6 +362,19 @@ namespace Sidelines.Tests
         }
 
         [Fact]
+        public async Task S15_PauseTheRuleShownBehindAnEmptyEntry()
+        {
+            var rules = "[{\"z1\":0},{\"z1\":1,\"x1\":9,\"x2\":14,\"x3\":60}]";
+            await OpenAsync("TACTICS", new Dictionary<string, object> { ["MatchRules"] = rules });
+            await App.Tap("1 rule");
+
+            await App.Tap("pause");
+
+            var sent = Requested("SaveMatchRules").Single()["setup"]["a"].AsArray();
+            Assert.Equal((false, true), ((bool)sent[0]["z2"], (bool)sent[1]["z2"]));
+        }
+
+        [Fact]
         public async Task S16_ChooseSubsByRating()
         {
             var s = await OpenAsync("TACTICS");

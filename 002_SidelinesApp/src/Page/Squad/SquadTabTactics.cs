@@ -90,7 +90,7 @@ namespace Sidelines.App.Page.Squad
 
         private async Task UpdateView()
         {
-            if (ClubInfo?.MaxNumPlayersInSquad < 1 || InitData?.Formations?.HasItems() != true)
+            if (ClubInfo == null || ClubInfo.MaxNumPlayersInSquad < 1 || InitData?.Formations?.HasItems() != true)
             {
                 return;
             }
@@ -469,6 +469,18 @@ namespace Sidelines.App.Page.Squad
             return validRules;
         }
 
+        private int ToPrefRuleIndex(int validIdx)
+        {
+            var prefIdx = 0;
+            foreach (var rule in App.Pref.MatchRules)
+            {
+                if (rule.RuleId > 0 && validIdx-- == 0)
+                    return prefIdx;
+                prefIdx++;
+            }
+            return -1;
+        }
+
         private StackLayout BuildMatchRulesStack(List<MatchRuleVm> validRules)
         {
             var maxNumRules = DmClubInfo.HasPremium ? 12 : 6;
@@ -479,7 +491,7 @@ namespace Sidelines.App.Page.Squad
             var rulesToDraw = Math.Min(maxNumRules, numRules);
             for (var i = 0; i < rulesToDraw; i++)
             {
-                var idx = i;
+                var idx = ToPrefRuleIndex(i);
                 var rule = validRules[i];
                 var ruleListGrid = Grid(
                     GridLength.Star,
@@ -962,7 +974,11 @@ namespace Sidelines.App.Page.Squad
                 return;
             }
 
-            var lowestPriorityRuleIdx = ruleIdx + 1;
+            var lowestPriorityRuleIdx = newMatchRules.FindIndex(ruleIdx + 1, x => x.RuleId > 0);
+            if (lowestPriorityRuleIdx < 0)
+            {
+                return;
+            }
             var tmpRule = newMatchRules[ruleIdx];
             newMatchRules[ruleIdx] = newMatchRules[lowestPriorityRuleIdx];
             newMatchRules[lowestPriorityRuleIdx] = tmpRule;
