@@ -420,6 +420,20 @@ namespace Sidelines.Tests
         }
 
         [Fact]
+        public async Task P9_AFailedInviteIsNotReportedCreated()
+        {
+            Server.Set("InviteToFriendly", "{\"x\":0}");
+            await StartAtPubAsync();
+            await App.Tap("FRIENDLY");
+
+            var s = await App.Type("(entry)", "Winner buys the first round");
+
+            Assert.Single(Requested("InviteToFriendly"));
+            Assert.True(s.Contains("A request could not be completed."), s.Text);
+            Assert.DoesNotContain("Friendly invite created!", s.Texts);
+        }
+
+        [Fact]
         public async Task P9_FriendlyNeedsARegularMatchFirst()
         {
             Server.World["GetClubInfo"]["o"] = 0; // no match played

@@ -559,7 +559,7 @@ namespace Sidelines.App.Page
                 await PopupError("You can't invite someone to a match while queued for a match.");
             else if (result.ResultCode == 116)
                 await Popup("Pending friendly", "You already have a friendly match invite pending.");
-            else
+            else if (await ContinueWithAsync(result))
             {
                 await App.PeriodicRefreshService.RunNow("PubChatRefresh");
 
