@@ -837,8 +837,7 @@ public partial class ElroFenContentPage {
 
     protected async Task SpinDo<T>(Func<Task<T>> task, string spinText, Func<Task> continueWith = null, int minSpinTimeMs = 0) where T : BasicResponseVm {
         await SpinDo(task, spinText, _ => {
-            continueWith?.Invoke();
-            return Task.CompletedTask;
+            return continueWith?.Invoke() ?? Task.CompletedTask;
         }, minSpinTimeMs);
     }
 
