@@ -133,7 +133,7 @@ namespace Sidelines.App.DisplayManager.Pub
                 {
                     var item = Items[i];
                     var entry = entriesToShow[i];
-                    if (item.EntryId == entry.EntryId) continue;
+                    if (item.HasData && item.EntryId == entry.EntryId) continue;
                     
                     item.IsMatchResult = entry.LinkType == Sidelines.Shared.SharedConsts.ChatLinkType.PubMembersMatchCompleted;
                     item.IsPubMemberStartedMatch = entry.LinkType == Sidelines.Shared.SharedConsts.ChatLinkType.PubMemberStartedMatch;
