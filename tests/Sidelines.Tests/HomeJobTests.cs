@@ -361,6 +361,7 @@ namespace Sidelines.Tests
         public async Task V1_PlayerCard()
         {
             Server.World["_players"][0]["b9"] = "{\"a\":[{\"b\":637000000000000000,\"d\":\"a0000000-0000-0000-0000-000000000006\",\"e\":1200000,\"f\":\"Old Mill FC\"}]}";
+            Server.World["_players"][0]["q"] = Server.World["_players"][0]["o"].DeepClone();   // career games are this club's games
             await StartAppAsync();
             await App.WaitFor("] OPTIONS");
             await App.Tap("SQUAD");
@@ -374,6 +375,7 @@ namespace Sidelines.Tests
             await App.Do($"swipe {card.Find("Tom Harlow")} left");
             var next = await App.WaitFor("Luis Ortega");
             Assert.DoesNotContain("Tom Harlow", next.Texts);
+            Assert.DoesNotContain("No transfer history available", next.Texts);   // his career and club stats differ
         }
 
         [Fact]

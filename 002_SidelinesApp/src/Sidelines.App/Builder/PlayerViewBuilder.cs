@@ -814,7 +814,7 @@ namespace Sidelines.App.Builder
                         boxHeaderTitleLbl.Text = boxHeaderAndMore.Header;
 
                         UpdateContainerForPlayerWithColor(boxHeaderFrame: boxHeader,
-                            includeTransferStats: ColorForCareerStatsDiffersFromOtherStats ==
+                            includeTransferStats: boxHeaderAndMore.DiffersFromOtherStats ==
                                                false,
                             colorForCareerStats: boxHeaderAndMore.CareerColor);
                         
@@ -858,7 +858,13 @@ namespace Sidelines.App.Builder
                         .MarginRight(2)
                         .MarginTop(1);
 
-                    content.Add(boxHeader.AirAboveHuge().AirBelow());
+                    content.Add(
+                        Grid(GridLength.Star)
+                            .AirAboveHuge()
+                            .AirBelow()
+                            .AddRow()
+                            .Add(boxHeader)
+                            .AddToPrevCell(lnkToggleToNextStats.HorizEnd().VertiCenter()));
                     content.Add(container);
 
                     // Inits the container
