@@ -391,7 +391,7 @@ namespace Sidelines.App.DisplayManager.Home
                         _teamsToShow.FirstOrDefault(x => x.PublicManagerGuid == _myPublicManagerGuid);
                     if (selfFromShowing == null)
                     {
-                        var selfFromAll = _teams.FirstOrDefault(x => x.PublicManagerGuid == _myPublicManagerGuid);
+                        var selfFromAll = _teams.FirstOrDefault(x => x != null && x.PublicManagerGuid == _myPublicManagerGuid);
                         if (selfFromAll != null)
                         {
                             if (_teamsToShow.Any() && _teamsToShow.Count == NumEntriesToShow)
