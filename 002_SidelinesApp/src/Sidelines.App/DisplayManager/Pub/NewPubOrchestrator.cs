@@ -1000,7 +1000,13 @@ namespace Sidelines.App.DisplayManager.Pub
 
         private async void WithdrawFriendly(Guid friendlyMatchId, Guid entryId)
         {
-            await Api.CancelFriendlyInvite(friendlyMatchId);
+            var result = await Api.CancelFriendlyInvite(friendlyMatchId);
+            var isInviteGone = result.ResultCode == ResultCode.PubFriendlyMatchExpired || result.ResultCode == ResultCode.PubFriendlyInviteNotFound;
+            if (!isInviteGone && !await ContinueWithAsync(result, false))
+            {
+                return;
+            }
+
             await Toolkit.DeletePubChatEntryAsync(entryId);
             using (await _asyncLock.LockAsync())
             {
