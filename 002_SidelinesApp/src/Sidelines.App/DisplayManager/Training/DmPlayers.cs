@@ -277,6 +277,7 @@ namespace Sidelines.App.DisplayManager.Training
                 if (setup.DraftTrainingSkillId == NoSkillId)
                 {
                     var best = _myTrainers
+                        .Where(t => setup.DraftTrainerId == NoTrainerId || t.Id == setup.DraftTrainerId)
                         .SelectMany(t => Enumerable.Range(1, 7).Select(skillId => (trainer: t, skillId, room: t.GetSkillCap(skillId) - player.Skills[skillId])))
                         .Where(x => x.room > 0)
                         .OrderByDescending(x => x.room)
