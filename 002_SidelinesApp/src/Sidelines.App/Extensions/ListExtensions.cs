@@ -20,7 +20,7 @@ namespace Sidelines.App.Extensions
             int fromIdx,
             int count)
         {
-            return !list.NoItems() ? list.GetRange(fromIdx, Math.Min(list.Count - fromIdx, count)) : new();
+            return !list.NoItems() && fromIdx < list.Count ? list.GetRange(fromIdx, Math.Min(list.Count - fromIdx, count)) : new();
         }
 
         public static bool RemoveFirst<T>(
