@@ -84,7 +84,7 @@ namespace Sidelines.App.Extensions
                 return string.Empty;
 
             if (str.Length <= length + startIdx)
-                return str;
+                return startIdx > 0 ? str.Substring(Math.Min(startIdx, str.Length)) : str;
 
             return length > 0 ? str.Substring(startIdx, length) : str.Substring(startIdx);
         }
