@@ -540,8 +540,14 @@ namespace Sidelines.App.Service
 		public async Task<bool> WaitFor(Func<Task<bool>> criteriaTask, string description, int delayBetweenTriesMs = 100, int maxWaitTimeSec = 12, bool allowPublicLogging = true)
 		{
 			var criteria = await criteriaTask();
+			var waitUntilUtc = DateTime.UtcNow.AddSeconds(maxWaitTimeSec);
+			while (!criteria && DateTime.UtcNow < waitUntilUtc && Pref.LatestLaunchId == StartedForLaunchId)
+			{
+				await Task.Delay(delayBetweenTriesMs);
+				criteria = await criteriaTask();
+			}
 
-			return await WaitFor(() => criteria, description, delayBetweenTriesMs, maxWaitTimeSec, allowPublicLogging);
+			return await WaitFor(() => criteria, description, delayBetweenTriesMs, 0, allowPublicLogging);
 		}
 
 		public async Task<bool> WaitFor(Func<bool> condition, string description, int delayBetweenTriesMs = 100, int maxWaitTimeSec = 20, bool allowPublicLogging = true)
