@@ -465,7 +465,7 @@ namespace Sidelines.App.DisplayManager.Home
                     // Either goal diff is set to greater zero (at least 1, or 2, or 3, or...infinity) or less than zero (-1, -2, -3, ...)
                     if (msd.BonusRequirementGoalDiff > 0)
                     {
-                        var progressPercentage = Math.Min(1, goalDiff * 1.0 / msd.BonusRequirementGoalDiff * 1.0);
+                        var progressPercentage = Math.Max(0, Math.Min(1, goalDiff * 1.0 / msd.BonusRequirementGoalDiff * 1.0));
                         bonusProgressPercent += conditionPercentageAmountOfTotalBonusPercentage * progressPercentage;
                     }
                     else
