@@ -12,6 +12,7 @@ namespace Sidelines.App.Domain.Controls
         private int _clickDisableDurationMs;
         private bool _shouldUseDisabledColor = true;
         private bool _isPermanentlyDisabled = false;
+        private bool _disabledDuringCooldown = false;
 
         private App App => Service.AndroidHooks.App;
         private Service.Toolkit Toolkit => App.Toolkit;
@@ -181,8 +182,9 @@ namespace Sidelines.App.Domain.Controls
         public async void DisableForAWhile(int durationMs)
        {
            Disable();
+           _disabledDuringCooldown = false;
            await Task.Delay(durationMs);
-           if (!_isPermanentlyDisabled)
+           if (!_isPermanentlyDisabled && !_disabledDuringCooldown)
                Enable();
        }
        
@@ -202,6 +204,7 @@ namespace Sidelines.App.Domain.Controls
 
        public ElroFenLink Disable()
        {
+           _disabledDuringCooldown = true;
            if (IsEnabled)
            {
                IsEnabled = false;
@@ -212,6 +215,7 @@ namespace Sidelines.App.Domain.Controls
 
        public ElroFenLink Enable()
        {
+           _disabledDuringCooldown = false;
            if (!IsEnabled)
            {
                IsEnabled = true;
