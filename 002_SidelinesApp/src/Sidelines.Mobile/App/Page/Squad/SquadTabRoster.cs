@@ -10,6 +10,7 @@ using Sidelines.ViewModels;
 using Xamarin.Forms;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
@@ -1369,7 +1370,7 @@ namespace Sidelines.App.Page.Squad
 
                 priceStr = priceStr.DefaultTo(string.Empty).TrimEnd('.', ',').Trim().ReplaceSafe(" ", string.Empty);
 
-                if (double.TryParse(priceStr, out var tmp) || double.TryParse(priceStr.ReplaceSafe(".", ","), out tmp) || double.TryParse(priceStr.ReplaceSafe(",", "."), out tmp))
+                if (double.TryParse(priceStr, NumberStyles.Float, CultureInfo.CurrentCulture, out var tmp) || double.TryParse(priceStr.ReplaceSafe(".", ","), NumberStyles.Float, CultureInfo.CurrentCulture, out tmp) || double.TryParse(priceStr.ReplaceSafe(",", "."), NumberStyles.Float, CultureInfo.CurrentCulture, out tmp))
                 {
                     tmp *= m;
                 }
