@@ -219,6 +219,7 @@ namespace Sidelines.App.Page.Match
             if (_match == null)
             {
                 await App.Page.HomeTabOverview.NavigateTo(true, true);
+                return;
             }
 
             Toolkit.IsShowingMatch = false;
