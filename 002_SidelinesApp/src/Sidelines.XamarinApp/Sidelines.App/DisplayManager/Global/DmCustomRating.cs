@@ -135,7 +135,7 @@ namespace Sidelines.App.DisplayManager.Global
             if (selected == null) return;            
 
             _selectedPlayer = selected;
-            _selectedPos = selected.PositionId;
+            _selectedPos = positionId;
             _selectedSetup = GetSetupForPositionId(positionId);
             
             PosGkColor =  positionId == 1 ? Styling.ColorGreen : Styling.LinkColor;
