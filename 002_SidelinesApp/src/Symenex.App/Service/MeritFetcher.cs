@@ -400,6 +400,10 @@ namespace Sidelines.App.Service
             await App.Toolkit.WaitFor(
                 condition: () => _isMeritDataLoaded,
                 "HasUnclaimedMerits loading of merit data");
+            if (!_isMeritDataLoaded)
+            {
+                return false;
+            }
             foreach (var series in _meritSeries)
             {
                 foreach (var meritDef in series.MeritDefinitions ?? new List<MeritDefinition>())
