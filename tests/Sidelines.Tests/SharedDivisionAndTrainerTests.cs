@@ -12,7 +12,7 @@ namespace Sidelines.Tests
         [InlineData(2, true, true, 2)]
         [InlineData(3, true, true, 1)]
         [InlineData(6, true, true, 1)]
-        [InlineData(7, true, false, 1)]
+        [InlineData(7, true, true, 1)]
         [InlineData(8, true, false, 1)]
         public void Division_PromotionRelegationAndSeasonLength(byte id, bool canPromote, bool canRelegate, byte seasonWeeks)
         {

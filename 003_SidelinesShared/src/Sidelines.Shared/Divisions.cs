@@ -18,7 +18,7 @@ namespace Sidelines.Shared
                     Id = i,
                     Name = $"Division {i}",
                     CanPromoteFrom = i > 1,
-                    CanRelegateFrom = i < 7,
+                    CanRelegateFrom = i < NumDivisions,
                     SeasonDurationInWeeks = (byte) (i <= 2 ? 2 : 1),
                     FanClubInterestIncPercent = FormulaService.GetExtraTargetFanCountPctInDivision(i),
                     SponsorMoneyIncPct = FormulaService.GetExtraSponsorshipMoneyPctInDivision(i),
