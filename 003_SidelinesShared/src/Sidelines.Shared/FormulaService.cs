@@ -458,7 +458,7 @@ namespace Sidelines.Shared
             var passedTrainingSecondsSinceLastCamp = DateTime.UtcNow.Subtract(lastCamp).TotalSeconds;
             var halfTimeSink = Math.Max(0, passedTrainingSecondsSinceLastCamp * 0.01);
 
-            return decayDaysPerCamp - halfTimeSink;
+            return Math.Max(0, decayDaysPerCamp - halfTimeSink);
         }
 
         public static int GetExtraTargetFanCountPctInDivision(byte divisionId) => divisionId switch
