@@ -13,7 +13,7 @@ namespace Sidelines.ViewModels
 		public string NotReadyForMatchReason { get; set; }
 
 		[JsonIgnore]
-		public bool MatchWasPlayed => false;
+		public bool MatchWasPlayed => this is MatchResultVm result && result.MatchWasPlayed;
 	}
 
 	public class MatchResultVm : MatchQueueResultVm
