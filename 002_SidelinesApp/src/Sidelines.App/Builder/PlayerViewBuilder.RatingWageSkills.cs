@@ -381,7 +381,7 @@ namespace Sidelines.App.Builder
             }).HorizCenter();
         }        
 
-#if false // LinkPlayer stands in App/Builder/PlayerViewBuilder.2.cs
+#if false // LinkPlayer stands in PlayerViewBuilder.LinkSignCompare.cs
         private async Task LinkPlayer(Guid playerGuid, string? playerName, bool allowNavigatingToPub)
         {
             await PopupConfirmationAsync("Link player?", "Display a link to view this player in your pub?",
