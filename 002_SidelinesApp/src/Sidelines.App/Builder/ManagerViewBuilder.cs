@@ -251,7 +251,7 @@ namespace Sidelines.App.Builder
         {
             bool isMe = publicManagerGuid == ClubInfo!.MyPublicManagerGuid;
             var isMyDivMgr = App.Data.PubInfo?.Members?.Any(m => m.PublicManagerGuid == publicManagerGuid) ?? false;
-            var spanManager = Span(managerName, isMe).Color((Color)(customManagerColor ?? (isMe ? ColorOrange : isMyDivMgr ? ColorCream : publicManagerGuid != Guid.Empty ? LinkColor : ColorWhite)));
+            var spanManager = Span(managerName, isMe).Color(customManagerColor ?? (isMe ? ColorOrange : isMyDivMgr ? ColorCream : publicManagerGuid != Guid.Empty ? LinkColor : ColorWhite));
             if (publicManagerGuid != Guid.Empty)
             {
                 spanManager.MakeClickable(() => ShowManagerAsync(publicManagerGuid, managerName, teamName, showPremium, divisionId, divisionPos, insertNameAction, muteManagerAction, isMutedFunc));
@@ -401,9 +401,9 @@ namespace Sidelines.App.Builder
         {
 #pragma warning disable CS0612 // Type or member is obsolete
             int ourScore = match.HomeScore;
-            string ourTeamName = (int)match.IsOwnerHome == 1 ? teamName : match.OpponentTeamName!;
+            string ourTeamName = match.IsOwnerHome == 1 ? teamName : match.OpponentTeamName!;
             int oppScore = match.AwayScore;
-            string oppTeamName = (int)match.IsOwnerHome == 1 ? match.OpponentTeamName! : teamName;
+            string oppTeamName = match.IsOwnerHome == 1 ? match.OpponentTeamName! : teamName;
 #pragma warning restore CS0612 // Type or member is obsolete
             var ourBgColor = ourScore > oppScore ? ColorOrange : Color.Black;
             var ourFgColor = ourScore > oppScore ? Color.Black : ColorWhite;

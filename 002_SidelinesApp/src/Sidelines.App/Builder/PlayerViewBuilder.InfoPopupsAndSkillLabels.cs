@@ -21,7 +21,7 @@ namespace Sidelines.App.Builder {
 
                 Span($"Rating is computed by multiplying skill values (like Shooting) by their importance. Importance depends on role, i.e. 10 Shooting will increase Rating more for an attacker than for a defender.{NewLine}{NewLine}The default importance of each skill is a jack of all trades, and may differ from your own preference.{NewLine}{NewLine}To assign skill importance and create your own Custom Rating for easy assessment or comparison, check out 'Customize Rating' above.")
             };
-            var lbl = LabelFromSpans((IList<Span>)spans).AirBelowBig();
+            var lbl = LabelFromSpans(spans).AirBelowBig();
 
             var slTop = DmClubInfo.HasPremium || isMyPlayer
                 ? StackHorizontal

@@ -1098,7 +1098,7 @@ namespace Sidelines.App.Builder
         {
             var isCareer = stats.StatsType == ProcessedPlayerGamesStats.StatsTypes[1];
 
-            return (isCareer ? "Career stats" : "Current club stats", isCareer ? ColorCream : (Color?)null,
+            return (isCareer ? "Career stats" : "Current club stats", isCareer ? ColorCream : null,
                 player.NumGamesCareer != player.NumGamesCurrentClub);
         }
 

@@ -712,7 +712,7 @@ namespace Sidelines.App.Page
 
             string newDescription = input ?? this._dm.PubDescription;
 
-            byte newMaxNumMembers = (byte)this._dm.MaxNumMembers.AtMost((short)byte.MaxValue);
+            byte newMaxNumMembers = (byte)this._dm.MaxNumMembers.AtMost(byte.MaxValue);
 
             byte newDivisionRequirement = this._dm.PubDivisionIdRequired;
 

@@ -118,7 +118,7 @@ namespace Sidelines.App.Page
                     var playerRight = players[playerIdx + 1];
 
                     var grid = Grid(GridLength.Star, GridLength.Auto, GridLength.Star).SomeRowSpacing().AddRow().AddToAllCells(OrangeHeaderLabel(playerLeft.FullName)).AddToAllCells(OrangeHeaderLabel(playerRight.FullName).HorizEnd())
-                        .AddRow().AddToAllCells(Label(Position.PositionName((int)playerLeft.PositionId))).AddToAllCells(Label(Position.PositionName((int)playerRight.PositionId)).HorizEnd()).AddAirRow(15);
+                        .AddRow().AddToAllCells(Label(Position.PositionName(playerLeft.PositionId))).AddToAllCells(Label(Position.PositionName(playerRight.PositionId)).HorizEnd()).AddAirRow(15);
                     const int MinBarHeight = 23;
                     const int BarHeight = 2;
                     var barWidthWhole = Toolkit.WidthAsPercent(32);
@@ -197,7 +197,7 @@ namespace Sidelines.App.Page
                         playerNumber -= numMidfieldersToSelect;
                     }
 
-                    headerPlayerInRoleNumber.Text = $"{Position.PositionName((int)playerLeft.PositionId)} {playerNumber} of {numThisPositionIdToSelectInTotal}";
+                    headerPlayerInRoleNumber.Text = $"{Position.PositionName(playerLeft.PositionId)} {playerNumber} of {numThisPositionIdToSelectInTotal}";
 
                     await stackMegaGrid.FadeIn(2);
 

@@ -826,7 +826,7 @@ namespace Sidelines.App.Service
                     if (includeVersionNumber)
                     {
                         stack.Add(useBoxHeaders
-                            ? (View)BoxHeader(item.Version).MarginTop(item.IsLatestVersion ? 0 : 30)
+                            ? BoxHeader(item.Version).MarginTop(item.IsLatestVersion ? 0 : 30)
                             : OrangeHeaderLabel(item.Version).UpperSmall().AirLeftSmall().AirBelowSmall().MarginTop(item.IsLatestVersion ? 5 : 30));
                     }
                 }

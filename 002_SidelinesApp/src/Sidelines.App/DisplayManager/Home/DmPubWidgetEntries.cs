@@ -18,7 +18,7 @@ namespace Sidelines.App.DisplayManager.Home
 		private int NumPubEntriesToDisplay {
 			get {
 				if (!(Pref?.CustomThePubWidgetHeight > 0) || Pref.CustomThePubWidgetHeight > MaxNumEntries) {
-					var num = (int)Toolkit.AdaptVertiCountToScreenOnlyUpwards(DefaultNumEntries).AtLeast(MinNumEntries).AtMost(MaxNumEntries);
+					var num = Toolkit.AdaptVertiCountToScreenOnlyUpwards(DefaultNumEntries).AtLeast(MinNumEntries).AtMost(MaxNumEntries);
 					return num;
 				}
 				return Pref.CustomThePubWidgetHeight;

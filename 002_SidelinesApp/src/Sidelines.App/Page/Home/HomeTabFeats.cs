@@ -531,7 +531,7 @@ public class HomeTabFeats : ElroFenContentPage {
 	}
 
 	private async void OpenInspirationInfoPopup() {
-		var coefficient = FormulaService.GetTalentIncreaseChanceAtInspiration( (int)_dmWeekly.MyInspiration );
+		var coefficient = FormulaService.GetTalentIncreaseChanceAtInspiration(_dmWeekly.MyInspiration);
 		
 		var stack = StackVertical.Add(
 			BigHeaderLabel().MapText( nameof(DmWeekly.InspirationHeader), _dmWeekly ),

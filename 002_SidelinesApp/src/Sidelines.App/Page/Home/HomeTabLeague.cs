@@ -89,7 +89,7 @@ namespace Sidelines.App.Page.Home
                 var grdRow = Grid(GridLength.Auto, GridLength.Auto, GridLength.Star, GridLength.Auto)
                     .AddRow()
                     .Add(rankCounter <= 3
-                        ? (View)MedalImage(rankCounter, 27.5).HorizCenter()
+                        ? MedalImage(rankCounter, 27.5).HorizCenter()
                         : Label()
                             .HorizCenter()
                             .VertiCenter()

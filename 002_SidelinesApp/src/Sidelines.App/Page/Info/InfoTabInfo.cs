@@ -20,11 +20,11 @@ namespace Sidelines.App.Page.Info
                 BigHeaderLabel("Info").TextHorizCenter(),
 
                 BoxHeader("Communities",  ElroFenLink("users").FaSolid()),
-                ((Layout<View>)StackHorizontal.HorizCenter().Add(
+                StackHorizontal.HorizCenter().Add(
                     CreateDiscordLink().AirRightMedium(),
                     CreateTwitterLink().AirRightMedium().AirLeftMedium(),
                     CreateInstagramLink().AirRightMedium().AirLeftMedium(),
-                    CreateFacebookLink().AirLeftMedium())).ToSmoothFrame(),
+                    CreateFacebookLink().AirLeftMedium()).ToSmoothFrame(),
 
                 HugeAir,
 

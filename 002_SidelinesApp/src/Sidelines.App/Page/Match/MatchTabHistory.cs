@@ -52,7 +52,7 @@ namespace Sidelines.App.Page.Match
         {
             BackPage = Toolkit.IsLookingForMatch
                         ? App.Page.MatchTabFindMatch
-                        : (ElroFenContentPage) App.Page.HomeTabOverview;
+                        : App.Page.HomeTabOverview;
         }
 
         private async Task UpdateView()

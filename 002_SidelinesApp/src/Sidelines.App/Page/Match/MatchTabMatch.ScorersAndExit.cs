@@ -18,7 +18,7 @@ namespace Sidelines.App.Page.Match
     {
         private void ShowYellowCard(string name, int minute, Color color, bool isFastForward)
         {
-            ElroFenGrid elroFenGrid = XamarinElementExtensions.Add(XamarinElementExtensions.Add(XamarinElementExtensions.AddRow(XamarinElementExtensions.AddToAllCells(XamarinElementExtensions.AddRow(Grid(GridLength.Auto, GridLength.Auto)), (View) FluentExt.HorizCenter<Label>(WhiteHeaderLabel(string.Format("{0}'", minute))))), (View) FluentExt.AirRightSmall<Label>(FluentExt.VertiCenter<Label>(FluentExt.MarginTop<Label>(FluentExt.LinkColor<Label>(FluentExt.ScaleX<Label>(FluentExt.Smaller<Label>(FluentExt.FaSolid<Label>(WhiteHeaderLabel("square-full"))), 0.8)), 1d)))), (View) FluentExt.VertiCenter<Label>(FluentExt.Color<Label>(HeaderLabel(name), color)));
+            ElroFenGrid elroFenGrid = XamarinElementExtensions.Add(XamarinElementExtensions.Add(XamarinElementExtensions.AddRow(XamarinElementExtensions.AddToAllCells(XamarinElementExtensions.AddRow(Grid(GridLength.Auto, GridLength.Auto)), WhiteHeaderLabel(string.Format("{0}'", minute)).HorizCenter<Label>())), FluentExt.VertiCenter<Label>(FluentExt.MarginTop<Label>(FluentExt.LinkColor<Label>(FluentExt.ScaleX<Label>(FluentExt.Smaller<Label>(FluentExt.FaSolid<Label>(WhiteHeaderLabel("square-full"))), 0.8)), 1d)).AirRightSmall<Label>()), FluentExt.Color<Label>(HeaderLabel(name), color).VertiCenter<Label>());
             ShowPopInCenter(elroFenGrid, isFastForward, 1);
         }
 
@@ -179,8 +179,8 @@ namespace Sidelines.App.Page.Match
             Uif((() =>
             {
                 foreach (var injuryStack in injuryStackListForTeam)
-                    newStack.Add((View) injuryStack);
-                stackGoalsForTeam.SetContent((View) newStack);
+                    newStack.Add(injuryStack);
+                stackGoalsForTeam.SetContent(newStack);
             }));
         }
 

@@ -135,7 +135,7 @@ namespace Sidelines.App.Page.Merits
                 }
 
                 // Update UI
-                await MainThread.InvokeOnMainThreadAsync(() => _stackMerits.SetContent((View) stack));
+                await MainThread.InvokeOnMainThreadAsync(() => _stackMerits.SetContent(stack));
 
                 // Hide spinner
                 await SpinnerStopAsync();

@@ -42,7 +42,7 @@ namespace Sidelines.App.Page.Merits {
 
             if (numCompleted < 1 || numTotal < 1) return 0;
 
-            return ((double)(numCompleted) * 100) / (double)numTotal;
+            return ((double)(numCompleted) * 100) / numTotal;
         }
 
         private async void UpdateCompletionProgress() {

@@ -668,7 +668,7 @@ namespace Sidelines.App.Page.Squad
 
                             longTextWithColoredKeywords.FormattedText = LabelWithPromotedKeywords(newRule.LongTextWithValues()).FormattedText;
 
-                            var isValid = Sidelines.Shared.MatchRuleValidator.Validate((int)newRule.RuleId,
+                            var isValid = Sidelines.Shared.MatchRuleValidator.Validate(newRule.RuleId,
                                 newRule.Parameters);
 
                             btnSave.ShowWhen(isValid);
@@ -726,7 +726,7 @@ namespace Sidelines.App.Page.Squad
 
                             longTextWithColoredKeywords.FormattedText = LabelWithPromotedKeywords(newRule.LongTextWithValues()).FormattedText;
 
-                            var isValid = Sidelines.Shared.MatchRuleValidator.Validate((int)newRule.RuleId,
+                            var isValid = Sidelines.Shared.MatchRuleValidator.Validate(newRule.RuleId,
                                 newRule.Parameters);
 
                             btnSave.ShowWhen(isValid);
@@ -786,7 +786,7 @@ namespace Sidelines.App.Page.Squad
 
                         longTextWithColoredKeywords.FormattedText = LabelWithPromotedKeywords(newRule.LongTextWithValues()).FormattedText;
 
-                        var isValid = Sidelines.Shared.MatchRuleValidator.Validate((int)newRule.RuleId,
+                        var isValid = Sidelines.Shared.MatchRuleValidator.Validate(newRule.RuleId,
                             newRule.Parameters);
 
                         btnSave.ShowWhen(isValid);

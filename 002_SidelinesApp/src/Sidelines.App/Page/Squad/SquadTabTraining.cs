@@ -588,9 +588,9 @@ namespace Sidelines.App.Page.Squad
 
             var stack = StackVertical.Add(BigHeaderLabel("Training notes"), SubBigHeaderLabel(player.FullName ?? "").AirBelowHuge());
 
-            if (player.LastTrainingResultId > 0 && TrainingResult.TrainingResultTexts.ContainsKey((int)player.LastTrainingResultId))
+            if (player.LastTrainingResultId > 0 && TrainingResult.TrainingResultTexts.ContainsKey(player.LastTrainingResultId))
             {
-                var beginningText = Convert.ToInt32(player.LastTrainingResultId).IsOneOf(8, 9, 10) ? TrainingResult.TrainingResultTexts[(int)player.LastTrainingResultId] : TrainingResult.Intro + TrainingResult.TrainingResultTexts[(int)player.LastTrainingResultId];
+                var beginningText = Convert.ToInt32(player.LastTrainingResultId).IsOneOf(8, 9, 10) ? TrainingResult.TrainingResultTexts[player.LastTrainingResultId] : TrainingResult.Intro + TrainingResult.TrainingResultTexts[player.LastTrainingResultId];
                 var text = beginningText
                     .ReplaceSafe("$p", player.FirstNameOrAlias)
                     .ReplaceSafe("$s", GetSkillName(player.LastTrainingSkillId).ToLowerSafe())
