@@ -140,7 +140,7 @@ namespace Sidelines.App.Builder
 
             await Popup(popupContainer);
 
-            if (publicInfo?.ResultCode == 1 && publicInfo.PrevMatches.HasItems())
+            if (publicInfo?.ResultCode == ResultCode.Success && publicInfo.PrevMatches.HasItems())
             {
                 loadingLabel.Hide();
                 var prevMatchesStack = StackVertical

@@ -26,7 +26,7 @@ namespace Sidelines.App.Builder
 
             await this.SpinnerStopAsync();
 
-            if (result.ResultCode == 1)
+            if (result.ResultCode == Sidelines.Shared.ResultCode.Success)
             {
                 var popupContent = this.StackVertical
                     .Add(this.BigHeaderLabel("Success"))
@@ -35,7 +35,7 @@ namespace Sidelines.App.Builder
 
                 await this.Popup(popupContent.ToPopup());
             }
-            else if (result.ResultCode == 80)
+            else if (result.ResultCode == Sidelines.Shared.ResultCode.YouAreNotInAPub)
                 await this.PopupError("You must be part of a pub to perform this action");
             else
                 await this.PopupError("Failed to link player");

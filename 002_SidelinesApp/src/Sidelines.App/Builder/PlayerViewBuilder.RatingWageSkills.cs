@@ -328,13 +328,13 @@ namespace Sidelines.App.Builder
                 {
                     await SpinnerStartAsync("Configuring...");
                     var result = await App.Api.SetPosition(player.Guid, newPositionId);
-                    if (result.ResultCode == 1)
+                    if (result.ResultCode == ResultCode.Success)
                     {
                         await App.PeriodicRefreshService.RunNow("PeriodicPlayerListRefresh");
                     }
                     await SpinnerStopAsync();
 
-                    if (result.ResultCode == 635)
+                    if (result.ResultCode == ResultCode.ActionUnavailableOnMarketedPlayers)
                     {
                         await Popup("Player is for sale", "A player's primary role can not be changed while he's listed for sale.");
                     }

@@ -37,7 +37,7 @@ namespace Sidelines.App.Page
             _lblNoResults.IsVisible = false;
             await SpinnerStartAsync("Searching pub directory...");
             var result = await App.Api.FindOpenPubs(_txtNameFilter.Text.TrimSafe());
-            if (result.ResultCode == 180)
+            if (result.ResultCode == Sidelines.Shared.ResultCode.NameUnacceptable)
                 await Popup("Invalid name", "The supplied pub name is not valid");
             else if (await ContinueWithAsync(result))
             {
@@ -100,9 +100,9 @@ namespace Sidelines.App.Page
                 Toolkit.ShouldKeepSpinning = true;
                 await SpinnerStartAsync("Joining pub...");
                 var result = await App.Api.JoinPub(pubId);
-                if (result.ResultCode == 220 && result.CooldownExpiryTimeUtcTicks > 0)
+                if (result.ResultCode == Sidelines.Shared.ResultCode.ActionIsOnCooldown && result.CooldownExpiryTimeUtcTicks > 0)
                     await Popup("Action on cooldown", "Joining a pub is on cooldown until " + Toolkit.ServerUtcTicksToLocalTime(result.CooldownExpiryTimeUtcTicks).AddSeconds(5).ToLongTimeString());
-                else if (result.ResultCode == 100 && result.CooldownExpiryTimeUtcTicks > 0)
+                else if (result.ResultCode == Sidelines.Shared.ResultCode.OnPubCooldownFromBeingKicked && result.CooldownExpiryTimeUtcTicks > 0)
                     await Popup("Action on cooldown", "You were kicked from your last pub. Joining a new pub is on cooldown until " + Toolkit.ServerUtcTicksToLocalTime(result.CooldownExpiryTimeUtcTicks).AddSeconds(5).ToLongTimeString());
                 else if (await ContinueWithAsync(result))
                 {

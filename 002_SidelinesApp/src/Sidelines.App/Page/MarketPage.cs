@@ -476,19 +476,19 @@ namespace Sidelines.App.Page
                         Toolkit.ShouldKeepSpinning = true;
                         await this.SpinnerStartAsync("Handling business...");
                         BasicResponseVm response = await this.Api.SignPlayer(player.Guid);
-                        if (response.ResultCode == 25)
+                        if (response.ResultCode == ResultCode.PlayerIdNotForSale)
                         {
                             this.MakePlayerLinkGrayAndUnclickable(player.Guid);
                             await this.Popup("Listing just expired", "This player is no longer for sale");
                         }
-                        else if (response.ResultCode == 20)
+                        else if (response.ResultCode == ResultCode.PlayerIdIsInSquad)
                         {
                             this.MakePlayerLinkGrayAndUnclickable(player.Guid);
                             await this.Popup("Hehehe", "You already own this player");
                         }
                         else
                         {
-                            if (response.ResultCode == 250)
+                            if (response.ResultCode == ResultCode.PriceInvalid)
                             {
                                 this.MakePlayerLinkGrayAndUnclickable(player.Guid);
                                 await this.Popup("Price error", "Price is below market minimum sale price");

@@ -324,7 +324,7 @@ namespace Sidelines.App.Page
 
             await SpinnerStopAsync();
 
-            if (matchResult.ResultCode == 1 && matchResult.MatchWasPlayed)
+            if (matchResult.ResultCode == Sidelines.Shared.ResultCode.Success && matchResult.MatchWasPlayed)
             {
                 await Toolkit.CloseAllPopupsAsync(false);
 
@@ -334,11 +334,11 @@ namespace Sidelines.App.Page
                 await Toolkit.ShowMatchAsync(matchResult,
                     true, false, true);
             }
-            else if (matchResult.ResultCode == 570)
+            else if (matchResult.ResultCode == Sidelines.Shared.ResultCode.SpectateMatchNotFound)
             {
                 await Popup("Match expired", "Sorry, this match is no longer live!");
             }
-            else if (matchResult.ResultCode == 571)
+            else if (matchResult.ResultCode == Sidelines.Shared.ResultCode.SpectateDisabledWhileHasFriendlyInvite)
             {
                 await Popup("Friendly pending", "You have a friendly match invite pending. To spectate a match, first cancel or play your friendly.");
             }
@@ -383,7 +383,7 @@ namespace Sidelines.App.Page
 
             var result = await App.Api.WriteInPubChat(text);
 
-            if (result.ResultCode == 1)
+            if (result.ResultCode == Sidelines.Shared.ResultCode.Success)
             {
                 Uif(() =>
                 {
@@ -555,9 +555,9 @@ namespace Sidelines.App.Page
 
             var result = await Api.InviteToFriendly(invitationMessage);
 
-            if (result.ResultCode == 510)
+            if (result.ResultCode == Sidelines.Shared.ResultCode.CantDoThatWhileInMatchQueue)
                 await PopupError("You can't invite someone to a match while queued for a match.");
-            else if (result.ResultCode == 116)
+            else if (result.ResultCode == Sidelines.Shared.ResultCode.PubYouHaveAnotherFriendlyPending)
                 await Popup("Pending friendly", "You already have a friendly match invite pending.");
             else if (await ContinueWithAsync(result))
             {

@@ -256,23 +256,23 @@ namespace Sidelines.App.Page
                     await SpinnerStartAsync("Finalizing club setup...");
                     var result = await Api.ChooseStartingPlayers(_playersToKeep);
 
-                    if (result.ResultCode == 624)
+                    if (result.ResultCode == Sidelines.Shared.ResultCode.ChooseStartingTeamPleaseRetry)
                     {
                         await PopupError("Processing failed at the server for no good reason, please retry");
                     }
-                    else if (result.ResultCode == 620)
+                    else if (result.ResultCode == Sidelines.Shared.ResultCode.ChooseStartingTeamIncorrectPlayerCount)
                     {
                         await PopupError("Incorrect number of players kept, please retry");
                     }
-                    else if (result.ResultCode == 622)
+                    else if (result.ResultCode == Sidelines.Shared.ResultCode.ChooseStartingTeamNonOwnedPlayerGuidProvided)
                     {
                         await PopupError("The submitted data looks invalid, please retry");
                     }
-                    else if (result.ResultCode == 623)
+                    else if (result.ResultCode == Sidelines.Shared.ResultCode.ChooseStartingTeamInvalidBaseTeam)
                     {
                         await PopupError("Your team was not in the expected state. Please contact support@game-studio.example with error code ChooseStartingTeamInvalidBaseTeam.");
                     }
-                    else if (result.ResultCode == 621)
+                    else if (result.ResultCode == Sidelines.Shared.ResultCode.ChooseStartingTeamAlreadyPerformed)
                     {
                         await Popup("Out of sync", "Your starting team is already set. Restarting the app should give you up-to-date info and resolve this issue.");
                     }

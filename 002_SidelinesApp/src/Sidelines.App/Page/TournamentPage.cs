@@ -238,7 +238,7 @@ namespace Sidelines.App.Page
 
                                     var response = await Api.JoinTournament();
 
-                                    if (response.ResultCode == 0)
+                                    if (response.ResultCode == Sidelines.Shared.ResultCode.Failure)
                                     {
                                         await PopupError("Team registration failed");
                                     }

@@ -94,7 +94,7 @@ namespace Sidelines.App.Page
 
                     _txtCode.Text = string.Empty;
                 }
-                else if (mid.ResultCode == 220)
+                else if (mid.ResultCode == ResultCode.ActionIsOnCooldown)
                 {
                     // The code has been entered too many times, and might be 
                     // hacking / abusive / or a bot. Do not allow more attempts 
@@ -105,14 +105,14 @@ namespace Sidelines.App.Page
                     
                     Toolkit.ExitApplication();
                 }
-                else if (mid.ResultCode == 205)
+                else if (mid.ResultCode == ResultCode.CodeExpired)
                 {
                     await PopupError("This code has expired. Please restart the app and try again.");
                     await Toolkit.WaitUntilAllPopupsClosed();
                     
                     Toolkit.ExitApplication();
                 }
-                else if (mid.ResultCode == 1)
+                else if (mid.ResultCode == ResultCode.Success)
                 {
                     Pref.AccountEmail = email;
                     Pref.ManagerId = mid.ManagerId;
@@ -179,7 +179,7 @@ namespace Sidelines.App.Page
                     App.Page.CreateNewManagerPage.Email = accountEmail;
                     await App.Page.CreateNewManagerPage.NavigateTo();
                 }
-                else if (mid.ResultCode == 1)
+                else if (mid.ResultCode == ResultCode.Success)
                 {
                     Pref.LastReclaimCodeValidUntil = DateTime.Now.AddMinutes(mid.NumMinutesCodeIsValidFor);
                     Pref.LastReclaimCodeInfo = mid.Message;
@@ -202,7 +202,7 @@ namespace Sidelines.App.Page
                     // Default "enter the code" view
                     await SetViewEnterCodeAsync(accountEmail);
                 }
-                else if (mid.ResultCode == 220)
+                else if (mid.ResultCode == ResultCode.ActionIsOnCooldown)
                 {
                     // The code has been entered too many times, and might be 
                     // hacking / abusive / or a bot. Do not allow more attempts 

@@ -245,7 +245,7 @@ namespace Sidelines.App.Service
         {
             var eventCodesResult = await GetEventCodes();
 
-            if (eventCodesResult?.ResultCode == 1)
+            if (eventCodesResult?.ResultCode == Sidelines.Shared.ResultCode.Success)
             {
                 var eventCodes = eventCodesResult.EventCodes.Distinct().OrderBy(x => x).ToList();
                 if (eventCodes.Any())

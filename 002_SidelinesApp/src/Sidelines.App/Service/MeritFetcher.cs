@@ -36,7 +36,7 @@ namespace Sidelines.App.Service
 
         private void OnClubInfoChanged()
         {
-            if (Data.ClubInfo?.ResultCode != 1)
+            if (Data.ClubInfo?.ResultCode != ResultCode.Success)
             {
                 return;
             }

@@ -124,7 +124,7 @@ namespace Sidelines.App.Service
                     Toolkit.Tele("Before claim prev");
                     var prevClaim = await AttemptToClearPreviouslyStuckPurchasesAsync();
                     Toolkit.Tele($"Claim prev RC {prevClaim.ResultCode}");
-                    if (prevClaim.ResultCode == 1)
+                    if (prevClaim.ResultCode == Sidelines.Shared.ResultCode.Success)
                         return prevClaim;
                     
                     Toolkit.Tele($"Before _billing.PurchaseAsync({productId}, ItemType.InAppPurchase)");
@@ -158,7 +158,7 @@ namespace Sidelines.App.Service
                     result = resp;
 
                     // Consume if success
-                    if (resp.ResultCode == 1)
+                    if (resp.ResultCode == Sidelines.Shared.ResultCode.Success)
                         await _billing.ConsumePurchaseAsync(purchase.ProductId, purchase.PurchaseToken);
                 }
             }
@@ -223,7 +223,7 @@ namespace Sidelines.App.Service
                         // Consume - only if claim was registered, otherwise because subscriptions - can't consume them
                         try
                         {
-                            if (serverResponse.ResultCode == 1 || serverResponse.ResultCode == 502)
+                            if (serverResponse.ResultCode == Sidelines.Shared.ResultCode.Success || serverResponse.ResultCode == Sidelines.Shared.ResultCode.PurchasedProductIsAlreadyRewarded)
                             {
                                 Toolkit.LogInfoText($"ELROFEN TEMP INFO PURCHASE 4 | {ClubInfo?.ManagerName} | RC {serverResponse.ResultCode}, try consume");
                                 await _billing.ConsumePurchaseAsync(purchase.ProductId, purchase.PurchaseToken);

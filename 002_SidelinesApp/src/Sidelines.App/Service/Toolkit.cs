@@ -1146,7 +1146,7 @@ namespace Sidelines.App.Service
 
 		public static T FromZippedJson<T>(ZippedJsonVm zippedJsonVm) where T : BasicResponseVm
 		{
-			var rawJson = zippedJsonVm != null && zippedJsonVm.ResultCode == 1 && !string.IsNullOrEmpty(zippedJsonVm.ZippedJson) ? Unzip(zippedJsonVm.ZippedJson) : null;
+			var rawJson = zippedJsonVm != null && zippedJsonVm.ResultCode == ResultCode.Success && !string.IsNullOrEmpty(zippedJsonVm.ZippedJson) ? Unzip(zippedJsonVm.ZippedJson) : null;
 
 			return rawJson != null && JsonTools.TryFromJson(rawJson, out T match) ? match : null;
 		}

@@ -219,7 +219,7 @@ namespace Sidelines.App.DisplayManager.Global
         {
             var response = await Api.SaveCustomRatingSetup(_selectedSetup, _selectedPos);
 
-            if (response.ResultCode == 1)
+            if (response.ResultCode == Sidelines.Shared.ResultCode.Success)
             {
                 OnUpdatedCustomRatingJsonReceived(_selectedPos, response.Json);
                 UpdateExample();

@@ -187,7 +187,7 @@ namespace Sidelines.App.DisplayManager.Home
 
         private void OnClubInfoChanged()
         {
-            if (Data?.ClubInfo?.ResultCode == 1)
+            if (Data?.ClubInfo?.ResultCode == Sidelines.Shared.ResultCode.Success)
             {
                 _clubInfo = Data.ClubInfo;
                 _myPublicManagerGuid = _clubInfo.MyPublicManagerGuid;

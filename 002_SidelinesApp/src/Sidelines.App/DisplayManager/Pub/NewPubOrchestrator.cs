@@ -809,7 +809,7 @@ namespace Sidelines.App.DisplayManager.Pub
         public async Task<StackLayout> BuildChatHistoryAsync()
         {
             var result = await Api.GetPubChatHistory();
-            if (result.ResultCode == 1)
+            if (result.ResultCode == ResultCode.Success)
             {
 
             }
@@ -829,7 +829,7 @@ namespace Sidelines.App.DisplayManager.Pub
                 {
                     _lastPubChatHistoryFetchedAt = DateTime.Now;
                     var result2 = await Api.GetPubChatHistory();
-                    if (result2.ResultCode == 1)
+                    if (result2.ResultCode == ResultCode.Success)
                     {
                         result = result2;
                     }
@@ -940,7 +940,7 @@ namespace Sidelines.App.DisplayManager.Pub
             var matchResult = await App.Api.Spectate(matchId);
             await SpinnerStopAsync();
 
-            if (matchResult.ResultCode == 1 && matchResult.MatchWasPlayed)
+            if (matchResult.ResultCode == ResultCode.Success && matchResult.MatchWasPlayed)
             {
                 await Toolkit.CloseAllPopupsAsync(false);
                 App.Pref.LastMatchEvtIdxSeen = 0;

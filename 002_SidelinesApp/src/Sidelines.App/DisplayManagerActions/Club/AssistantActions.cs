@@ -416,13 +416,13 @@ namespace Sidelines.App.DisplayManagerActions.Club
 
             var result = await Api.SendAssistantOnScoutMission(workHarderLevel, workFasterLevel);
 
-            if (result.ResultCode == 340)
+            if (result.ResultCode == ResultCode.CantAffordScoutMissionSalary)
             {
                 await Popup("Insufficent cash", "You cannot currently afford " + _dmAssistant.AssistantName.FirstWord().Genitive() + " mission wage");
                 return;
             }
 
-            if (result.ResultCode == 215)
+            if (result.ResultCode == ResultCode.NotEnoughTokens)
             {
                 await PopupInsufficientTokens(tokenCost);
                 return;

@@ -28,7 +28,7 @@ namespace Sidelines.App.DisplayManagerUiCreator.Club
             }
 
             var listEntries = await Api.GetAssistantList();
-            if (listEntries.ResultCode != 1 || listEntries.Assistants == null || !listEntries.Assistants.HasItems())
+            if (listEntries.ResultCode != Sidelines.Shared.ResultCode.Success || listEntries.Assistants == null || !listEntries.Assistants.HasItems())
             {
                 await Popup(StackVertical.Add(new View[]
                 {

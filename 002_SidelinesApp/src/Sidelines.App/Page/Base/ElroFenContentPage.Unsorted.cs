@@ -334,7 +334,7 @@ public partial class ElroFenContentPage {
 
         await SpinnerStopAsync();
 
-        if (result.ResultCode != 1 || result.Player == null) {
+        if (result.ResultCode != Sidelines.Shared.ResultCode.Success || result.Player == null) {
             await Popup("Oh no", "Data unavailable...");
         }
 
@@ -342,7 +342,7 @@ public partial class ElroFenContentPage {
     }
 
     protected async Task<bool> ContinueWithAsync(BasicResponseVm result, bool vibrateOnSuccess = true) {
-        if (result.ResultCode != 1) {
+        if (result.ResultCode != Sidelines.Shared.ResultCode.Success) {
             Toolkit.ShouldKeepSpinning = false;
             await SpinnerStopAsync();
             await HandleError(result);
@@ -603,12 +603,12 @@ public partial class ElroFenContentPage {
                 default: {
                     if (!Data.IsMaintenance) {
                         if (customResultCode > -1) {
-                            if (customResultCode == 270) {
+                            if (customResultCode == Sidelines.Shared.ResultCode.IsMaintenance) {
                                 Notify("Maintenance", 3);
                             } else {
                                 await Popup($"Status code {customResultCode}", $"If this problem persists, please send this code to support@game.example.{Environment.NewLine}Sorry for the inconvenence!!");
                             }
-                        } else if (result.ResultCode == 0) {
+                        } else if (result.ResultCode == Sidelines.Shared.ResultCode.Failure) {
                             Toolkit.VibrateError();
                             await Popup("Oh no!", $"A request could not be completed.{Environment.NewLine}{Environment.NewLine}This could be caused by server maintenance, a bug, or loss of connection.{Environment.NewLine}{Environment.NewLine}Please retry the operation in a few seconds!");
                         } else {

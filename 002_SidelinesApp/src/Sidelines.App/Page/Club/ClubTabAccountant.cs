@@ -316,7 +316,7 @@ namespace Sidelines.App.Page.Club
             Toolkit.ShouldKeepSpinning = true;
             await SpinnerStartAsync("Awaiting order...");
             var result = await App.Purchases.TryPurchase(productId, SpinnerStopAsync, SpinnerStartAsync);
-            if (result.ResultCode == 1)
+            if (result.ResultCode == Sidelines.Shared.ResultCode.Success)
             {
                 var expiryDay = Toolkit.ServerUtcTicksToLocalTime(result.NewPremiumExpiryTimeUtcTicks);
                 var successMessage = result.HadActivePremium ?
@@ -329,13 +329,13 @@ namespace Sidelines.App.Page.Club
                 await Data.UpdateClubInfo();
                 await PopupSuccess(successMessage);
             }
-            else if (result.ResultCode == 500)
+            else if (result.ResultCode == Sidelines.Shared.ResultCode.PurchaseWasCanceled)
             {
                 Toolkit.ShouldKeepSpinning = false;
                 await SpinnerStopAsync();
                 return;
             }
-            else if (result.ResultCode == 501)
+            else if (result.ResultCode == Sidelines.Shared.ResultCode.PurchaseIsPendingApproval)
             {
                 await Popup("Purchase processing", result.Message);
                 return;
@@ -381,7 +381,7 @@ namespace Sidelines.App.Page.Club
             Toolkit.ShouldKeepSpinning = true;
             await SpinnerStartAsync("Awaiting order...");
             var result = await App.Purchases.TryPurchase(productId, SpinnerStopAsync, SpinnerStartAsync);
-            if (result.ResultCode == 1)
+            if (result.ResultCode == Sidelines.Shared.ResultCode.Success)
             {
                 var successMessage = "Gained " + result.NumTokensPurchased.NiceNumber() + " tokens!";
 
@@ -405,13 +405,13 @@ namespace Sidelines.App.Page.Club
                     Pref.HasThankedForSupport = true;
                 }
             }
-            else if (result.ResultCode == 500)
+            else if (result.ResultCode == Sidelines.Shared.ResultCode.PurchaseWasCanceled)
             {
                 Toolkit.ShouldKeepSpinning = false;
                 await SpinnerStopAsync();
                 return;
             }
-            else if (result.ResultCode == 501)
+            else if (result.ResultCode == Sidelines.Shared.ResultCode.PurchaseIsPendingApproval)
             {
                 await Popup("Purchase processing", result.Message);
                 return;

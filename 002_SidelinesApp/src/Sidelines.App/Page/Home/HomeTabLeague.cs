@@ -246,7 +246,7 @@ namespace Sidelines.App.Page.Home
 
                     InstantPromotionResultVm result = await App.Api.InstantPromotion();
 
-                    if (result.ResultCode == 640)
+                    if (result.ResultCode == ResultCode.InstantPromotionEcoReqNotMet)
                     {
                         UpdateClubInfo();
                         Toolkit.ShouldKeepSpinning = false;

@@ -1070,23 +1070,23 @@ namespace Sidelines.App.Page.Home
             BasicResponseVm result = await Api.JoinTournament();
             await SpinnerStopAsync();
 
-            if (result.ResultCode == 0)
+            if (result.ResultCode == ResultCode.Failure)
             {
                 await PopupError("Team registration failed");
             }
-            else if (result.ResultCode == 603)
+            else if (result.ResultCode == ResultCode.Tournament3SignupClosed)
             {
                 await Popup("Oh no", "Signup is closed");
             }
-            else if (result.ResultCode == 604)
+            else if (result.ResultCode == ResultCode.Tournament3Full)
             {
                 await Popup("Full", "Sorry, the tournament is now full!");
             }
-            else if (result.ResultCode == 601)
+            else if (result.ResultCode == ResultCode.Tournament3AlreadyJoined)
             {
                 await PopupSuccess("You're in!");
             }
-            else if (result.ResultCode == 602)
+            else if (result.ResultCode == ResultCode.Tournament3RequirementsNotMet)
             {
                 await Popup("Requirements", "Requirements not met.");
             }
@@ -1236,15 +1236,15 @@ namespace Sidelines.App.Page.Home
             await SpinnerStartAsync("Delivering...");
 
             BasicResponseVm result = await Api.DeliverDailyQuest();
-            if (result.ResultCode == 534)
+            if (result.ResultCode == ResultCode.QuestCriteriaNotMet)
             {
                 await PopupError("Challenge criteria not yet met");
             }
-            else if (result.ResultCode == 531)
+            else if (result.ResultCode == ResultCode.QuestExpired)
             {
                 await Popup("Expired", "Oh no! The deadline of this challenge was not met :/");
             }
-            else if (result.ResultCode == 532)
+            else if (result.ResultCode == ResultCode.QuestAlreadyDelivered)
             {
                 await Popup(":)", "You've already completed this challenge.");
             }
@@ -1261,11 +1261,11 @@ namespace Sidelines.App.Page.Home
             await SpinnerStartAsync("Accepting...");
 
             BasicResponseVm result = await Api.AcceptDailyQuest();
-            if (result.ResultCode == 532)
+            if (result.ResultCode == ResultCode.QuestAlreadyDelivered)
             {
                 await Popup(":)", "You've already completed this challenge.");
             }
-            else if (result.ResultCode == 533)
+            else if (result.ResultCode == ResultCode.QuestAlreadyAccepted)
             {
                 await Popup(":)", "You're already on this challenge.");
             }

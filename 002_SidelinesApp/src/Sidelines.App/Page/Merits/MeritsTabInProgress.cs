@@ -155,7 +155,7 @@ namespace Sidelines.App.Page.Merits {
             });
 
             var compObj = await Api.CompleteMerit(meritVm.Id);
-            if (compObj.ResultCode == 280) {
+            if (compObj.ResultCode == Sidelines.Shared.ResultCode.MeritAlreadyCompleted) {
                 await UpdateClubInfo();
                 await Popup(":)", "You've already claimed this merit.");
             } else if (await ContinueWithAsync(compObj)) {

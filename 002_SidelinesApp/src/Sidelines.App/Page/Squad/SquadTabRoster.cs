@@ -370,15 +370,15 @@ namespace Sidelines.App.Page.Squad
 
             AssignRosterResultVm result = await App.Api.AssignRoster(playerGuid, newRosterNum);
 
-            if (result.ResultCode == 140)
+            if (result.ResultCode == ResultCode.ActionRequiresNonInjuredPlayer)
             {
                 await Popup("Injured player", "The selected player is injured and can therefore not be placed in the line-up");
             }
-            else if (result.ResultCode == 141)
+            else if (result.ResultCode == ResultCode.ActionRequiresNonBannedPlayer)
             {
                 await Popup("Banned player", $"The selected player is currently banned from matches due to accruing {10} yellow cards, and can not be placed in the line-up");
             }
-            else if (result.ResultCode == 131)
+            else if (result.ResultCode == ResultCode.PlayerForSaleCantBeOnRoster)
             {
                 await Popup("Player is for sale", "The selected player is listed for sale and can therefore not be part of the match roster");
             }
@@ -825,23 +825,23 @@ namespace Sidelines.App.Page.Squad
 
                 SackPlayerVm response = await Api.SackPlayer(playerGuid);
 
-                if (response.ResultCode == 120) // Fail
+                if (response.ResultCode == ResultCode.SquadCantLoseMorePlayers) // Fail
                 {
                     await Popup("Can't sack", "Your squad is already at minimum size.");
                 }
-                else if (response.ResultCode == 382) // Fail
+                else if (response.ResultCode == ResultCode.PlayerWithRaiseCanNotBeSoldOrSacked) // Fail
                 {
                     await Popup("Can't sack yet", $"You must first reset the wage raise of this player");
                 }
-                else if (response.ResultCode == 121) // Fail
+                else if (response.ResultCode == ResultCode.SquadWouldLoseTooManyPlayersIfListingsSell) // Fail
                 {
                     await Popup("Can't sack", "Your squad size would drop below the minimum allowed if your currently listed players sell.");
                 }
-                else if (response.ResultCode == 426) // Fail
+                else if (response.ResultCode == ResultCode.PlayerCanNotBeSackedYet) // Fail
                 {
                     await Popup("Can't sack yet", $"This player was recently bought and cannot be sacked before {DateTime.Now.AddHours(response.RemainingCooldownInHours).AddSeconds(5).ShortDateTime()}");
                 }
-                else if (response.ResultCode == 685) // Fail
+                else if (response.ResultCode == ResultCode.PlayerLegendCannotBeSoldOrSacked) // Fail
                 {
                     await Popup("Grave mistake prevented", "This legend is unsackable");
                 }
@@ -919,11 +919,11 @@ namespace Sidelines.App.Page.Squad
 
                                                         NameChangeVm response = await App.Api.RenamePlayer(playerGuid, newName);
 
-                                                        if (response.ResultCode == 215)
+                                                        if (response.ResultCode == ResultCode.NotEnoughTokens)
                                                         {
                                                             await PopupInsufficientTokens(200);
                                                         }
-                                                        else if (response.ResultCode == 180)
+                                                        else if (response.ResultCode == ResultCode.NameUnacceptable)
                                                         {
                                                             await Popup("Unsupported characters", response.NameUnacceptableReason);
                                                         }
@@ -1000,11 +1000,11 @@ namespace Sidelines.App.Page.Squad
 
                                           SalaryChangedResponseVm response = await App.Api.RaiseSalary(playerGuid);
 
-                                          if (response.ResultCode == 210)
+                                          if (response.ResultCode == ResultCode.NotEnoughCash)
                                               await PopupInsufficientCash(1);
-                                          else if (response.ResultCode == 635)
+                                          else if (response.ResultCode == ResultCode.ActionUnavailableOnMarketedPlayers)
                                               await Popup("Player is for sale", "This action is not available for players listed on the market.");
-                                          else if (response.ResultCode == 645)
+                                          else if (response.ResultCode == ResultCode.RaiseMaxWagesReached)
                                               await Popup("Wage too high", $"Raise may not increase wage above {1000000000.ShortNum()}.");
                                           else if (await ContinueWithAsync(response, true))
                                           {
@@ -1032,7 +1032,7 @@ namespace Sidelines.App.Page.Squad
 
                                         SalaryChangedResponseVm response = await Api.ResetRaises(playerGuid);
 
-                                        if (response.ResultCode == 635)
+                                        if (response.ResultCode == ResultCode.ActionUnavailableOnMarketedPlayers)
                                             await Popup("Player is for sale", "This action is not available for players listed on the market.");
                                         else if (await ContinueWithAsync(response, true))
                                         {
@@ -1066,9 +1066,9 @@ namespace Sidelines.App.Page.Squad
 
                                                                        SalaryChangedResponseVm response = await Api.ResetRaisesPaid(playerGuid);
 
-                                                                       if (response.ResultCode == 635)
+                                                                       if (response.ResultCode == ResultCode.ActionUnavailableOnMarketedPlayers)
                                                                            await Popup("Player is for sale", "This action is not available for players listed on the market.");
-                                                                       else if (response.ResultCode == 210)
+                                                                       else if (response.ResultCode == ResultCode.NotEnoughCash)
                                                                            await PopupInsufficientCash(paidResetCost);
                                                                        else if (await ContinueWithAsync(response, true))
                                                                        {
@@ -1239,31 +1239,31 @@ namespace Sidelines.App.Page.Squad
 
                                                             ListPlayerForSaleVm response = await Api.ListPlayerForSale(player.Guid, priceLong);
 
-                                                            if (response.ResultCode == 170)
+                                                            if (response.ResultCode == ResultCode.FeatureNotUnlocked)
                                                             {
                                                                 await Popup("Feature not unlocked", "A merit must be completed to unlock this feature");
                                                             }
-                                                            else if (response.ResultCode == 120)
+                                                            else if (response.ResultCode == ResultCode.SquadCantLoseMorePlayers)
                                                             {
                                                                 await Popup("Squad at minimum size", "Your squad is already at minimum size.");
                                                             }
-                                                            else if (response.ResultCode == 382)
+                                                            else if (response.ResultCode == ResultCode.PlayerWithRaiseCanNotBeSoldOrSacked)
                                                             {
                                                                 await Popup("Can't list yet", $"You must first reset the wage raise of this player");
                                                             }
-                                                            else if (response.ResultCode == 121)
+                                                            else if (response.ResultCode == ResultCode.SquadWouldLoseTooManyPlayersIfListingsSell)
                                                             {
                                                                 await Popup("Squad near min size", "Your squad size would drop below the minimum allowed if your currently listed players sell.");
                                                             }
-                                                            else if (response.ResultCode == 425)
+                                                            else if (response.ResultCode == ResultCode.PlayerCanNotBeResoldYet)
                                                             {
                                                                 await Popup("Can't resell yet", $"This player was recently bought and cannot be resold before {DateTime.Now.AddHours(response.ResellCooldownInHours).AddSeconds(5).ShortDateTime()}");
                                                             }
-                                                            else if (response.ResultCode == 685)
+                                                            else if (response.ResultCode == ResultCode.PlayerLegendCannotBeSoldOrSacked)
                                                             {
                                                                 await Popup("Grave mistake prevented", "This legend cannot be sold");
                                                             }
-                                                            else if (response.ResultCode == 381)
+                                                            else if (response.ResultCode == ResultCode.PlayerRatingIsTooLowForMarket)
                                                             {
                                                                 await UpdateClubInfo();
 

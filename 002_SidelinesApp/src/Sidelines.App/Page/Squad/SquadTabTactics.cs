@@ -1200,7 +1200,7 @@ namespace Sidelines.App.Page.Squad
             await SpinnerStartAsync("Saving...");
             var result = await Api.SetCaptain(playerId);
 
-            if (result.ResultCode == 131)
+            if (result.ResultCode == ResultCode.PlayerForSaleCantBeOnRoster)
             {
                 await Popup("Player is for sale", "The selected player is listed for sale and can therefore not be part of the match roster");
             }
@@ -1224,7 +1224,7 @@ namespace Sidelines.App.Page.Squad
             await SpinnerStartAsync("Saving...");
             var result = await Api.SetPenaltyTaker(playerId);
 
-            if (result.ResultCode == 131)
+            if (result.ResultCode == ResultCode.PlayerForSaleCantBeOnRoster)
             {
                 await Popup("Player is for sale", "The selected player is listed for sale and can therefore not be part of the match roster");
             }
@@ -1248,7 +1248,7 @@ namespace Sidelines.App.Page.Squad
             await SpinnerStartAsync("Saving...");
             var result = await Api.SetCornerTaker(playerId);
 
-            if (result.ResultCode == 131)
+            if (result.ResultCode == ResultCode.PlayerForSaleCantBeOnRoster)
             {
                 await Popup("Player is for sale", "The selected player is listed for sale and can therefore not be part of the match roster");
             }

@@ -419,7 +419,7 @@ namespace Sidelines.App.Page.Squad
             await SpinnerStartAsync(goIcon);
             var response = await App.Api.UpgradeHealthClub();
 
-            if (response.ResultCode == 580)
+            if (response.ResultCode == ResultCode.HealthClubIsAtMaxLevel)
             {
                 await Popup("Max level reached", "Your health club is already at the max level");
                 return;
@@ -770,7 +770,7 @@ namespace Sidelines.App.Page.Squad
                 await SpinnerStartAsync("Conveying the good news...");
                 var response = await Api.FireTrainer(trainer.Id);
 
-                if (response.ResultCode == 543 || response.ResultCode == 542)
+                if (response.ResultCode == ResultCode.TrainerIdNotHired || response.ResultCode == ResultCode.TrainerIdInvalid)
                 {
                     await PopupError("This trainer no longer works for you");
                     return;
@@ -796,13 +796,13 @@ namespace Sidelines.App.Page.Squad
                 await SpinnerStartAsync("Conveying the great news...");
                 var response = await Api.HireTrainer(trainerId);
 
-                if (response.ResultCode == 540)
+                if (response.ResultCode == ResultCode.TrainerAlreadyHired)
                 {
                     await Popup("Already hired", "You've already hired this trainer");
                     return;
                 }
 
-                if (response.ResultCode == 541)
+                if (response.ResultCode == ResultCode.MaxNumTrainersHired)
                 {
                     await Popup("Trainer team full", "You're currently unable to hire more trainers");
                     return;
