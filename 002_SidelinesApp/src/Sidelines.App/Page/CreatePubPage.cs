@@ -67,7 +67,7 @@ namespace Sidelines.App.Page
                         Label("Up to 160 characters").AirBelowSmall(),
                         _txtPubDescription = Entry("A description for your pub", returnType: ReturnType.Done),
                         HugeAir,
-                        CashIconStackWithText("Establishment cost:", 2500000L),
+                        CashIconStackWithText("Establishment cost:", Sidelines.Shared.SharedConsts.Pub.EstablishmentCost),
                         Air,
                         Button("Create pub", async () => await CreatePub(_txtPubName.Text.TrimSafe(), _txtPubDescription.Text.TrimSafe()))
                     );
@@ -101,9 +101,9 @@ namespace Sidelines.App.Page
                 return;
             }
 
-            if (DmClubInfo.AvailableCash < 2500000L)
+            if (DmClubInfo.AvailableCash < Sidelines.Shared.SharedConsts.Pub.EstablishmentCost)
             {
-                await PopupInsufficientCash(2500000L);
+                await PopupInsufficientCash(Sidelines.Shared.SharedConsts.Pub.EstablishmentCost);
                 return;
             }
 

@@ -637,8 +637,8 @@ namespace Sidelines.App.Page
                     var pos = 1;
                     foreach (var team in new[] {winner, runnerUp})
                     {
-                        var cashPrize = pos == 1 ? 2000000000 : 1000000000;
-                        var tokenPrize = pos == 1 ? 2000 : 1000;
+                        var cashPrize = pos == 1 ? Sidelines.Shared.SharedConsts.Tournament.WinRewardCash : Sidelines.Shared.SharedConsts.Tournament.RunnerUpRewardCash;
+                        var tokenPrize = pos == 1 ? Sidelines.Shared.SharedConsts.Tournament.WinRewardTokens : Sidelines.Shared.SharedConsts.Tournament.RunnerUpRewardTokens;
                         
                         final.AddRow()
                             .Add(MedalImage(pos, 27.5).AirRight())

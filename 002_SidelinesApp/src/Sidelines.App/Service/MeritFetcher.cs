@@ -172,7 +172,7 @@ namespace Sidelines.App.Service
                     {
                         continue;
                     }
-                    if (merit.MinAppVersionToClaim > 0 && 3485 < merit.MinAppVersionToClaim)
+                    if (merit.MinAppVersionToClaim > 0 && Toolkit.VersionNumber < merit.MinAppVersionToClaim)
                     {
                         continue;
                     }
@@ -340,7 +340,7 @@ namespace Sidelines.App.Service
                 return false;
             }
 
-            if (series.MinAppVersionToClaim > 0 && 3485 < series.MinAppVersionToClaim)
+            if (series.MinAppVersionToClaim > 0 && Toolkit.VersionNumber < series.MinAppVersionToClaim)
             {
                 return false;
             }
@@ -417,7 +417,7 @@ namespace Sidelines.App.Service
                     {
                         continue;
                     }
-                    if (merit.MinAppVersionToClaim > 0 && 3485 < merit.MinAppVersionToClaim)
+                    if (merit.MinAppVersionToClaim > 0 && Toolkit.VersionNumber < merit.MinAppVersionToClaim)
                     {
                         continue;
                     }

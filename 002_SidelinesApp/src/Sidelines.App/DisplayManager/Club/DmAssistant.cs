@@ -188,7 +188,7 @@ namespace Sidelines.App.DisplayManager.Club
                     : sp.NumGoalsScoredWithDeal.NiceNumber() + " of " + sp.BonusRequirementNumGoals.NiceNumber() + " goals scored";
 
                 var currentGoalDiff = sp == null ? 0 : sp.NumGoalsScoredWithDeal - sp.NumGoalsConcededWithDeal;
-                ContractBonusRequiresGoalDiff = sp != null && sp.BonusRequirementGoalDiff != -9999;
+                ContractBonusRequiresGoalDiff = sp != null && sp.BonusRequirementGoalDiff != SharedConsts.Sponsor.NoGoalDiffRequirement;
                 ContractIsBonusReqGoalDiffMet = sp != null && (currentGoalDiff >= sp.BonusRequirementGoalDiff);
                 ContractIsBonusReqGoalDiffNotMet = sp != null && currentGoalDiff < sp.BonusRequirementGoalDiff;
                 ContractBonusGoalDiffRequirementStatusText = sp == null

@@ -444,7 +444,7 @@ namespace Sidelines.App.DisplayManager.Home
                 var numConditions = 0;
                 if (msd.BonusRequirementNumGoals > 0) numConditions++;
                 if (msd.BonusRequirementNumWins > 0) numConditions++;
-                if (msd.BonusRequirementGoalDiff != -9999) numConditions++; 
+                if (msd.BonusRequirementGoalDiff != SharedConsts.Sponsor.NoGoalDiffRequirement) numConditions++; 
                 var conditionPercentageAmountOfTotalBonusPercentage = 100.0 / numConditions;
 
                 var bonusProgressPercent = 0.0;
@@ -459,7 +459,7 @@ namespace Sidelines.App.DisplayManager.Home
                     bonusProgressPercent += conditionPercentageAmountOfTotalBonusPercentage * Math.Min(1, (msd.NumGamesWonWithDeal * 1.0) / (msd.BonusRequirementNumWins * 1.0));
                 }
 
-                if (msd.BonusRequirementGoalDiff != -9999)
+                if (msd.BonusRequirementGoalDiff != SharedConsts.Sponsor.NoGoalDiffRequirement)
                 {
                     var goalDiff = msd.NumGoalsScoredWithDeal - msd.NumGoalsConcededWithDeal;
                     // Either goal diff is set to greater zero (at least 1, or 2, or 3, or...infinity) or less than zero (-1, -2, -3, ...)

@@ -683,7 +683,7 @@ namespace Sidelines.App.DisplayManagerActions.Club
                             );
                         }
 
-                        if (deal.BonusRequirementGoalDiff != -9999)
+                        if (deal.BonusRequirementGoalDiff != SharedConsts.Sponsor.NoGoalDiffRequirement)
                         {
                             var text = "Goals scored minus conceded at least " + deal.BonusRequirementGoalDiff.NiceNumber();
                             stackDeal.Add(

@@ -834,14 +834,14 @@ namespace Sidelines.App.Page.Home
                 }
 
                 mainGrid.AddRow()
-                    .Add(CashIconStack(2000000000).HorizCenter())
+                    .Add(CashIconStack(SharedConsts.Tournament.WinRewardCash).HorizCenter())
                     .Add(Placeholder)
-                    .Add(CashIconStack(1000000000).HorizCenter());
+                    .Add(CashIconStack(SharedConsts.Tournament.RunnerUpRewardCash).HorizCenter());
 
                 mainGrid.AddRow()
-                    .Add(TokenIconStack(2000).HorizCenter())
+                    .Add(TokenIconStack(SharedConsts.Tournament.WinRewardTokens).HorizCenter())
                     .Add(Placeholder)
-                    .Add(TokenIconStack(1000).HorizCenter());
+                    .Add(TokenIconStack(SharedConsts.Tournament.RunnerUpRewardTokens).HorizCenter());
 
                 mainGrid.AddAirRow(20);
 

@@ -1005,7 +1005,7 @@ namespace Sidelines.App.Page.Squad
                                           else if (response.ResultCode == ResultCode.ActionUnavailableOnMarketedPlayers)
                                               await Popup("Player is for sale", "This action is not available for players listed on the market.");
                                           else if (response.ResultCode == ResultCode.RaiseMaxWagesReached)
-                                              await Popup("Wage too high", $"Raise may not increase wage above {1000000000.ShortNum()}.");
+                                              await Popup("Wage too high", $"Raise may not increase wage above {SharedConsts.Player.Raise.MaxWagesBeforeRaise.ShortNum()}.");
                                           else if (await ContinueWithAsync(response, true))
                                           {
                                               player.RaiseLvl++;
