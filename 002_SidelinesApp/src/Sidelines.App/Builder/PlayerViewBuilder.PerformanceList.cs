@@ -15,67 +15,59 @@ namespace Sidelines.App.Builder
         async void ShowPerformanceListPopup(ViewModels.PlayerVm player, double myAvg, List<byte> myRatings, List<Guid> matchIds,
             List<long> matchTimeUtcTicksList, List<string> myOpponentNames, bool showActionMenuForMyPlayer)
         {
-            var ivw = this;
-
             async Task<StackLayout> performanceList()
             {
-                var stack = ivw.StackVertical
+                var stack = StackVertical
                     .Add(
-                        ivw.BigHeaderGridWithMoreInfo(
+                        BigHeaderGridWithMoreInfo(
                             "Historic performance",
-                            ivw.App.Page.SquadTabRoster.BuildPlayerPerformanceInfo),
+                            App.Page.SquadTabRoster.BuildPlayerPerformanceInfo),
 
-                        ivw.SubBigHeaderLabel(player.FullName),
+                        SubBigHeaderLabel(player.FullName),
 
-                        ivw.SexyNumberGrid(myAvg.NiceNumber(1), ivw.Label("Average"))
+                        SexyNumberGrid(myAvg.NiceNumber(1), Label("Average"))
                             .AirAboveMedium());
 
                 var replays = new List<MatchReplay>();
                 if (showActionMenuForMyPlayer)
-                    replays = await ivw.Toolkit.GetReplaysCopyAsync();
+                    replays = await Toolkit.GetReplaysCopyAsync();
 
-                var grid = ivw
-                    .Grid(GridLength.Auto, GridLength.Auto, GridLength.Star)
+                var grid = Grid(GridLength.Auto, GridLength.Auto, GridLength.Star)
                     .SomeRowSpacing()
                     .AirAboveHuge();
                 grid
                     .AddRow()
                     .Add(
-                        ivw
-                            .OrangeLabel(ivw.Toolkit.IsWideScreen ? "Performance" : "Perform.")
+                        OrangeLabel(Toolkit.IsWideScreen ? "Performance" : "Perform.")
                             .UpperSmall()
                             .AirRightBig())
                     .Add(
-                        ivw
-                            .OrangeLabel("Date & time")
+                        OrangeLabel("Date & time")
                             .UpperSmall()
                             .AirRightBig())
                     .Add(
-                        ivw
-                            .OrangeLabel("Opponent")
+                        OrangeLabel("Opponent")
                             .TailTruncate()
                             .UpperSmall()
                     );
 
-                var barWidth = ivw.Toolkit.WidthAsPercent(22);
+                var barWidth = Toolkit.WidthAsPercent(22);
 
                 for (var i = 0; i < myRatings.Count.AtMost(15); i++)
                 {
                     var iCopy = i;
                     var replay = replays.FirstOrDefault(r => r.MatchId != Guid.Empty && r.MatchId == matchIds[iCopy]);
                     var replayLink = replay?.MatchResultVm == null
-                        ? ivw
-                            .ElroFenLink("clipboard", null, true)
+                        ? ElroFenLink("clipboard", null, true)
                             .FaRegular()
                             .Invisible()
-                        : ivw
-                            .ElroFenLink("clipboard", async () =>
+                        : ElroFenLink("clipboard", async () =>
                             {
                                 // Close popup that we are currently showing, before opening the replay. Otherwise we get some weird looking behavior,
                                 // as we keep the player overlaid on the report for some reason.
-                                await ivw.Toolkit.CloseAllPopupsAsync();
+                                await Toolkit.CloseAllPopupsAsync();
                                 // Now view the report
-                                await ivw.App.Page.MatchTabHistory.ViewMatchReportAsync(replay.MatchResultVm);
+                                await App.Page.MatchTabHistory.ViewMatchReportAsync(replay.MatchResultVm);
                             }, true)
                             .FaRegular();
 
@@ -86,15 +78,13 @@ namespace Sidelines.App.Builder
                     grid
                         .AddRow()
                         .Add(
-                            ivw
-                                .Bar(myBarWidth, rating.ToString(), barColor, barWidth)
+                            Bar(myBarWidth, rating.ToString(), barColor, barWidth)
                                 .AirRightBig())
                         .Add(
-                            ivw.Label(ivw.Toolkit.ServerUtcTicksToLocalTime(matchTimeUtcTicksList[i]).ShortDateTime()).VertiCenter().AirRightBig())
+                            Label(Toolkit.ServerUtcTicksToLocalTime(matchTimeUtcTicksList[i]).ShortDateTime()).VertiCenter().AirRightBig())
                         .Add(
-                            ivw
-                                .StackHorizontal
-                                .Add(replayLink.AirRight(), ivw.Label(myOpponentNames[i]).TailTruncate())
+                            StackHorizontal
+                                .Add(replayLink.AirRight(), Label(myOpponentNames[i]).TailTruncate())
                                 .VertiCenter()
                         );
                 }
@@ -103,7 +93,7 @@ namespace Sidelines.App.Builder
                 return stack.ToPopup();
             }
 
-            await ivw.Popup(await performanceList());
+            await Popup(await performanceList());
         }
     }
 }
