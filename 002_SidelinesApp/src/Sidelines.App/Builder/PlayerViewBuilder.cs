@@ -818,7 +818,7 @@ namespace Sidelines.App.Builder
                                                false,
                             colorForCareerStats: boxHeaderAndMore.CareerColor);
                         
-                        ColorForCareerStatsDiffersFromOtherStats =
+                        StatsDifferFromOtherStats =
                             boxHeaderAndMore.DiffersFromOtherStats;
 
                         // Hide/show link depending on whether there are other stats to flip to
@@ -1091,7 +1091,7 @@ namespace Sidelines.App.Builder
         private ProcessedMyPlayerGamesStats ProcessGamesStats { get; set; }
 
         // Set when the picked stats differ from the other stats type, which are then not shown beside them
-        private bool ColorForCareerStatsDiffersFromOtherStats { get; set; }
+        private bool StatsDifferFromOtherStats { get; set; }
 
         private (string Header, Color? CareerColor, bool DiffersFromOtherStats) GetBoxHeader(PlayerVm player, int roleMastery,
             ProcessedPlayerGamesStats stats)

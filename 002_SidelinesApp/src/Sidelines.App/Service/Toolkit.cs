@@ -774,8 +774,8 @@ namespace Sidelines.App.Service
 
 			DontClosePopupsBefore = DontClosePopupsBefore.AtLeast(DateTime.Now.AddSeconds(0.4));
 
-			var sticktpoTime = DontClosePopupsBefore - DateTime.Now;
-			var pctPerSec = 100 / sticktpoTime.TotalSeconds;
+			var stickyTime = DontClosePopupsBefore - DateTime.Now;
+			var pctPerSec = 100 / stickyTime.TotalSeconds;
 
 			if (progressLeft != null && progressRight != null && pctPerSec > 0)
 			{
