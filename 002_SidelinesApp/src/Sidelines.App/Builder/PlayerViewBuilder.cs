@@ -817,9 +817,6 @@ namespace Sidelines.App.Builder
                             includeTransferStats: boxHeaderAndMore.DiffersFromOtherStats ==
                                                false,
                             colorForCareerStats: boxHeaderAndMore.CareerColor);
-                        
-                        StatsDifferFromOtherStats =
-                            boxHeaderAndMore.DiffersFromOtherStats;
 
                         // Hide/show link depending on whether there are other stats to flip to
                         if (boxHeaderAndMore.DiffersFromOtherStats == false)
@@ -1089,9 +1086,6 @@ namespace Sidelines.App.Builder
 
         // The games stats picked for the player view (current club or career)
         private ProcessedMyPlayerGamesStats ProcessGamesStats { get; set; }
-
-        // Set when the picked stats differ from the other stats type, which are then not shown beside them
-        private bool StatsDifferFromOtherStats { get; set; }
 
         private (string Header, Color? CareerColor, bool DiffersFromOtherStats) GetBoxHeader(PlayerVm player, int roleMastery,
             ProcessedPlayerGamesStats stats)
